@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using ALMERO.Arayuz;
-using ALMERO.Belge;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Belge;
+using CY.Veri;
 namespace JaltaLio;
 /// <summary>Oturum planlama, MYK bildirim takibi, aday atama ve tarafsız görevlendirme.</summary>
 public static class OturumPlanlamaSayfasi

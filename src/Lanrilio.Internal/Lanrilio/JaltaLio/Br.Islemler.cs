@@ -145,9 +145,6 @@ public static partial class Br {
         if(k.Bool("kilitli"))throw new Hata("Kilitli sonuç silinemez.");
     }
     // ----------------------------------------------------------- başarı hesabı
-    public readonly record struct BirimDurumu(Kayit Birim, List<string> Gerekli, Dictionary<string,string?> Basarilar, bool Basarili, string Durum);
-    public readonly record struct BasariOzeti(List<BirimDurumu> Durumlar, string? GecerlilikBitis, bool BirimGecerlilikBitti,
-        bool BelgeHakki, List<Kayit> Eksik, string OnayDurumu);
     /// <summary>Belge hakkı: tüm zorunlu birimler ve asgari sayıda seçmeli birim, geçerlilik süresi içinde
     /// alınmış başarılı sonuçlarla tamamlanmış olmalı.</summary>
     public static BasariOzeti BasariHesapla(Uygulama app, long basvuruId){

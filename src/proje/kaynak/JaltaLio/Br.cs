@@ -143,7 +143,7 @@ public static partial class Br
     // (aynı tarih + zaman örtüşmesi) + performans günlük aday yükü (tanımlı değilse azami 12).
     // gorev: "degerlendirici" | "gozetmen" | "sinav_sorumlusu" | "karar_verici" | "itiraz_komitesi".
     public static List<string> PersonelUygunluk(Uygulama app, long personel, string gorev,
-        Kayit oturum, int adaySayisi, long oturumId)
+        Kayit oturum, int adaySayisi, long oturumId = 0)
     {
         var neden = new List<string>();
         var p = app.Bul("degerlendirici", personel);

@@ -1,0 +1,46 @@
+// VEKİL (stand-in): CY platformunun örnek veri üreticisi — sabit tohumla, her kurulumda aynı değerler.
+namespace CY.Veri;
+
+public static class Demo
+{
+    static Random _r = new(20260101);
+
+    /// <summary>Üreticiyi baştan başlatır (her örnek veri yüklemesi aynı değerleri verir).</summary>
+    public static void Sifirla(int tohum = 20260101) => _r = new Random(tohum);
+
+    public static long Sayi(long min, long max) => _r.NextInt64(min, max + 1);
+    public static long MtRand(long min, long max) => Sayi(min, max);
+    public static bool Olasilik(int yuzde) => _r.Next(100) < yuzde;
+    public static T Sec<T>(IReadOnlyList<T> liste) => liste[_r.Next(liste.Count)];
+    public static decimal Ondalik(decimal min, decimal max, int basamak)
+        => Math.Round(min + (decimal)_r.NextDouble() * (max - min), basamak, MidpointRounding.AwayFromZero);
+
+    /// <summary>Algoritmaya uygun TCKN.</summary>
+    public static string Tckn()
+    {
+        var h = new int[11];
+        h[0] = _r.Next(1, 10);
+        for (int i = 1; i < 9; i++) h[i] = _r.Next(10);
+        h[9] = (((h[0] + h[2] + h[4] + h[6] + h[8]) * 7 - (h[1] + h[3] + h[5] + h[7])) % 10 + 10) % 10;
+        h[10] = h.Take(10).Sum() % 10;
+        return string.Concat(h);
+    }
+
+    /// <summary>Denetim hanesi doğru vergi kimlik numarası.</summary>
+    public static string Vkn()
+    {
+        var dokuz = string.Concat(Enumerable.Range(0, 9).Select(i => i == 0 ? _r.Next(1, 10) : _r.Next(10)));
+        return dokuz + Tr.VknSonHane(dokuz);
+    }
+
+    public static string Telefon() => "05" + _r.Next(30, 56) + " " + _r.Next(100, 1000) + " " + _r.Next(10, 100) + " " + _r.Next(10, 100);
+
+    /// <summary>Mod-97 denetimi tutan TR IBAN.</summary>
+    public static string Iban()
+    {
+        var bban = "000" + _r.Next(10, 100) + "0" + string.Concat(Enumerable.Range(0, 16).Select(_ => _r.Next(10)));
+        var sayi = System.Numerics.BigInteger.Parse(bban + "292700");
+        var kontrol = 98 - (int)(sayi % 97);
+        return "TR" + kontrol.ToString("00") + bban;
+    }
+}
