@@ -202,7 +202,8 @@ public static partial class Br
         k["silinen_alacak"] ??= decimal.Zero;
         var tutar = k.Ondalik("brut_ucret") - k.Ondalik("indirim");
         var kdv = Yuvarla(tutar * Cevir.Ondalik(k["kdv_orani"]) / 100, 2);
-        k["toplam"] = tutar + kdv;
+        k["net_ucret"] = tutar; k["kdv"] = kdv; k["toplam"] = tutar + kdv;
+        k["kalan"] = Math.Max(Yuvarla(k.Ondalik("toplam") - k.Ondalik("tahsil_edilen") - k.Ondalik("silinen_alacak"), 2), decimal.Zero);
         // Yaş (sınav tarihinde) + ön koşul onayı
         var tarih = M(k["tercih_tarih"]).Length > 0 ? M(k["tercih_tarih"]) : M(k["basvuru_tarihi"]);
         var yas = Yas(aday["dogum_tarihi"], tarih);

@@ -263,6 +263,7 @@ public static partial class Br
         var gorulen=new HashSet<long>();
         foreach(var s in satirlar)
         {   var b=app.Bul("basvuru",s.Tam("basvuru_id"))??throw new Hata("Hak ediş kalemindeki başvuru bulunamadı.");
+            s["tesvik_tutari"]=MykAktarimSayfasi.TesvikTutari(s);
             if(!gorulen.Add(b.Id))throw new Hata(b.Metin("basvuru_no")+" hak edişe iki kez eklenmiş.");
             string? baskaHak=app.Db.DegerMetin(
                 "SELECT h.`hakedis_no` FROM `hakedis_kalem` hk JOIN `hakedis` h ON h.`id` = hk.`hakedis_id` WHERE hk.`basvuru_id` = ? AND hk.`hakedis_id` <> ? AND h.`durum` <> 'reddedildi'",
@@ -276,10 +277,12 @@ public static partial class Br
         k["kalem_sayisi"]=satirlar.Count;
         k["toplam_tesvik"]=Yuvarla(satirlar.Where(s=>s.Metin("kalem_durumu")!="ret").Sum(s=>s.Ondalik("tesvik_tutari")),2);
         k["reddedilen_tutar"]=Yuvarla(satirlar.Where(s=>s.Metin("kalem_durumu")=="ret").Sum(s=>s.Ondalik("tesvik_tutari")),2);
+        k["toplam_sinav_ucreti"]=Yuvarla(satirlar.Sum(s=>s.Ondalik("sinav_ucreti")),2);k["toplam_belge_masrafi"]=Yuvarla(satirlar.Sum(s=>s.Ondalik("belge_masrafi")),2);
         if(hakId>0){var (odenen,tarih)=HakedisOdenen(app,hakId);k["odenen_tutar"]=odenen;k["odeme_tarihi"]=tarih;}
         else k["odenen_tutar"]??=0m;
         if(k.Metin("durum")=="bildirildi"&&M(k["myk_bildirim_tarihi"]).Length==0)k["myk_bildirim_tarihi"]=Tr.Bugun();
         if(k.Metin("durum")=="bildirildi"&&M(k["odeme_beklenen_tarih"]).Length==0)k["odeme_beklenen_tarih"]=Tr.TarihEkle(M(k["myk_bildirim_tarihi"]),60);
+        k["fark"]=Yuvarla(k.Ondalik("toplam_tesvik")-k.Ondalik("odenen_tutar"),2);
         k["durum"]=HakedisDurumu(k.Metin("durum"),k.Ondalik("toplam_tesvik"),k.Ondalik("odenen_tutar"));
         return k;
     }

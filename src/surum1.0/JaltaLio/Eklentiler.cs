@@ -73,7 +73,7 @@ namespace JaltaLio
             if (app.Kalemler("ucret_hakedis", k.Id).Count > 0) return;
             var kalemler = UcretHesapla(app, k.Tam("degerlendirici_id"), M(k["donem_baslangic"]), M(k["donem_bitis"]));
             if (kalemler.Count == 0) { app.Bildir("bilgi", "Dönemde personelin görev aldığı yapılmış oturum yok."); return; }
-            app.Kaydet("ucret_hakedis", new Kayit(), k.Id, kalemler, KaydetSecenek.DenetimsizSecenek);
+            app.Kaydet("ucret_hakedis", new Kayit { ["toplam"] = kalemler.Sum(x => x.Ondalik("tutar")) }, k.Id, kalemler, KaydetSecenek.DenetimsizSecenek);
         }
         public static List<Kayit> UcretHesapla(Uygulama app, long personel, string bas, string bit)
         {
@@ -85,7 +85,7 @@ namespace JaltaLio
                 {
                     var gorev = g switch { "degerlendirici_id" => "degerlendirici", "ikinci_degerlendirici_id" => "ikinci_degerlendirici", "gozetmen_id" => "gozetmen", _ => "sinav_sorumlusu" };
                     decimal miktar = model == "aday_basi" ? app.Db.DegerTam("SELECT COUNT(*) FROM `oturum_aday` WHERE `oturum_id` = ? AND `yoklama` IN ('geldi','gec_kaldi')", o.Id) : model == "gunluk" ? (gunler.Add(o.Metin("tarih")) ? 1 : 0) : 1;
-                    if (miktar != 0) r.Add(new Kayit { ["oturum_id"] = o.Id, ["tarih"] = o["tarih"], ["gorev"] = gorev, ["miktar"] = miktar, ["birim_ucret"] = birim });
+                    if (miktar != 0) r.Add(new Kayit { ["oturum_id"] = o.Id, ["tarih"] = o["tarih"], ["gorev"] = gorev, ["miktar"] = miktar, ["birim_ucret"] = birim, ["tutar"] = miktar * birim });
                 }
             return r;
         }
