@@ -40,7 +40,7 @@ public static class VideoArsivSayfasi
         {
             v.Metin("kayit_no"), app.Db.DegerMetin("SELECT `oturum_no` FROM `oturum` WHERE `id` = ?", v.Tam("oturum_id")), Br.N(v.Tam("istasyon_no")), Tr.Kisalt(Br.KapsananAdaylar(app, v), 60),
             v.Tam("sure_dk") > 0 ? Br.N(v.Tam("sure_dk")) + " dk" : "—", Br.M(v["sha256"]).Length >= 12 ? v.Metin("sha256")[..12] + "…" : "—", Ui.SecimRozeti(app, "video", "durum", v["durum"]),
-            yazabilir && v.Metin("durum") != "imha_edildi" ? Ui.Buton("Doğrula", "hayalet", icon: "kalkan", action: () => { string? m = null; if (KayitIslemleri.Dene(app, () => m = Br.VideoDogrula(app, v.Id))) { KayitIslemleri.Duyur("video"); app.Bildir(m!.Contains("uyuşmuyor") || m.Contains("erişilemedi") ? "uyari" : "basari", v.Metin("kayit_no") + ": " + m); b.Yenile(); } }) : null
+            yazabilir && v.Metin("durum") != "imha_edildi" ? Ui.Buton("Doğrula", "hayalet", "kalkan", () => { string? m = null; if (KayitIslemleri.Dene(app, () => m = Br.VideoDogrula(app, v.Id))) { KayitIslemleri.Duyur("video"); app.Bildir(m!.Contains("uyuşmuyor") || m.Contains("erişilemedi") ? "uyari" : "basari", v.Metin("kayit_no") + ": " + m); b.Yenile(); } }) : null
         }).ToList(), null, i => Gezgin.Ac("video", videolar[i].Id), bos, true,
         i => videolar[i].Metin("durum") is "hash_uyusmuyor" or "eksik" ? "kirmizi" : null, true);
     }
@@ -52,7 +52,7 @@ public static class VideoArsivSayfasi
         ara.Kutu.KeyDown += (_, e) => { if (e.Key == Key.Enter) b.Parametre("q", Br.M(ara.Deger)).Yenile(); };
         var kartlar = new System.Collections.Generic.List<UIElement>
         {
-            Ui.Yatay(8, ara, Ui.Buton("Ara", "ana", icon: "ara", action: () => b.Parametre("q", Br.M(ara.Deger)).Yenile())),
+            Ui.Yatay(8, ara, Ui.Buton("Ara", "ana", "ara", () => b.Parametre("q", Br.M(ara.Deger)).Yenile())),
         };
         if (q.Length >= 2)
         {
@@ -79,7 +79,7 @@ public static class VideoArsivSayfasi
                 return new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]), Tr.Kisalt(app.GorunumAdi("yeterlilik", app.Db.DegerTam("SELECT `yeterlilik_id` FROM `oturum` WHERE `id` = ?", o.Id)), 34),
                     Br.N(o.Tam("video_beklenen")), Br.N(o.Tam("video_yuklenen")),
                     imhaEdilen > 0 && o.Tam("video_yuklenen") == 0 ? Ui.Rozet("İmha edildi", "gri") : Ui.Rozet(bits ? "Tamam" : o.Tam("hatali") > 0 ? "Özet sorunu" : "Eksik", bits ? "yesil" : "kirmizi") };
-            }).ToList(), bos: "Performans oturumu yok.", action: i => b.Parametre("oturum", oturumlar[i].Id).Yenile()),
+            }).ToList(), bosMetin: "Performans oturumu yok.", aksiyon: i => b.Parametre("oturum", oturumlar[i].Id).Yenile()),
         "Performans oturumları", aciklama: "Video kaydı eksik ya da özeti uyuşmayan oturum belgelendirme kararına geçemez."));
         return Ui.Dikey(16, [.. kartlar]);
     }
@@ -106,11 +106,11 @@ public static class VideoArsivSayfasi
         }); hazirla.IsEnabled = yetkili;
         var tutanaklar = app.Listele("imha", new Kosul { }, "tarih DESC", limit: 10);
         return Ui.Dikey(16,
-            Ui.Kart(Ui.Dikey(10, Ui.Tablo(new[] { new TabloSutunu(width: "34"), new TabloSutunu("Kayıt"), new TabloSutunu("Oturum"), new TabloSutunu("Saklama bitişi"), new TabloSutunu("Boyut", true) }, satirlar, bos: "Saklama süresi dolmuş, imha bekleyen kayıt yok."), hazirla),
+            Ui.Kart(Ui.Dikey(10, Ui.Tablo(new[] { new TabloSutunu(genislik: "34"), new TabloSutunu("Kayıt"), new TabloSutunu("Oturum"), new TabloSutunu("Saklama bitişi"), new TabloSutunu("Boyut", true) }, satirlar, bosMetin: "Saklama süresi dolmuş, imha bekleyen kayıt yok."), hazirla),
                 "Saklama süresi dolan kayıtlar", aciklama: "KVKK saklama ve imha politikası: süre dolmadan imha yapılamaz; tutanak onaylanınca dosya silinir, meta veri kalır."),
             Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Tutanak"), new TabloSutunu("Tarih"), new TabloSutunu("Kayıt", true), new TabloSutunu("Durum"), new TabloSutunu() },
                 tutanaklar.Select(t => new object[] { t.Metin("tutanak_no"), Tr.TarihBicim(t["tarih"]), Br.N(t.Tam("kayit_sayisi")), Ui.SecimRozeti(app, "imha", "durum", t["durum"]),
-                    Ui.Buton("Tutanak", "hayalet", "pdf", () => Gezgin.Yazdir("imha", t.Id, "imha-tutanagi")) }).ToList(), action: i => Gezgin.Ac("imha", tutanaklar[i].Id), bos: "İmha tutanağı yok."),
+                    Ui.Buton("Tutanak", "hayalet", "pdf", () => Gezgin.Yazdir("imha", t.Id, "imha-tutanagi")) }).ToList(), aksiyon: i => Gezgin.Ac("imha", tutanaklar[i].Id), bosMetin: "İmha tutanağı yok."),
             "İmha tutanakları"));
     }
 }

@@ -1,3 +1,4 @@
+using CY.Arayuz;
 using CY.Veri;
 
 namespace JaltaLio;
@@ -20,6 +21,8 @@ public static class BrSektor
             app.SemaKur(okur.ReadToEnd());
 
         app.Tablo("yeterlilik").Gorunum("{uy_kodu} {ad}").Roller(Herkes, Sorumlu + "," + Kalite)
+            .Hesapla("yil_basvuru", "SELECT COUNT(*) FROM `basvuru` b WHERE b.`yeterlilik_id` = `yeterlilik`.`id` AND b.`durum` <> 'iptal' AND substr(b.`basvuru_tarihi`, 1, 4) = strftime('%Y', 'now', 'localtime')")
+            .Hesapla("gecerli_belge", "SELECT COUNT(*) FROM `belge` g WHERE g.`yeterlilik_id` = `yeterlilik`.`id` AND g.`durum` = 'gecerli'")
             .Secim("yetki_durumu", "yetkili=Yetkili|askida=Askıda|kapsam_disi=Kapsam dışı")
             .Secim("seviye", "2=2. seviye|3=3. seviye|4=4. seviye|5=5. seviye|6=6. seviye")
             .Once(Br.YeterlilikOnce).SilOnce(Br.YeterlilikSilOnce);
@@ -116,6 +119,70 @@ public static class BrSektor
         app.Motor.Erisim = Br.Erisim;
         app.OrnekVeri = BrDemo.Yukle;
         BrTestler.Kaydet(app.Davranis);
+
+        Gezgin.SayfaEkle("aday-portali", "Aday ve kurum portalı", AdayPortaliSayfasi.Ciz);
+        Gezgin.SayfaEkle("video-arsiv", "Video arşivi", VideoArsivSayfasi.Ciz);
+        Gezgin.SayfaEkle("sonuc-karar", "Sonuç ve karar", SonucKararSayfasi.Ciz);
+        Gezgin.SayfaEkle("oturum-planlama", "Oturum planlama", OturumPlanlamaSayfasi.Ciz);
+        Gezgin.SayfaEkle("sinav-gunu", "Sınav günü", SinavGunuSayfasi.Ciz);
+        Gezgin.SayfaEkle("myk-aktarim", "MYK aktarım ve teşvik", MykAktarimSayfasi.Ciz);
+        Gezgin.SayfaEkle("denetim-paketi", "Denetim hazırlık paketi", DenetimPaketiSayfasi.Ciz);
+
+        Gezgin.RaporEkle("gelir-tahsilat", "Gelir ve tahsilat", BrRaporlar.GelirTahsilat);
+        Gezgin.RaporEkle("tesvik-alacak", "Teşvik ve alacak", BrRaporlar.TesvikAlacak);
+        Gezgin.RaporEkle("video-uyum", "Video arşiv uyumu", BrRaporlar.VideoUyum);
+        Gezgin.RaporEkle("itiraz-sikayet", "İtiraz ve şikâyet", BrRaporlar.ItirazSikayet);
+        Gezgin.RaporEkle("yetki-kapsami", "Yetki kapsamı", BrRaporlar.YetkiKapsami);
+        Gezgin.RaporEkle("personel-ucret", "Personel ücret hak edişi", BrRaporlar.PersonelUcret);
+        Gezgin.RaporEkle("yeterlilik-basari", "Yeterlilik başarısı", BrRaporlar.YeterlilikBasari);
+        Gezgin.RaporEkle("degerlendirici-sapma", "Değerlendirici sapması", BrRaporlar.DegerlendiriciSapma);
+        Gezgin.RaporEkle("oturum-kapasite", "Oturum ve kapasite", BrRaporlar.OturumKapasite);
+        Gezgin.RaporEkle("basvuru-hunisi", "Başvuru hunisi", BrRaporlar.BasvuruHunisi);
+        Gezgin.RaporEkle("belge-takvimi", "Belge takvimi ve yenileme", BrRaporlar.BelgeTakvimi);
+
+        Gezgin.PanoKartiEkle("br-portal", "Portal", BrPano.Portal);
+        Gezgin.PanoKartiEkle("br-oturumlar", "Bu hafta sınavlar", BrPano.Oturumlar);
+        Gezgin.PanoKartiEkle("br-myk-bildirim", "MYK bildirimi bekleyen oturumlar", BrPano.MykBildirim);
+        Gezgin.PanoKartiEkle("br-sonuc-bekleyen", "Sonuç girişi bekleyen oturumlar", BrPano.SonucBekleyen);
+        Gezgin.PanoKartiEkle("br-karar-bekleyen", "Karar bekleyen başvurular", BrPano.KararBekleyen);
+        Gezgin.PanoKartiEkle("br-myk-aktarim", "MYK aktarımı", BrPano.MykAktarim);
+        Gezgin.PanoKartiEkle("br-video-eksik", "Video kaydı eksik oturumlar", BrPano.VideoEksik);
+        Gezgin.PanoKartiEkle("br-birim-gecerlilik", "Birim geçerliliği dolacak adaylar", BrPano.BirimGecerlilik);
+        Gezgin.PanoKartiEkle("br-belgeler", "Belgeler", BrPano.Belgeler);
+        Gezgin.PanoKartiEkle("br-tesvik", "Teşvik alacağı", BrPano.Tesvik);
+        Gezgin.PanoKartiEkle("br-aylik", "Aylık özet", BrPano.AylikGrafik);
+        Gezgin.PanoKartiEkle("br-degerlendirici", "Değerlendirici uyarıları", BrPano.DegerlendiriciUyarilari);
+        Gezgin.PanoKartiEkle("br-itirazlar", "Açık itirazlar", BrPano.Itirazlar);
+
+        Gezgin.DetayEkle("yeterlilik", BrArayuz.YeterlilikDetay);
+        Gezgin.DetayEkle("firma", BrArayuz.FirmaDetay);
+        Gezgin.DetayEkle("aday", BrArayuz.AdayDetay);
+        Gezgin.DetayEkle("basvuru", BrArayuz.BasvuruDetay);
+        Gezgin.DetayEkle("degerlendirici", BrArayuz.PersonelDetay);
+        Gezgin.DetayEkle("oturum", BrArayuz.OturumDetay);
+        Gezgin.DetayEkle("karar", BrArayuz.KararDetay);
+        Gezgin.DetayEkle("belge", BrArayuz.BelgeDetay);
+        Gezgin.DetayEkle("itiraz", BrArayuz.ItirazDetay);
+
+        Gezgin.BaskiEkle("basvuru", "basvuru-formu", "Başvuru formu", BrBelgeler.BasvuruFormu);
+        Gezgin.BaskiEkle("basvuru", "giris-belgesi", "Sınav giriş belgesi", BrBelgeler.GirisBelgesi);
+        Gezgin.BaskiEkle("firma", "kurum-ekstresi", "Kurum hesap ekstresi", BrBelgeler.KurumEkstresi);
+        Gezgin.BaskiEkle("aday", "kvkk-riza", "KVKK aydınlatma ve açık rıza", BrBelgeler.KvkkRiza);
+        Gezgin.BaskiEkle("oturum", "yoklama-listesi", "Yoklama ve imza listesi", BrBelgeler.YoklamaListesi);
+        Gezgin.BaskiEkle("oturum", "gorevlendirme", "Görevlendirme tutanağı", BrBelgeler.Gorevlendirme);
+        Gezgin.BaskiEkle("oturum", "tarafsizlik-beyani", "Tarafsızlık ve gizlilik beyanı", BrBelgeler.TarafsizlikBeyani);
+        Gezgin.BaskiEkle("oturum", "giris-belgeleri", "Sınav giriş belgeleri", BrBelgeler.GirisBelgeleri);
+        Gezgin.BaskiEkle("oturum", "teorik-tutanak", "Teorik sınav tutanağı", BrBelgeler.TeorikTutanak);
+        Gezgin.BaskiEkle("karar", "karar-formu", "Belgelendirme karar formu", BrBelgeler.KararFormu);
+        Gezgin.BaskiEkle("karar", "sonuc-bildirim", "Sınav sonuç bildirimi", BrBelgeler.SonucBildirim);
+        Gezgin.BaskiEkle("belge", "teslim-tutanagi", "Belge teslim tutanağı", BrBelgeler.TeslimTutanagi);
+        Gezgin.BaskiEkle("itiraz", "itiraz-formu", "İtiraz / şikâyet değerlendirme formu", BrBelgeler.ItirazFormu);
+        Gezgin.BaskiEkle("imha", "imha-tutanagi", "Video imha tutanağı", BrBelgeler.ImhaTutanagi);
+        Gezgin.BaskiEkle("hakedis", "hakedis-raporu", "Teşvik hak ediş raporu", BrBelgeler.HakedisRaporu, yatay: true);
+        Gezgin.BaskiEkle("tahsilat", "makbuz", "Tahsilat makbuzu", BrBelgeler.Makbuz);
+        Gezgin.BaskiEkle("yeterlilik", "denetim-dizini", "Denetim kayıt dizini", BrBelgeler.DenetimDizini, yatay: true);
+        Gezgin.BaskiEkle("ucret_hakedis", "ucret-cizelgesi", "Personel ücret çizelgesi", BrBelgeler.UcretCizelgesi);
+        Gezgin.BaskiEkle("sonuc", "kontrol-listesi", "Performans kontrol listesi", BrBelgeler.KontrolListesi);
     }
 
     const string Kararlar = "belge_verilsin=Belge verilsin|belge_verilmesin=Belge verilmesin|eksik_birim_bekleniyor=Eksik birim bekleniyor|ek_inceleme=Ek inceleme";

@@ -93,7 +93,7 @@ public static class OturumPlanlamaSayfasi
         // Yeterlilik bazında bekleyen adaylar.
         var rows = app.Db.Satirlar("SELECT b.`yeterlilik_id`, COUNT(*) AS `adet`, MIN(b.`tercih_tarih`) AS `ilk` FROM `basvuru` b WHERE b.`durum` = 'onaylandi' GROUP BY b.`yeterlilik_id` ORDER BY `adet` DESC");
         return Ui.Tablo(new[] { (TabloSutunu)"Yeterlilik", new TabloSutunu("Aday", true), new("En erken tercih", false), new("Planlı oturum", true) },
-            rows.Select(s => new object?[] { app.GorunumAdi("yeterlilik", s.Tam("yeterlilik_id")), Br.N(s.Tam("adet")), Tr.TarihBicim(s["ilk"]), Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `oturum` WHERE `yeterlilik_id` = ? AND `durum` IN ('planlandi','onaylandi') AND `tarih` >= ?", s.Tam("yeterlilik_id"), Tr.Bugun())) }).ToList(), bosMesaji: "Oturum bekleyen onaylı başvuru yok.");
+            rows.Select(s => new object?[] { app.GorunumAdi("yeterlilik", s.Tam("yeterlilik_id")), Br.N(s.Tam("adet")), Tr.TarihBicim(s["ilk"]), Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `oturum` WHERE `yeterlilik_id` = ? AND `durum` IN ('planlandi','onaylandi') AND `tarih` >= ?", s.Tam("yeterlilik_id"), Tr.Bugun())) }).ToList(), bosMetin: "Oturum bekleyen onaylı başvuru yok.");
     }
 
     static UIElement AtamaKarti(Uygulama app, SayfaBaglami b, Kayit o, bool yetkili)
@@ -119,7 +119,7 @@ public static class OturumPlanlamaSayfasi
             cb.Unchecked += (_, _) => { secilen.Remove(x.Id); Guncelle(); };
             return (object?[])new object?[] { cb, Ui.IkiSatir(Br.AdayAdi(app, x.Tam("aday_id")), x.Metin("basvuru_no") + (x.Metin("durum") == "oturuma_atandi" ? " · başka oturumda" : "")), x.Tam("firma_id") > 0 ? app.GorunumAdi("firma", x.Tam("firma_id")) : "Bireysel", Tr.TarihBicim(x["tercih_tarih"]) };
         }).ToList();
-        var tablo = Ui.Tablo(new[] { new TabloSutunu("", false, "34"), new TabloSutunu("Aday", false, "1.4*"), "Kurum", new("Tercih", false) }, satirlar, bosMesaji: "Bu yeterlilikte oturum bekleyen onaylı başvuru yok.");
+        var tablo = Ui.Tablo(new[] { new TabloSutunu("", false, "34"), new TabloSutunu("Aday", false, "1.4*"), "Kurum", new("Tercih", false) }, satirlar, bosMetin: "Bu yeterlilikte oturum bekleyen onaylı başvuru yok.");
         var ata = Ui.Buton("Seçilenleri ata", "ana", "kullanici_ekle", () =>
         {
             if (secilen.Count == 0) { app.Bildir("uyari", "Atanacak başvuruyu seçin."); return; }
@@ -163,7 +163,7 @@ public static class OturumPlanlamaSayfasi
             {
                 var kalan = kalemler.Where(y => y.Id != x.Id).Select(y => y).ToList();
                 if (KayitIslemleri.Dene(app, () => app.Kaydet("oturum", new Kayit(), o.Id, kalan))) { KayitIslemleri.Duyur("oturum"); b.Yenile(); }
-            }) : null }).ToList(), bosMesaji: "Henüz aday atanmadı.");
+            }) : null }).ToList(), bosMetin: "Henüz aday atanmadı.");
         var bilgi = Ui.Kart(Ui.Dikey(12,
             Ui.TanimListesi(
                 ("Tarih", Tr.TarihBicim(o["tarih"]) + " " + o.Metin("baslangic") + "–" + o.Metin("bitis")),

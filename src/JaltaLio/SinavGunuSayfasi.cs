@@ -604,7 +604,7 @@ public static class SinavGunuSayfasi
             }
         }
         dugmeler.Add(Ui.Buton("Video arşivi", "hayalet", "goz", () =>
-            Gezgin.Sayfa("video-arsiv", new ArabaglamBaglami<long>(o.Id))));
+            Gezgin.Sayfa("video-arsiv", new { oturum = o.Id })));
 
         return Ui.Kart(Ui.Dikey(10,
             engeller.Count == 0

@@ -195,7 +195,7 @@ public static class AdayPortaliSayfasi
             if (sonuclar.Any(s => s.Bool("kilitli")) && app.Kimlik.Izin("itiraz", "yaz"))
                 ekBtn.Add(Ui.Buton("İtiraz et", "hayalet", "uyari", () =>
                 {
-                    if (Gezgin.YeniKayit("itiraz", new { varlik = "itiraz", ilgiVarlik = "aday", ilgiAlan = "sinav_sonucu", ilgiId = adayId, basvuruId = bv.Id }) is not null)
+                    if (Gezgin.YeniKayit("itiraz", new { tur = "itiraz", basvuran_tur = "aday", konu = "sinav_sonucu", aday_id = adayId, basvuru_id = bv.Id }) is not null)
                         b?.Yenile();
                 }));
             icerik.Add(Ui.Yatay(8, ekBtn.ToArray()));

@@ -26,8 +26,8 @@ GROUP BY y.`id` ORDER BY `top` DESC", bas, bit);
         var tahsilat = app.Db.Satirlar(@"SELECT `odeme_turu`, COUNT(*) AS `n`, SUM(CASE WHEN `iade` = 1 THEN -`tutar` ELSE `tutar` END) AS `t`
 FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t` DESC", bas, bit);
         var kurumlar = app.Listele("firma", orderBy: "kisa_ad ASC").Select(f => (f, b: KurumBakiye(app, f.Id))).Where(x => x.b.Item1 > 0)
-            .OrderByDescending(x => x.b.sorumlu).ThenByDescending(x => x.b.kalan).ToList();
-        var kesilecek = app.Listele("tahsilat", new Kosul { ["efatura_durumu"] = "kesilecek", ["iade"] = 0, ["odeme_turu !="] = "tesvik_fon" }, "tarih ASC", Limit: 50);
+            .OrderByDescending(x => x.b.Vadesi).ThenByDescending(x => x.b.Kalan).ToList();
+        var kesilecek = app.Listele("tahsilat", new Kosul { ["efatura_durumu"] = "kesilecek", ["iade"] = 0, ["odeme_turu !="] = "tesvik_fon" }, "tarih ASC", limit: 50);
 
         string[] basliklar = { "UY kodu", "Yeterlilik", "Başvuru", "Brüt", "İndirim", "KDV", "Toplam", "Tahsil", "Kalan" };
         var ozet = app.Db.Satir("SELECT COALESCE(SUM(`toplam`),0) AS `top`, COALESCE(SUM(`tahsil_edilen`),0) AS `tah`, COALESCE(SUM(`kalan`),0) AS `kal` FROM `basvuru` WHERE `durum` <> 'iptal' AND `basvuru_tarihi` BETWEEN ? AND ?", bas, bit) ?? new();
@@ -51,9 +51,9 @@ FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t`
             Kolonlar(16, (Kart(Tablo(new TabloSutunu[] { "Ödeme türü", new TabloSutunu("Adet", true), new TabloSutunu("Tutar", true) },
                     tahsilat.Select(r => (IEnumerable<object>)new object[] { app.Goster("tahsilat", "odeme_turu", r["odeme_turu"]), N(r.Tam("n")), P(r.Ondalik("t")) }), null, null, "Tahsilat yok.", true, null, false), "Ödeme türüne göre"), 1.0),
                 (Kart(Tablo(new TabloSutunu[] { "Kurum", new TabloSutunu("Bakiye", true), new TabloSutunu("Vadesi geçen", true) },
-                    kurumlar.Select(x => (IEnumerable<object>)new object[] { x.f.Metin("kisa_ad"), P(x.b.kalan), P(x.b.sorumlu) }), null,
+                    kurumlar.Select(x => (IEnumerable<object>)new object[] { x.f.Metin("kisa_ad"), P(x.b.Kalan), P(x.b.Vadesi) }), null,
                     i => Gezgin.Ac("firma", kurumlar[i].f.Id), "Kurum bakiyesi yok.", true,
-                    i => kurumlar[i].b.sorumlu > 0 ? "kirmizi" : null, false), "Kurum bakiyeleri"), 1.2)));
+                    i => kurumlar[i].b.Vadesi > 0 ? "kirmizi" : null, false), "Kurum bakiyeleri"), 1.2)));
     }
 
     /// <summary>Teşvik ve alacak: hak edişlerin dönemi, tutarları, ödeme süresi ve bekleyen (henüz hak edişe girmemiş) uygun
@@ -102,7 +102,7 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
             o.Tam("video_yuklenen") >= o.Tam("video_beklenen") && o.Tam("hatali") == 0 ? "Uyumlu" : "Eksik / hatalı" }).ToList();
         string[] basliklar = { "Oturum", "Tarih", "Yeterlilik", "Beklenen", "Yüklenen", "Özet sorunu", "Boyut", "Uyum" };
         var imha = ImhaAdaylari(app);
-        var tutanak = app.Listele("imha", orderBy: "tarih DESC", Limit: 10);
+        var tutanak = app.Listele("imha", orderBy: "tarih DESC", limit: 10);
         return Dikey(16,
             Filtre(b, bas, bit, Excel(app, "video-uyum", "Video", basliklar, satirlar)),
             DengeliIzgara(new UIElement[] { Istatistik("Performans oturumu", N(oturumlar.Count), "takvim", "mavi"),

@@ -143,7 +143,7 @@ public static class SonucKararSayfasi
             Ui.Yatay(8,
                 kararVerebilir && s.Karar == null && s.Ihlal.Count == 0 ? Ui.Buton("Karar ver", "ana", "terazi", () =>
                 {
-                    if (Gezgin.YeniKayit("karar", new { basvuru_id = s.Basvuru.Id, karar = s.Ozet.OnerilenKarar, tarih = Tr.Bugun() })
+                    if (Gezgin.YeniKayit("karar", new { basvuru_id = s.Basvuru.Id, karar = s.Ozet.OnerilenKarar, karar_tarihi = Tr.Bugun() })
                         is not null) b.Yenile();
                 }) : null,
                 s.Karar != null ? Ui.Buton("Kararı aç", "ikincil", "goz", () => Gezgin.Ac("karar", s.Karar.Id)) : null,

@@ -41,7 +41,7 @@ public static class BrArayuz
                 new TabloSutunu[] { "Kod", "Birim", "Tür", "Bileşen", new TabloSutunu("Ücret", true) }, birimler, bosMetin: "Henüz birim tanımlanmadı.")),
             Ui.Yatay(8,
                 Ui.Buton("Birim ekle", "ikincil", "ekle", () => Gezgin.YeniKayit("birim", new { yeterlilik_id = k.Id })),
-                Ui.Buton("Denetim paketi", "hayalet", "arsiv", () => Gezgin.Sayfa("denetim-paketi", new { id = k.Id }))));
+                Ui.Buton("Denetim paketi", "hayalet", "arsiv", () => Gezgin.Sayfa("denetim-paketi", new { yeterlilik = k.Id }))));
     }
 
     public static object FirmaDetay(Kayit k, Uygulama app)
@@ -71,7 +71,7 @@ public static class BrArayuz
         }
         govde.Add(Ui.Yatay(8,
             Ui.Buton("Hesap ekstresi", "ikincil", "pdf", () => Gezgin.Yazdir("firma", k.Id, "kurum-ekstresi")),
-            Ui.Buton("Toplu aday yükle", "hayalet", "excel", () => Gezgin.Sayfa("aday-portali", new { kaynak = "kurum", id = k.Id }))));
+            Ui.Buton("Toplu aday yükle", "hayalet", "excel", () => Gezgin.Sayfa("aday-portali", new { sekme = "kurum", firma = k.Id }))));
         return Ui.Dikey(12, govde.ToArray());
     }
 
@@ -186,7 +186,7 @@ public static class BrArayuz
             Ui.Bolum("Yaklaşan görevler", Ui.Tablo(new TabloSutunu[] { "Oturum", "Tarih", "Yeterlilik" },
                 gorevler.Select(o => (IEnumerable<object>)new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]) + " " + o.Metin("baslangic"), app.GorunumAdi("yeterlilik", o.Tam("yeterlilik_id")) }).ToList(),
                 aksiyon: i => Gezgin.Ac("oturum", gorevler[i].Id), bosMetin: "Yaklaşan görev yok.")),
-            Ui.Yatay(8, Ui.Buton("Çıkar ilişkisi ekle", "ikincil", "kalkan", () => Gezgin.YeniKayit("cikar_iliskisi", new { personel_id = k.Id }))));
+            Ui.Yatay(8, Ui.Buton("Çıkar ilişkisi ekle", "ikincil", "kalkan", () => Gezgin.YeniKayit("cikar_iliskisi", new { degerlendirici_id = k.Id }))));
     }
 
     public static object OturumDetay(Kayit k, Uygulama app)
@@ -217,8 +217,8 @@ public static class BrArayuz
                 k.Metin("durum") == "sonuc_girildi" ? "kilitli" : "son gün " + Tr.TarihBicim(k["sonuc_giris_son"])),
         })));
         govde.Add(Ui.Yatay(8,
-            Ui.Buton("Sınav günü", "ana", "onay", () => Gezgin.Sayfa("sinav-gunu", new { oturum_id = k.Id })),
-            Ui.Buton("Planlama", "ikincil", "kullanicilar", () => Gezgin.Sayfa("oturum-planlama", new { oturum_id = k.Id })),
+            Ui.Buton("Sınav günü", "ana", "onay", () => Gezgin.Sayfa("sinav-gunu", new { oturum = k.Id })),
+            Ui.Buton("Planlama", "ikincil", "kullanicilar", () => Gezgin.Sayfa("oturum-planlama", new { oturum = k.Id })),
             Ui.Buton("Yoklama listesi", "hayalet", "pdf", () => Gezgin.Yazdir("oturum", k.Id, "yoklama-listesi"))));
         return Ui.Dikey(12, govde.ToArray());
     }
@@ -245,7 +245,7 @@ public static class BrArayuz
         {
             ("Geçerlilik", Br.M(k["gecerlilik_bitis"]).Length > 0 ? Tr.TarihBicim(k["gecerlilik_bitis"]) + " (" + Br.N(Tr.GunFarki(Tr.Bugun(), k["gecerlilik_bitis"])) + " gün)" : "Düzenleme tarihi bekleniyor"),
             ("Gözetim", Br.M(k["gozetim_tarihi"]).Length > 0 ? Tr.TarihBicim(k["gozetim_tarihi"]) : "—"),
-            ("Doğrulama", D(k["dogrulama"])),
+            ("Doğrulama", Br.BelgeDogrulama(app, k)),
         };
         if (k.Tam("onceki_belge_id") > 0)
         {

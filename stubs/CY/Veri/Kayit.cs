@@ -35,7 +35,7 @@ public class Kayit : IEnumerable<KeyValuePair<string, object?>>
     }
 
     /// <summary>Verilen alanları bu kaydın üzerine yazar; kaydın kendisini döndürür.</summary>
-    public Kayit Birlestir(Kayit diger)
+    public Kayit Birlestir(IEnumerable<KeyValuePair<string, object?>> diger)
     {
         foreach (var (a, d) in diger) this[a] = d;
         return this;
@@ -61,6 +61,15 @@ public class Kosul : IEnumerable<KeyValuePair<string, object?>>
     }
 
     public void Add(string sql) => Ham.Add(sql);
+
+    /// <summary>İki koşulun ikisi birden (VE).</summary>
+    public static Kosul Birlestir(Kosul a, Kosul b)
+    {
+        var k = new Kosul();
+        k.Alanlar.AddRange(a.Alanlar.Concat(b.Alanlar));
+        k.Ham.AddRange(a.Ham.Concat(b.Ham));
+        return k;
+    }
 
     /// <summary>Koşulu SQL'e çevirir; parametreler listeye eklenir.</summary>
     public string Sql(List<object?> parametreler)

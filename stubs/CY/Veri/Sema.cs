@@ -12,6 +12,8 @@ public sealed class TabloTanimi(string ad)
     public HashSet<string> Okuyan { get; } = new(StringComparer.Ordinal);
     public HashSet<string> Yazan { get; } = new(StringComparer.Ordinal);
     public Dictionary<string, List<(string Deger, string Etiket)>> Secimler { get; } = new(StringComparer.Ordinal);
+    /// <summary>Saklanmayan, kayıt okunurken SQL ifadesiyle hesaplanan alanlar (tablo adıyla niteli).</summary>
+    public Dictionary<string, string> Hesaplananlar { get; } = new(StringComparer.Ordinal);
 
     public Func<Kayit, Kayit?, Uygulama, List<Kayit>?, Kayit>? OnceKancasi { get; private set; }
     public Action<Kayit, Kayit?, Uygulama>? SonraKancasi { get; private set; }
@@ -22,6 +24,7 @@ public sealed class TabloTanimi(string ad)
     public TabloTanimi Gorunum(string sablon) { GorunumSablonu = sablon; return this; }
     /// <summary>Yeni kayıtta boş numara alanı "ÖNEK-yıl-sıra" olarak verilir.</summary>
     public TabloTanimi Numara(string alan, string onek) { NumaraAlani = alan; NumaraOneki = onek; return this; }
+    public TabloTanimi Hesapla(string alan, string sql) { Hesaplananlar[alan] = sql; return this; }
     public TabloTanimi Kalem(string tablo, string alan) { KalemTablosu = tablo; KalemAlani = alan; return this; }
 
     /// <summary>Okuyan ve yazan roller, virgülle.</summary>

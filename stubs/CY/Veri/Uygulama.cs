@@ -5,6 +5,8 @@ using System.Text;
 
 namespace CY.Veri;
 
+public sealed record KurulusBilgisi(string Ad);
+
 public sealed partial class Uygulama : IDisposable
 {
     public Db Db { get; }
@@ -17,6 +19,13 @@ public sealed partial class Uygulama : IDisposable
     /// <summary>Veritabanı bu açılışta boş olarak oluşturuldu mu?</summary>
     public bool YeniVeritabani { get; }
     public string DosyaKlasoru { get; }
+    /// <summary>Üretilen dışa aktarım ve baskı dosyalarının klasörü.</summary>
+    public string CiktiKlasoru => Directory.CreateDirectory(Path.Combine(DosyaKlasoru, "cikti")).FullName;
+    /// <summary>Kuruluşun kendisi (baskı ve ileti başlıkları); adı "firma_ad" ayarından.</summary>
+    public KurulusBilgisi Firma => new(AyarOku("firma_ad") ?? "Belgelendirme Kuruluşu");
+    public Posta Posta { get; }
+    /// <summary>Host'un açık uygulaması (pencere kabuğu bununla çalışır).</summary>
+    public static Uygulama? Etkin { get; private set; }
     public List<(string Tur, string Mesaj)> Bildirimler { get; } = [];
     public event Action<string, string>? Bildirildi;
 
@@ -28,6 +37,8 @@ public sealed partial class Uygulama : IDisposable
         Db = new Db(veritabani);
         Kimlik = new Kimlik(this);
         Motor = new Motor(this);
+        Posta = new Posta(this);
+        Etkin = this;
         YeniVeritabani = Db.DegerTam("SELECT COUNT(*) FROM sqlite_master WHERE `type` = 'table'") == 0;
         if (veritabani != ":memory:") Db.Sorgu("PRAGMA journal_mode = WAL");
         DosyaKlasoru = dosyaKlasoru ?? (veritabani == ":memory:"
@@ -37,7 +48,7 @@ public sealed partial class Uygulama : IDisposable
             CREATE TABLE IF NOT EXISTS `ayar` (`anahtar` TEXT PRIMARY KEY, `deger` TEXT);
             CREATE TABLE IF NOT EXISTS `kullanici` (`id` INTEGER PRIMARY KEY, `ad_soyad` TEXT, `eposta` TEXT UNIQUE, `sifre_ozet` TEXT,
                 `rol` TEXT, `telefon` TEXT, `yonetici` INTEGER DEFAULT 0, `aktif` INTEGER DEFAULT 1);
-            CREATE TABLE IF NOT EXISTS `sistem_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT, `kullanici_id` INTEGER, `islem` TEXT,
+            CREATE TABLE IF NOT EXISTS `sistem_kayit` (`id` INTEGER PRIMARY KEY, `tarih` TEXT, `kullanici_id` INTEGER, `islem` TEXT,
                 `tablo` TEXT, `kayit_id` INTEGER, `aciklama` TEXT);
             """);
     }
@@ -86,7 +97,8 @@ public sealed partial class Uygulama : IDisposable
     }
 
     // ------------------------------------------------------------ okuma
-    public Kayit? Bul(string tablo, long id) => id <= 0 ? null : Db.Satir("SELECT * FROM `" + tablo + "` WHERE `id` = ?", id);
+    public Kayit? Bul(string tablo, long id) => id <= 0 ? null : Db.Satir("SELECT *" + string.Concat(Tablo(tablo).Hesaplananlar.Select(h => ", (" + h.Value + ") AS `" + h.Key + "`"))
+        + " FROM `" + tablo + "` WHERE `id` = ?", id);
 
     public List<Kayit> Listele(string tablo, Kosul? kosul = null, string? orderBy = null, int limit = 0)
     {
@@ -96,10 +108,10 @@ public sealed partial class Uygulama : IDisposable
         return Db.Satirlar(sql, [.. p]);
     }
 
-    public long Say(string tablo, Kosul? kosul = null)
+    public int Say(string tablo, Kosul? kosul = null)
     {
         var p = new List<object?>();
-        return Db.DegerTam("SELECT COUNT(*) FROM `" + tablo + "` WHERE " + (kosul ?? new Kosul()).Sql(p), [.. p]);
+        return (int)Db.DegerTam("SELECT COUNT(*) FROM `" + tablo + "` WHERE " + (kosul ?? new Kosul()).Sql(p), [.. p]);
     }
 
     /// <summary>Kaydın kalem (detay) satırları.</summary>
@@ -132,13 +144,13 @@ public sealed partial class Uygulama : IDisposable
     /// satırı verir; numara ve kaydeden doldurulur; satır ve verildiyse kalemleri yazılır (Id'li güncellenir, yeniler eklenir,
     /// listede olmayanlar silinir); ardından "Sonra" kancası çalışır. Hepsi tek kayıt noktasındadır.
     /// </summary>
-    public long Kaydet(string tablo, Kayit kayit, long? id = null, IEnumerable<Kayit>? kalemler = null, KaydetSecenek? bildir = null)
+    public long Kaydet(string tablo, Kayit kayit, long? id = null, IEnumerable<IEnumerable<KeyValuePair<string, object?>>>? kalemler = null, KaydetSecenek? bildir = null)
     {
         var t = Tanim(tablo);
         if (_derinlik == 0 && !Kimlik.Izin(tablo, "yaz")) throw new Hata("Bu kaydı yazma yetkiniz yok (" + tablo + ").");
         var eski = id is > 0 ? Bul(tablo, id.Value) ?? throw new Hata("Kayıt bulunamadı: " + tablo + " #" + id) : null;
         var yeni = (eski?.Kopya() ?? Varsayilanlar(tablo)).Birlestir(kayit);
-        var satirlar = kalemler?.Select(x => x.Kopya()).ToList();
+        var satirlar = kalemler?.Select(x => new Kayit().Birlestir(x)).ToList();
         long sonuc = 0;
         _derinlik++;
         try
@@ -146,6 +158,7 @@ public sealed partial class Uygulama : IDisposable
             Db.KayitNoktasi(() =>
             {
                 if (bildir?.Denetimsiz != true && t.OnceKancasi != null) yeni = t.OnceKancasi(yeni, eski, this, satirlar);
+                foreach (var a in t.Hesaplananlar.Keys) yeni.Cikar(a);
                 if (eski is null)
                 {
                     if (t.NumaraAlani != null && Cevir.Bos(yeni[t.NumaraAlani])) yeni[t.NumaraAlani] = YeniNumara(t);
@@ -200,8 +213,8 @@ public sealed partial class Uygulama : IDisposable
     }
 
     // ------------------------------------------------------------ işlem kaydı, bildirim
-    public void KayitEkle(string islem, string tablo, long id, string aciklama)
-        => Db.Sorgu("INSERT INTO `sistem_kayit` (`zaman`, `kullanici_id`, `islem`, `tablo`, `kayit_id`, `aciklama`) VALUES (?, ?, ?, ?, ?, ?)",
+    public void KayitEkle(string islem, string tablo, long? id, string aciklama)
+        => Db.Sorgu("INSERT INTO `sistem_kayit` (`tarih`, `kullanici_id`, `islem`, `tablo`, `kayit_id`, `aciklama`) VALUES (?, ?, ?, ?, ?, ?)",
             Tr.Simdi(), Kimlik.KullaniciId, islem, tablo, id, aciklama);
 
     /// <summary>Kullanıcıya bildirim ("basari", "bilgi", "uyari", "hata").</summary>
@@ -257,6 +270,9 @@ public sealed partial class Uygulama : IDisposable
             ["ad_soyad"] = adSoyad, ["eposta"] = eposta, ["sifre_ozet"] = ozet, ["rol"] = rol, ["telefon"] = telefon, ["yonetici"] = yonetici ? 1 : 0,
         });
     }
+
+    /// <summary>Oturumdaki kullanıcı bu alanı görebilir mi (tabloyu okuyabilen görür).</summary>
+    public bool AlaniGorur(string tablo, string alan) => Kimlik.Izin(tablo, "oku") && Db.Kolonlar(tablo).Contains(alan);
 
     public string KullaniciAdi(long id) => Db.DegerMetin("SELECT `ad_soyad` FROM `kullanici` WHERE `id` = ?", id) ?? "—";
 }

@@ -38,7 +38,7 @@ public static class BrPano
                 kalemler.Count == 0 ? "—" : Ui.Dikey(3, Ui.Yazi(Br.N(geldi) + " / " + Br.N(kalemler.Count), boyut: 12), Ui.IlerlemeCubugu(kalemler.Count == 0 ? 0 : (double)geldi / kalemler.Count, geldi == kalemler.Count ? "yesil" : "mavi")),
             };
         }).ToList();
-        return Ui.Tablo(new[] { new TabloSutunu("Zaman"), new TabloSutunu("Yeterlilik / yer", genislik: "2*"), "Değerlendirici", new TabloSutunu("Yoklama", genislik: "90") }, satirlar, satirTiklama: i => Gezgin.Sayfa("sinav-gunu", new { oturum = liste[i].Id }), bosMetin: "Bu hafta oturum yok.");
+        return Ui.Tablo(new[] { new TabloSutunu("Zaman"), new TabloSutunu("Yeterlilik / yer", genislik: "2*"), "Değerlendirici", new TabloSutunu("Yoklama", genislik: "90") }, satirlar, aksiyon: i => Gezgin.Sayfa("sinav-gunu", new { oturum = liste[i].Id }), bosMetin: "Bu hafta oturum yok.");
     }
 
     /// <summary>Son bildirim tarihine göre MYK bildirimi bekleyen oturumlar.</summary>
@@ -94,7 +94,7 @@ public static class BrPano
         {
             var kayit = app.Bul(t, b.Id);
             var basari = Br.BasariHesapla(app, b.Id);
-            var eksikler = Br.OnKontrol(app, kayit, basari, karar: false);
+            var eksikler = Br.OnKontrol(app, kayit, basari, belgeHakkiDahil: false);
             if (eksikler.Count == 0) hazir++;
             var gorevAyriligi = kendim > 0 && Br.GorevAyriligiIhlali(app, b.Id, kendim).Count > 0;
             if (satirlar.Count < 7) satirlar.Add(Ui.ListeOgesi(Br.AdayAdi(app, b.Tam("aday_id")) + " · " + b.Metin("basvuru_no"),

@@ -147,7 +147,7 @@ public static class MykAktarimSayfasi
                 return (IEnumerable<object>)new object[] { no, donem, adet, toplamT, odenen, fark, durum,
                     Ui.Yatay(4, rapor, odeme && app.Kimlik.Izin("tahsilat", "yaz")
                         ? Ui.Buton("Ödeme gir", "hayalet", "cuzdan", () =>
-                        { if (Gezgin.YeniKayit("tahsilat", new { fon = "tesvik_fon", fonId = h.Id, tutar = h.Ondalik("fark"), odemeYontemi = "gerekmez", aciklama = "Teşvik fonu ödemesi — " + h.Metin("hakedis_no") }) is not null) b.Yenile(); })
+                        { if (Gezgin.YeniKayit("tahsilat", new { odeme_turu = "tesvik_fon", tesvik_hakedis_id = h.Id, tutar = h.Ondalik("fark"), efatura_durumu = "gerekmez", aciklama = "Teşvik fonu ödemesi — " + h.Metin("hakedis_no") }) is not null) b.Yenile(); })
                         : null) };
             }).ToList(), null, i => Gezgin.Ac("hakedis", hakedisler[i].Id), "Hak ediş dosyası yok.", true, null, true),
             "Hak edişler ve teşvik alacağı");
