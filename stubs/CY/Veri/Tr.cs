@@ -123,19 +123,18 @@ public static class Tr
     static string Yazi(long n)
     {
         if (n == 0) return "sıfır";
-        var parcalar = new List<string>();
+        var kelimeler = new List<string>();
         for (int b = 0; n > 0; b++, n /= 1000)
         {
             int u = (int)(n % 1000);
             if (u == 0) continue;
-            string s = (u / 100 > 1 ? Birler[u / 100] : "") + (u / 100 > 0 ? "yüz" : "") + Onlar[u / 10 % 10] + Birler[u % 10];
-            if (b == 1 && u == 1) s = "";
-            parcalar.Insert(0, s + Basamaklar[b]);
+            var grup = new List<string> { u / 100 > 1 ? Birler[u / 100] : "", u / 100 > 0 ? "yüz" : "", Onlar[u / 10 % 10], b == 1 && u == 1 ? "" : Birler[u % 10], Basamaklar[b] };
+            kelimeler.InsertRange(0, grup.Where(x => x.Length > 0));
         }
-        return string.Join("", parcalar);
+        return string.Join(" ", kelimeler);
     }
 
-    /// <summary>Tutarın yazıyla okunuşu: "ikibinyüzelli Türk lirası yirmi kuruş".</summary>
+    /// <summary>Tutarın yazıyla okunuşu: "iki bin yüz elli Türk lirası yirmi kuruş".</summary>
     public static string Yaziyla(decimal tutar)
     {
         tutar = Math.Round(Math.Abs(tutar), 2, MidpointRounding.AwayFromZero);
