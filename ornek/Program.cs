@@ -11,6 +11,6 @@ Console.WriteLine("Veritabanı: " + dosya);
 
 var sonuclar = app.Davranis.Calistir(app);
 foreach (var s in sonuclar)
-    Console.WriteLine((s.Basarili ? "geçti   " : "KALDI   ") + s.Ad + (s.Mesaj is null ? "" : " — " + s.Mesaj));
+    Console.WriteLine((s.Basarili ? "passed  " : "FAILED  ") + s.Ad + (s.Mesaj is null ? "" : " — " + s.Mesaj));
 Console.WriteLine($"{sonuclar.Count(s => s.Basarili)} passed, {sonuclar.Count(s => !s.Basarili)} failed");
 return sonuclar.All(s => s.Basarili) ? 0 : 1;

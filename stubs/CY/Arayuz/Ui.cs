@@ -100,11 +100,11 @@ public sealed class SayiAlani : Alan
 {
     readonly TextBox _kutu = new();
     readonly decimal? _min, _max;
+    readonly int _basamak;
     public bool SabitBasamak { get; set; } = true;
-    public int Basamak { get; }
     public SayiAlani(string? etiket, decimal? deger, int basamak, string? ipucu, bool zorunlu, decimal? min, decimal? max) : base(etiket, zorunlu)
     {
-        Basamak = basamak; _min = min; _max = max;
+        _basamak = basamak; _min = min; _max = max;
         _kutu.Text = deger?.ToString(Tr.Kultur) ?? ""; _kutu.ToolTip = ipucu; _kutu.TextAlignment = TextAlignment.Right;
         _kutu.TextChanged += (_, _) => Bildir();
         Children.Add(_kutu);
@@ -118,7 +118,7 @@ public sealed class SayiAlani : Alan
             var d = Cevir.Ondalik(_kutu.Text);
             if (_min is { } a && d < a) d = a;
             if (_max is { } b && d > b) d = b;
-            return SabitBasamak ? Math.Round(d, Basamak) : d;
+            return SabitBasamak ? Math.Round(d, _basamak) : d;
         }
     }
 }

@@ -3,10 +3,7 @@ namespace CY.Veri;
 
 public static class Demo
 {
-    static Random _r = new(20260101);
-
-    /// <summary>Üreticiyi baştan başlatır (her örnek veri yüklemesi aynı değerleri verir).</summary>
-    public static void Sifirla(int tohum = 20260101) => _r = new Random(tohum);
+    static readonly Random _r = new(20260101);
 
     public static long Sayi(long min, long max) => _r.NextInt64(min, max + 1);
     public static long MtRand(long min, long max) => Sayi(min, max);

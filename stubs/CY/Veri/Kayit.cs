@@ -17,7 +17,6 @@ public class Kayit : IEnumerable<KeyValuePair<string, object?>>
     public long Id => Tam("id");
     public int Count => _alanlar.Count;
     public IEnumerable<string> Alanlar => _alanlar.Keys;
-    public bool Var(string alan) => _alanlar.ContainsKey(alan);
     public void Cikar(string alan) => _alanlar.Remove(alan);
 
     public long Tam(string alan) => Cevir.Tam(this[alan]);
@@ -130,8 +129,6 @@ public sealed class KaydetSecenek
 public class ListeIstegi
 {
     public int Adet { get; set; } = 50;
-    public Kosul? Kosul { get; set; }
-    public string? Siralama { get; set; }
 }
 
 public class ListeSonucu

@@ -12,8 +12,7 @@ public sealed class Motor(Uygulama app)
     {
         if (!app.Kimlik.Izin(tablo, "oku")) return new ListeSonucu();
         var p = new List<object?>();
-        var sql = "SELECT * FROM `" + tablo + "` WHERE " + (istek.Kosul ?? new Kosul()).Sql(p) + " AND " + (Kural(tablo) ?? new Kosul()).Sql(p)
-            + " ORDER BY " + (istek.Siralama ?? "`id` DESC") + (istek.Adet > 0 ? " LIMIT " + istek.Adet : "");
+        var sql = "SELECT * FROM `" + tablo + "` WHERE " + (Kural(tablo) ?? new Kosul()).Sql(p) + " ORDER BY `id` DESC" + (istek.Adet > 0 ? " LIMIT " + istek.Adet : "");
         return new ListeSonucu { Kayitlar = app.Db.Satirlar(sql, [.. p]) };
     }
 

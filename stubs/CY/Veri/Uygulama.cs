@@ -26,7 +26,6 @@ public sealed partial class Uygulama : IDisposable
     public Posta Posta { get; }
     /// <summary>Host'un açık uygulaması (pencere kabuğu bununla çalışır).</summary>
     public static Uygulama? Etkin { get; private set; }
-    public List<(string Tur, string Mesaj)> Bildirimler { get; } = [];
     public event Action<string, string>? Bildirildi;
 
     readonly Dictionary<string, Kayit> _varsayilan = new(StringComparer.Ordinal);
@@ -220,7 +219,6 @@ public sealed partial class Uygulama : IDisposable
     /// <summary>Kullanıcıya bildirim ("basari", "bilgi", "uyari", "hata").</summary>
     public void Bildir(string tur, string mesaj)
     {
-        Bildirimler.Add((tur, mesaj));
         Bildirildi?.Invoke(tur, mesaj);
     }
 
