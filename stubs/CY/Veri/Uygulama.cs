@@ -7,7 +7,7 @@ namespace CY.Veri;
 
 public sealed record KurulusBilgisi(string Ad);
 
-public sealed partial class Uygulama : IDisposable
+public sealed class Uygulama : IDisposable
 {
     public Db Db { get; }
     public Kimlik Kimlik { get; }
@@ -31,7 +31,7 @@ public sealed partial class Uygulama : IDisposable
     readonly Dictionary<string, Kayit> _varsayilan = new(StringComparer.Ordinal);
     int _derinlik;
 
-    public Uygulama(string veritabani, string? dosyaKlasoru = null)
+    public Uygulama(string veritabani)
     {
         Db = new Db(veritabani);
         Kimlik = new Kimlik(this);
@@ -39,10 +39,9 @@ public sealed partial class Uygulama : IDisposable
         Posta = new Posta(this);
         Etkin = this;
         YeniVeritabani = Db.DegerTam("SELECT COUNT(*) FROM sqlite_master WHERE `type` = 'table'") == 0;
-        if (veritabani != ":memory:") Db.Sorgu("PRAGMA journal_mode = WAL");
-        DosyaKlasoru = dosyaKlasoru ?? (veritabani == ":memory:"
-            ? Path.Combine(Path.GetTempPath(), "cy-dosyalar-" + Guid.NewGuid().ToString("N")[..8])
-            : Path.Combine(Path.GetDirectoryName(Path.GetFullPath(veritabani))!, Path.GetFileNameWithoutExtension(veritabani) + "-dosyalar"));
+        Db.Sorgu("PRAGMA journal_mode = WAL");
+        // Dosyalar veritabanının yanında, "<ad>-dosyalar" klasöründe.
+        DosyaKlasoru = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(veritabani))!, Path.GetFileNameWithoutExtension(veritabani) + "-dosyalar");
         SemaKur("""
             CREATE TABLE IF NOT EXISTS `ayar` (`anahtar` TEXT PRIMARY KEY, `deger` TEXT);
             CREATE TABLE IF NOT EXISTS `kullanici` (`id` INTEGER PRIMARY KEY, `ad_soyad` TEXT, `eposta` TEXT UNIQUE, `sifre_ozet` TEXT,
@@ -191,7 +190,7 @@ public sealed partial class Uygulama : IDisposable
         {
             s[t.KalemAlani!] = id;
             if (s.Id > 0 && mevcut.Contains(s.Id)) { Db.Guncelle(t.KalemTablosu, s, s.Id); kalan.Add(s.Id); }
-            else { s.Cikar("id"); s["id"] = Db.Ekle(t.KalemTablosu, s); }
+            else Db.Ekle(t.KalemTablosu, s);
         }
         foreach (var sil in mevcut.Except(kalan)) Db.Sorgu("DELETE FROM `" + t.KalemTablosu + "` WHERE `id` = ?", sil);
     }
