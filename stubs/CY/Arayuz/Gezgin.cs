@@ -93,7 +93,7 @@ public static partial class Gezgin
             var k = app.Bul(tablo, id);
             if (k is null) return Ui.Bos("Kayıt bulunamadı.", "uyari");
             return Ui.Dikey(16,
-                Ui.Kart(Ui.TanimListesi(KayitForm.Kolonlar(app, tablo).Where(a => a != "id")
+                Ui.Kart(Ui.TanimListesi(app.Db.Kolonlar(tablo).Where(a => a != "id")
                     .Select(a => (a, (object?)(app.Tablo(tablo).Secimler.ContainsKey(a) ? app.Goster(tablo, a, k[a]) : Cevir.Metin(k[a])))).ToArray()), app.GorunumAdi(tablo, id),
                     Ui.Yatay(6, [Ui.Buton("Düzenle", "ikincil", "duzenle", () => Duzenle(tablo, id)),
                         .. Baskilar.Where(p => p.Value.Tablo == tablo).Select(p => (UIElement)Ui.Buton(p.Value.Baslik, "hayalet", "pdf", () => Yazdir(tablo, id, p.Key)))])),
@@ -110,7 +110,7 @@ public static partial class Gezgin
         Kabuk.Ac(tablo, () =>
         {
             var kayitlar = app.Listele(tablo, kosul, "id DESC", 500);
-            var kolon = KayitForm.Kolonlar(app, tablo).Take(8).ToList();
+            var kolon = app.Db.Kolonlar(tablo).Take(8).ToList();
             return Ui.Tablo(kolon.Select(a => (TabloSutunu)a), kayitlar.Select(k => kolon.Select(a => (object?)Cevir.Metin(k[a]))), null,
                 i => Ac(tablo, kayitlar[i].Id), "Kayıt yok.");
         });
@@ -186,16 +186,13 @@ public static class Kabuk
 /// <summary>Genel kayıt formu: şemadaki alanlar, seçim alanlarında etiketli liste.</summary>
 static class KayitForm
 {
-    public static List<string> Kolonlar(Uygulama app, string tablo)
-        => app.Db.Satirlar("SELECT `name` FROM pragma_table_info(?) ORDER BY `cid`", tablo).Select(s => s.Metin("name")).ToList();
-
     public static long? Goster(Uygulama app, string tablo, long? id, Dictionary<string, object?> degerler)
     {
         var mevcut = id is > 0 ? app.Bul(tablo, id.Value) : null;
         var t = app.Tablo(tablo);
         var alanlar = new List<(string Ad, Func<string?> Oku)>();
         var form = new StackPanel();
-        foreach (var a in Kolonlar(app, tablo).Where(a => a != "id"))
+        foreach (var a in app.Db.Kolonlar(tablo).Where(a => a != "id"))
         {
             var deger = degerler.TryGetValue(a, out var v) ? Cevir.Metin(v) : mevcut?.Metin(a);
             if (t.Secimler.TryGetValue(a, out var secenek))

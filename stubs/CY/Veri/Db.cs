@@ -9,7 +9,7 @@ public sealed class Db : IDisposable
 {
     public SqliteConnection Baglanti { get; }
     int _nokta;
-    readonly Dictionary<string, HashSet<string>> _kolonlar = new(StringComparer.OrdinalIgnoreCase);
+    readonly Dictionary<string, List<string>> _kolonlar = new(StringComparer.OrdinalIgnoreCase);
 
     public Db(string dosya)
     {
@@ -96,10 +96,11 @@ public sealed class Db : IDisposable
     }
 
     // ------------------------------------------------------------ satır yazma
-    public HashSet<string> Kolonlar(string tablo)
+    /// <summary>Tablonun kolonları, tanım sırasıyla.</summary>
+    public IReadOnlyList<string> Kolonlar(string tablo)
     {
         if (!_kolonlar.TryGetValue(tablo, out var k))
-            _kolonlar[tablo] = k = new(Satirlar("SELECT `name` FROM pragma_table_info(?)", tablo).Select(s => s.Metin("name")), StringComparer.OrdinalIgnoreCase);
+            _kolonlar[tablo] = k = Satirlar("SELECT `name` FROM pragma_table_info(?) ORDER BY `cid`", tablo).Select(s => s.Metin("name")).ToList();
         return k;
     }
 
@@ -107,7 +108,7 @@ public sealed class Db : IDisposable
     {
         var kolon = Kolonlar(tablo);
         if (kolon.Count == 0) throw new Hata("Tablo yok: " + tablo);
-        foreach (var a in k.Alanlar) if (!kolon.Contains(a)) throw new Hata("Bilinmeyen alan: " + tablo + "." + a);
+        foreach (var a in k.Alanlar) if (!kolon.Contains(a, StringComparer.OrdinalIgnoreCase)) throw new Hata("Bilinmeyen alan: " + tablo + "." + a);
     }
 
     /// <summary>Verilen alanları kayda yazar (kancasız).</summary>
