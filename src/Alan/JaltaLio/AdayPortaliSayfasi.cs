@@ -427,7 +427,7 @@ public static class AdayPortaliSayfasi
             var bedel = kapsam.SeciliDeger == "birim"
                 ? bz.Where(x => kod.Contains(Tr.TrBuyuk(x.Metin("kisa_kod")))).Sum(x => x.Ondalik("birim_ucreti"))
                 : u.Ondalik("sinav_ucreti_tam");
-            var kdv = Br.Yuvarla(bedel * u.Ondalik("kdv_orani") / 100m, 2);
+            var kdv = Br.Yuvarla(bedel * Cevir.Ondalik(u["kdv_orani"] ?? app.SektorAyarOndalik("kdv_orani", 20)) / 100m, 2);
             var belge = u.Ondalik("belge_masrafi");
             ucret.Text = "Sınav ücreti " + Tr.ParaBicim(bedel, "₺") + " + KDV " + Tr.ParaBicim(kdv, "₺") + " = " + Tr.ParaBicim(bedel + kdv, "₺")
                 + " · belge masrafı " + Tr.ParaBicim(belge, "₺") + (u.Bool("tesvik_kapsaminda") ? " · teşvik kapsamında (azami " + Tr.ParaBicim(u.Ondalik("tesvik_azami_tutar"), "₺") + ")" : " · teşvik kapsamında değil")
