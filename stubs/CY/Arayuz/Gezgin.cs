@@ -60,20 +60,13 @@ public static partial class Gezgin
     };
 
     /// <summary>Kaydedilmiş sayfayı açar.</summary>
-    public static void Sayfa(string anahtar, object? parametre = null)
-    {
-        var s = Sayfalar.TryGetValue(anahtar, out var x) ? x : throw new Hata("Sayfa kayıtlı değil: " + anahtar);
-        SayfaGoster(s, anahtar, parametre);
-    }
+    public static void Sayfa(string anahtar, object? parametre = null) => SayfaGoster(Sayfalar, "Sayfa", anahtar, parametre);
 
-    public static void Rapor(string anahtar, object? parametre = null)
-    {
-        var s = Raporlar.TryGetValue(anahtar, out var x) ? x : throw new Hata("Rapor kayıtlı değil: " + anahtar);
-        SayfaGoster(s, anahtar, parametre);
-    }
+    public static void Rapor(string anahtar, object? parametre = null) => SayfaGoster(Raporlar, "Rapor", anahtar, parametre);
 
-    static void SayfaGoster(SayfaKaydi s, string anahtar, object? parametre)
+    static void SayfaGoster(Dictionary<string, SayfaKaydi> kayitlar, string tur, string anahtar, object? parametre)
     {
+        var s = kayitlar.TryGetValue(anahtar, out var x) ? x : throw new Hata(tur + " kayıtlı değil: " + anahtar);
         var b = new SayfaBaglami(anahtar);
         foreach (var (k, v) in Degerler(parametre)) b.Parametreler[k] = v;
         Kabuk.Ac(s.Baslik, () => s.Ciz(App, b), yenile => b.YenileIstegi = yenile);
@@ -94,7 +87,7 @@ public static partial class Gezgin
             if (k is null) return Ui.Bos("Kayıt bulunamadı.", "uyari");
             return Ui.Dikey(16,
                 Ui.Kart(Ui.TanimListesi(app.Db.Kolonlar(tablo).Where(a => a != "id")
-                    .Select(a => (a, (object?)(app.Tablo(tablo).Secimler.ContainsKey(a) ? app.Goster(tablo, a, k[a]) : Cevir.Metin(k[a])))).ToArray()), app.GorunumAdi(tablo, id),
+                    .Select(a => (a, (object?)app.Goster(tablo, a, k[a]))).ToArray()), app.GorunumAdi(tablo, id),
                     Ui.Yatay(6, [Ui.Buton("Düzenle", "ikincil", "duzenle", () => Duzenle(tablo, id)),
                         .. Baskilar.Where(p => p.Value.Tablo == tablo).Select(p => (UIElement)Ui.Buton(p.Value.Baslik, "hayalet", "pdf", () => Yazdir(tablo, id, p.Key)))])),
                 Detaylar.TryGetValue(tablo, out var d) ? Kabuk.Oge(d(k, app)) : null);

@@ -249,9 +249,24 @@ public static class Ui
         return new Border
         {
             CornerRadius = new CornerRadius(9), Padding = new Thickness(8, 2, 8, 2), HorizontalAlignment = HorizontalAlignment.Left,
-            Background = dolu ? r : new SolidColorBrush(Color.FromArgb(40, ((SolidColorBrush)r).Color.R, ((SolidColorBrush)r).Color.G, ((SolidColorBrush)r).Color.B)),
+            Background = dolu ? r : Soluk(renk, 40),
             Child = new TextBlock { Text = metin, FontSize = 11.5, Foreground = dolu ? Brushes.White : r },
         };
+    }
+
+    /// <summary>Rengin saydam (alfa) tonu: rozet ve satır zemini.</summary>
+    static SolidColorBrush Soluk(string renk, byte alfa)
+    {
+        var c = ((SolidColorBrush)Renk(renk)).Color;
+        return new SolidColorBrush(Color.FromArgb(alfa, c.R, c.G, c.B));
+    }
+
+    /// <summary>Tıklama verildiyse öğe el imleciyle tıklanır olur.</summary>
+    static void Tiklanir(FrameworkElement e, Action? tiklama)
+    {
+        if (tiklama == null) return;
+        e.Cursor = Cursors.Hand;
+        e.MouseLeftButtonUp += (_, _) => tiklama();
     }
 
     /// <summary>Seçim alanının şemadaki etiketiyle rozet.</summary>
@@ -262,7 +277,7 @@ public static class Ui
     {
         var k = Kart(Dikey(4, Yazi(baslik, true, 12), Yazi(deger, false, 22, true), alt == null ? null : Yazi(alt, true, 11.5)));
         k.BorderBrush = Renk(renk); k.BorderThickness = new Thickness(4, 1, 1, 1); k.ToolTip = simge;
-        if (tiklama != null) { k.Cursor = Cursors.Hand; k.MouseLeftButtonUp += (_, _) => tiklama(); }
+        Tiklanir(k, tiklama);
         return k;
     }
 
@@ -310,7 +325,7 @@ public static class Ui
         if (rozet != null) { DockPanel.SetDock(rozet, Dock.Right); d.Children.Add(rozet); }
         d.Children.Add(IkiSatir(baslik, alt));
         var k = new Border { Child = d, Padding = new Thickness(10, 6, 10, 6), BorderThickness = new Thickness(3, 0, 0, 0), BorderBrush = Renk(renk) };
-        if (tiklama != null) { k.Cursor = Cursors.Hand; k.MouseLeftButtonUp += (_, _) => tiklama(); }
+        Tiklanir(k, tiklama);
         return k;
     }
 
@@ -375,9 +390,9 @@ public static class Ui
         {
             int r = i + 1, indeks = i;
             g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            var zemin = new Border { Background = satirRengi?.Invoke(i) is { } renk ? new SolidColorBrush(Color.FromArgb(36, ((SolidColorBrush)Renk(renk)).Color.R, ((SolidColorBrush)Renk(renk)).Color.G, ((SolidColorBrush)Renk(renk)).Color.B))
+            var zemin = new Border { Background = satirRengi?.Invoke(i) is { } renk ? Soluk(renk, 36)
                 : zebra && i % 2 == 1 ? new SolidColorBrush(Color.FromArgb(12, 0, 0, 0)) : Brushes.Transparent };
-            if (aksiyon != null && i < sat.Count) { zemin.Cursor = Cursors.Hand; zemin.MouseLeftButtonUp += (_, _) => aksiyon(indeks); }
+            if (aksiyon != null && i < sat.Count) Tiklanir(zemin, () => aksiyon(indeks));
             Grid.SetRow(zemin, r); Grid.SetColumnSpan(zemin, Math.Max(1, sut.Count)); g.Children.Add(zemin);
             var hucreler = satirlarListesi[i];
             for (int k = 0; k < Math.Min(sut.Count, hucreler.Count); k++)

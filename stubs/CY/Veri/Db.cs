@@ -104,20 +104,21 @@ public sealed class Db : IDisposable
         return k;
     }
 
-    void AlanDenetle(string tablo, Kayit k)
+    /// <summary>Kaydın id dışındaki alanları; tabloda olmayan alan hata verir.</summary>
+    List<string> YazilacakAlanlar(string tablo, Kayit k)
     {
         var kolon = Kolonlar(tablo);
         if (kolon.Count == 0) throw new Hata("Tablo yok: " + tablo);
-        foreach (var a in k.Alanlar) if (!kolon.Contains(a, StringComparer.OrdinalIgnoreCase)) throw new Hata("Bilinmeyen alan: " + tablo + "." + a);
+        var alan = k.Alanlar.Where(a => !a.Equals("id", StringComparison.OrdinalIgnoreCase)).ToList();
+        foreach (var a in alan) if (!kolon.Contains(a, StringComparer.OrdinalIgnoreCase)) throw new Hata("Bilinmeyen alan: " + tablo + "." + a);
+        return alan;
     }
 
     /// <summary>Verilen alanları kayda yazar (kancasız).</summary>
     public void Guncelle(string tablo, Kayit k, long id)
     {
-        var alan = k.Alanlar.Where(a => !a.Equals("id", StringComparison.OrdinalIgnoreCase)).ToList();
+        var alan = YazilacakAlanlar(tablo, k);
         if (alan.Count == 0) return;
-        var d = new Kayit(); foreach (var a in alan) d[a] = k[a];
-        AlanDenetle(tablo, d);
         Sorgu("UPDATE `" + tablo + "` SET " + string.Join(", ", alan.Select(a => "`" + a + "` = ?")) + " WHERE `id` = ?",
             [.. alan.Select(a => k[a]), id]);
     }
@@ -125,9 +126,7 @@ public sealed class Db : IDisposable
     /// <summary>Yeni satır ekler; yeni id.</summary>
     public long Ekle(string tablo, Kayit k)
     {
-        var alan = k.Alanlar.Where(a => !a.Equals("id", StringComparison.OrdinalIgnoreCase)).ToList();
-        var d = new Kayit(); foreach (var a in alan) d[a] = k[a];
-        AlanDenetle(tablo, d);
+        var alan = YazilacakAlanlar(tablo, k);
         Sorgu(alan.Count == 0 ? "INSERT INTO `" + tablo + "` DEFAULT VALUES"
             : "INSERT INTO `" + tablo + "` (" + string.Join(", ", alan.Select(a => "`" + a + "`")) + ") VALUES (" + string.Join(", ", alan.Select(_ => "?")) + ")",
             [.. alan.Select(a => k[a])]);

@@ -12,21 +12,20 @@ public static class Demo
     public static decimal Ondalik(decimal min, decimal max, int basamak)
         => Math.Round(min + (decimal)_r.NextDouble() * (max - min), basamak, MidpointRounding.AwayFromZero);
 
+    /// <summary>İlki sıfır olmayan dokuz rastgele hane.</summary>
+    static string DokuzHane() => string.Concat(Enumerable.Range(0, 9).Select(i => i == 0 ? _r.Next(1, 10) : _r.Next(10)));
+
     /// <summary>Algoritmaya uygun TCKN.</summary>
     public static string Tckn()
     {
-        var h = new int[11];
-        h[0] = _r.Next(1, 10);
-        for (int i = 1; i < 9; i++) h[i] = _r.Next(10);
-        h[9] = (((h[0] + h[2] + h[4] + h[6] + h[8]) * 7 - (h[1] + h[3] + h[5] + h[7])) % 10 + 10) % 10;
-        h[10] = h.Take(10).Sum() % 10;
-        return string.Concat(h);
+        var dokuz = DokuzHane();
+        return dokuz + Tr.TcknSonHaneler(dokuz);
     }
 
     /// <summary>Denetim hanesi doğru vergi kimlik numarası.</summary>
     public static string Vkn()
     {
-        var dokuz = string.Concat(Enumerable.Range(0, 9).Select(i => i == 0 ? _r.Next(1, 10) : _r.Next(10)));
+        var dokuz = DokuzHane();
         return dokuz + Tr.VknSonHane(dokuz);
     }
 

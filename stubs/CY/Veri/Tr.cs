@@ -90,9 +90,16 @@ public static class Tr
     {
         if (string.IsNullOrEmpty(tc)) return bosGecerli;
         if (tc.Length != 11 || !tc.All(char.IsAsciiDigit) || tc[0] == '0') return false;
-        var h = tc.Select(c => c - '0').ToArray();
+        return tc[9..] == TcknSonHaneler(tc[..9]);
+    }
+
+    /// <summary>TCKN'nin ilk dokuz hanesinden 10. ve 11. hane.</summary>
+    internal static string TcknSonHaneler(string dokuz)
+    {
+        var h = dokuz.Select(c => c - '0').ToArray();
         int tek = h[0] + h[2] + h[4] + h[6] + h[8], cift = h[1] + h[3] + h[5] + h[7];
-        return ((tek * 7 - cift) % 10 + 10) % 10 == h[9] && h.Take(10).Sum() % 10 == h[10];
+        int onuncu = ((tek * 7 - cift) % 10 + 10) % 10;
+        return onuncu.ToString(Inv) + ((tek + cift + onuncu) % 10).ToString(Inv);
     }
 
     /// <summary>Vergi kimlik numarası (10 hane) denetim hanesi.</summary>
