@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JaltaLio.Testler;
 
-/// <summary>BrTestler'in dokunmadığı kurallar: teşvik fonu ödemesi, MYK aktarımı, belge teslimi, rol erişimi, video imhası.</summary>
+/// <summary>BrTestler'in dokunmadığı kurallar: teşvik fonu ödemesi, MYK aktarımı, belge teslimi, rol erişimi, adayın itiraz düzenlemesi, video imhası.</summary>
 [Collection("OrnekVeri")]
 public sealed class KuralTestleri(OrnekVeri veri)
 {
@@ -89,11 +89,20 @@ public sealed class KuralTestleri(OrnekVeri veri)
             Assert.NotEmpty(oturumlar);
             Assert.All(oturumlar, o => Assert.Contains(personel, Br.Gorevler.Select(g => o.Tam(g))));
             Assert.False(app.Motor.ErisimVar("oturum", baskasi.Id));
+            Assert.Empty(app.Motor.ListeSorgula("firma", new ListeIstegi { Adet = 0 }).Kayitlar);
             Assert.True(Engellendi(() => app.Kaydet("oturum", app.Bul("oturum", baskasi.Id)!.Kopya().Birlestir(new Kayit { ["id"] = null }))), "Değerlendirici oturum açamamalı.");
             Assert.True(Engellendi(() => app.Kaydet("video", new Kayit { ["oturum_id"] = baskasi.Id, ["istasyon_no"] = 1, ["depolama_yolu"] = "\\\\nas\\x.mp4" })),
                 "Görevli olmadığı oturuma video eklenememeli.");
         });
     });
+
+    [Fact]
+    public void Aday_kendi_sikayetini_duzenleyerek_durumunu_degistiremez() => app.Db.GeriAlarak(() => Rolle("aday", () =>
+    {
+        var id = app.Kaydet("itiraz", new Kayit { ["tur"] = "sikayet", ["konu"] = "sinav_ortami", ["aday_id"] = Br.KullaniciAdayi(app), ["aciklama"] = "Test", ["durum"] = "incelemede" });
+        app.Kaydet("itiraz", new Kayit { ["durum"] = "incelemede" }, id);
+        Assert.Equal("alindi", app.Bul("itiraz", id)!.Metin("durum"));
+    }));
 
     [Fact]
     public void Video_imha_tutanagini_yalniz_kalite_sorumlusu_onaylar_onayla_videolar_imha_edilir() => app.Db.GeriAlarak(() =>

@@ -237,7 +237,7 @@ public static partial class Br
             long ben = KullaniciAdayi(app);
             if (k.Tam("aday_id") != ben) throw new Hata("Yalnızca kendi adınıza itiraz başvurusu yapabilirsiniz.");
             k["basvuran_tur"] = "aday";
-            if (eski == null) k["durum"] = "alindi"; // aday yalnızca yeni kayıt açabilir — sonuçlanmayı düzenlemeyle geçemez
+            k["durum"] = eski == null ? "alindi" : eski["durum"]; // aday yalnızca yeni kayıt açabilir — sonuçlanmayı düzenlemeyle geçemez
             foreach (string alan in new[] { "inceleyen_id", "inceleme_notu", "karar", "sonuc_aciklama", "duzeltici_faaliyet", "cevap_tarihi" })
                 k[alan] = eski?[alan];
         }

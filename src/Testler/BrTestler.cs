@@ -1126,6 +1126,8 @@ public static class BrTestler
             app.Kaydet("aday", new Kayit { ["fotograf"] = "aday/test.png", ["dogum_tarihi"] = "1991-01-01" }, aday);
             var temiz = Br.SonucSatirlari(app).Where(s => s.KararId == karar).ToList();
             app.Dogrula(temiz.All(s => s.Hatalar.Count == 0), "Eksikler tamamlanınca hata kalmamalı.");
+            app.Dogrula(Engellendi(() => Br.AktarimOlustur(app, "sonuc", temiz.Select((s, i) => i == 0 ? s with { Hatalar = ["Birim kodu"] } : s), "test.xlsx")),
+                "Bir satırı hatalı karar dosyaya alınmamalı.");
             var akt = Br.AktarimOlustur(app, "sonuc", temiz, "test.xlsx");
             app.Kaydet("aktarim", new Kayit(), akt, kalemler: app.Kalemler("aktarim", akt)
                 .Select(x => x.Kopya().Birlestir(new Kayit { ["durum"] = "aktarildi" })).ToList());

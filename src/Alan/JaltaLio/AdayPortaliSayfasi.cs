@@ -255,8 +255,8 @@ public static class AdayPortaliSayfasi
             Ui.DengeliIzgara(new UIElement[]
                 {
                     Ui.Istatistik("Aday", Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `aday` WHERE `firma_id` = ?", firmaId)), "kullanicilar", "mavi"),
-                    Ui.Istatistik("Açık başvuru", Br.N(basvurular.Count(r => r.Metin("durum") is not ("tamamlandi" or "iptal"))), "belge", "mor"),
-                    Ui.Istatistik("Evrak eksik", Br.N(basvurular.Count(r => r.Metin("evrak_durumu") != "tamam" && r.Metin("durum") is "evrak_bekliyor" or "taslak")), "uyari", "sari"),
+                    Ui.Istatistik("Açık başvuru", Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `basvuru` WHERE `firma_id` = ? AND COALESCE(`durum`, '') NOT IN ('tamamlandi','iptal')", firmaId)), "belge", "mor"),
+                    Ui.Istatistik("Evrak eksik", Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `basvuru` WHERE `firma_id` = ? AND COALESCE(`evrak_durumu`, '') <> 'tamam' AND `durum` IN ('evrak_bekliyor','taslak')", firmaId)), "uyari", "sari"),
                     Ui.Istatistik("Bakiye", Tr.ParaBicim(toplam, "₺"), "para", gecmis > 0 ? "kirmizi" : "gri",
                         gecmis > 0 ? Tr.ParaBicim(gecmis, "₺") + " vadesi geçti" : null)
                 }, 4, 12, 160),
@@ -443,9 +443,11 @@ public static class AdayPortaliSayfasi
             {
                 var id = adayId;
                 var yenidenAdaylarNamina = adayId > 0 && Br.Rol(app) == "aday";
+                var kayitli = false;
                 if (id == 0)
                 {
                     id = app.Db.DegerTam("SELECT `id` FROM `aday` WHERE `tckn` = ?", Br.M(tckn.Deger));
+                    kayitli = id > 0;
                     if (id == 0)
                         id = app.Kaydet("aday", new Kayit
                         {
@@ -462,6 +464,10 @@ public static class AdayPortaliSayfasi
                     ["firma_ile_sonuc_paylasim"] = paylas.Deger ? 1 : 0,
                     ["telefon"] = tel.Deger, ["eposta"] = eposta.Deger
                 };
+                // TCKN ile bulunan kayıtlı adayda boş bırakılan iletişim ve işaretlenmemiş rıza alanı kayıttakini silmez.
+                if (kayitli)
+                    foreach (var alan in rizalar.Alanlar.ToList())
+                        if (Cevir.Bos(rizalar[alan]) || Equals(rizalar[alan], 0)) rizalar.Cikar(alan);
                 var kvkkimza = app.Db.DegerMetin("SELECT `kvkk_aydinlatma_zamani` FROM `aday` WHERE `id` = ?", id);
                 if (kvkkimza is null or "")
                     rizalar["kvkk_aydinlatma_zamani"] = Tr.Simdi();

@@ -27,7 +27,7 @@ GROUP BY y.`id` ORDER BY `top` DESC", bas, bit);
 FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t` DESC", bas, bit);
         var kurumlar = app.Listele("firma", orderBy: "kisa_ad ASC").Select(f => (f, b: KurumBakiye(app, f.Id))).Where(x => x.b.Item1 > 0)
             .OrderByDescending(x => x.b.Vadesi).ThenByDescending(x => x.b.Kalan).ToList();
-        var kesilecek = app.Listele("tahsilat", new Kosul { ["efatura_durumu"] = "kesilecek", ["iade"] = 0, ["odeme_turu !="] = "tesvik_fon" }, "tarih ASC", limit: 50);
+        var kesilecek = app.Listele("tahsilat", new Kosul { ["efatura_durumu"] = "kesilecek", ["iade"] = 0, ["odeme_turu !="] = "tesvik_fon" }, "tarih ASC");
 
         string[] basliklar = { "UY kodu", "Yeterlilik", "Başvuru", "Brüt", "İndirim", "KDV", "Toplam", "Tahsil", "Kalan" };
         var ozet = app.Db.Satir("SELECT COALESCE(SUM(`toplam`),0) AS `top`, COALESCE(SUM(`tahsil_edilen`),0) AS `tah`, COALESCE(SUM(`kalan`),0) AS `kal` FROM `basvuru` WHERE `durum` <> 'iptal' AND `basvuru_tarihi` BETWEEN ? AND ?", bas, bit) ?? new();

@@ -286,7 +286,7 @@ namespace JaltaLio
                         "basvuru" => new Kosul { $"`id` IN (SELECT `basvuru_id` FROM `oturum_aday` WHERE `oturum_id` IN ({onOturum}))" },
                         "itiraz" => new Kosul { ["inceleyen_id"] = p },
                         "ucret_hakedis" => new Kosul { ["degerlendirici_id"] = p },
-                        _ => null,
+                        _ => new Kosul { "1=0" },
                     };
                 default: return null;
             }

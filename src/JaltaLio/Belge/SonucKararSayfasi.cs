@@ -22,7 +22,7 @@ public static class SonucKararSayfasi
         var bas = Tr.TarihCoz(b.Al("bas")) ?? Saat.Bugun.AddDays(-90);
         var bit = Tr.TarihCoz(b.Al("bit")) ?? Saat.Bugun;
         string rol = Br.Rol(app);
-        long benim = rol == "karar_verici" ? Br.KullaniciPersoneli(app) : 0;
+        long benim = Br.KullaniciPersoneli(app);
         // Rol ve izinlere göre kullanılamayan işlem gösterilmez.
         bool kararVerebilir = app.Kimlik.Izin("karar", "yaz") && Br.RolMu(app, "karar_verici");
         // Son oturumlar + tarih aralığı.
@@ -168,8 +168,8 @@ public static class SonucKararSayfasi
     private static void TopluKarar(Uygulama app, SayfaBaglami b, List<Satir> secilen, long kararVerici)
     {
         if (secilen.Count == 0) { app.Bildir("uyari", "Karar verilecek başvuruyu seçin."); return; }
-        long kv = kararVerici > 0 ? kararVerici : app.Db.DegerTam(
-            "SELECT `id` FROM `degerlendirici` WHERE `aktif` = 1 AND `gorevler` LIKE '%karar_verici%' ORDER BY `id` LIMIT 1");
+        if (kararVerici <= 0) { app.Bildir("uyari", "Kullanıcınız bir karar verici personel kaydına bağlı değil; toplu karar kendi adınıza verilemez."); return; }
+        long kv = kararVerici;
         if (!Ileti.Sor(Br.N(secilen.Count) + " başvuruya önerilen karar verilecek ve sonuç bildirimi hazırlanacak. Devam edilsin mi?", "Toplu karar", "Karar ver", "Vazgeç")) return;
         int say = 0;
         var hatalar = new List<string>();

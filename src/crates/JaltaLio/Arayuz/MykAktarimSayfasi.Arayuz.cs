@@ -43,7 +43,7 @@ public static class MykAktarimSayfasi
     static UIElement AktarimSekmesi(Uygulama app, SayfaBaglami b, string tur, string[] basliklar, System.Collections.Generic.List<Br.MykSatir> satirlar, string baslik, string aciklama)
     {
         var hatali = satirlar.Where(s => s.Hatalar.Count > 0).ToList();
-        var temiz = satirlar.Where(s => s.Hatalar.Count == 0).ToList();
+        var temiz = satirlar.Where(s => !hatali.Any(h => h.OturumId == s.OturumId && h.KararId == s.KararId)).ToList();
         var tablo = Ui.Tablo(basliklar.Take(8).Select(x => (TabloSutunu)x), satirlar.Take(150).Select(s => (IEnumerable<object>)s.Hucreler.Take(8).Cast<object>().ToArray()).ToList(),
             null, null, "Aktarılacak kayıt yok.", true, i => i < satirlar.Count && satirlar[i].Hatalar.Count > 0 ? "kirmizi" : null, true);
         var yedek = satirlar.SelectMany(s => s.Hatalar).Distinct().Take(40).Select(h => new object[] { h }).ToList();

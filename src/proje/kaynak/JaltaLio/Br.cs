@@ -15,8 +15,8 @@ public static partial class Br
                                        string dosyaAdi)
     {
         var secili = satirlar
-            .Where(s => s.Hatalar.Count == 0)   // yalnız tamam olanlar (hata _ile_ gönderilmiş kayıt olmaz)
             .GroupBy(s => tur == "sinav_bildirimi" ? s.OturumId : s.KararId) // mükerrer satırı teke indir
+            .Where(g => g.All(s => s.Hatalar.Count == 0))   // yalnız tüm satırları tamam olanlar (hata _ile_ gönderilmiş kayıt olmaz)
             .Select(g => g.First())
             .ToList();
         if (secili.Count == 0)
