@@ -21,7 +21,6 @@ public static class SonucKararSayfasi
             : b.Varlik == "basvuru" ? b.Id ?? 0 : 0;
         var bas = Tr.TarihCoz(b.Al("bas")) ?? Saat.Bugun.AddDays(-90);
         var bit = Tr.TarihCoz(b.Al("bit")) ?? Saat.Bugun;
-        string rol = Br.Rol(app);
         long benim = Br.KullaniciPersoneli(app);
         // Rol ve izinlere göre kullanılamayan işlem gösterilmez.
         bool kararVerebilir = app.Kimlik.Izin("karar", "yaz") && Br.RolMu(app, "karar_verici");
@@ -169,7 +168,6 @@ public static class SonucKararSayfasi
     {
         if (secilen.Count == 0) { app.Bildir("uyari", "Karar verilecek başvuruyu seçin."); return; }
         if (kararVerici <= 0) { app.Bildir("uyari", "Kullanıcınız bir karar verici personel kaydına bağlı değil; toplu karar kendi adınıza verilemez."); return; }
-        long kv = kararVerici;
         if (!Ileti.Sor(Br.N(secilen.Count) + " başvuruya önerilen karar verilecek ve sonuç bildirimi hazırlanacak. Devam edilsin mi?", "Toplu karar", "Karar ver", "Vazgeç")) return;
         int say = 0;
         var hatalar = new List<string>();
@@ -183,7 +181,7 @@ public static class SonucKararSayfasi
                 app.Db.KayitNoktasi(() => karar = app.Kaydet("karar", new CY.Veri.Kayit
                 {
                     ["basvuru_id"] = s.Basvuru.Id,
-                    ["karar_verici_id"] = kv,
+                    ["karar_verici_id"] = kararVerici,
                     ["karar_tarihi"] = Tr.Bugun(),
                     ["karar"] = s.Ozet.OnerilenKarar,
                     ["sonuc_bildirim_tarihi"] = Tr.Bugun(),
