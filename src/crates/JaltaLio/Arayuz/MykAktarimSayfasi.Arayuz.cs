@@ -58,7 +58,7 @@ public static class MykAktarimSayfasi
                 {
                     long aktarimId = Br.AktarimOlustur(app, tur, temiz, System.IO.Path.GetFileName(yol));
                     app.KayitEkle("myk_dosya", "aktarim", aktarimId, app.GorunumAdi("aktarim", aktarimId)
-                        + ": " + Br.N(temiz.Count) + " kayıt dosyaya alındı, " + Br.N(hatali.Count) + " kayıt ön kontrolde kaldı.");
+                        + ": " + Br.N(temiz.Count) + " kayıt dosyaya alındı, " + Br.N(satirlar.Count - temiz.Count) + " kayıt ön kontrolde kaldı.");
                 }))
                 {
                     KayitIslemleri.Duyur("aktarim");
@@ -66,7 +66,7 @@ public static class MykAktarimSayfasi
                     b.Yenile();
                 }
             }),
-            Ui.Ipucu(Br.N(temiz.Count) + " kayıt hazır · " + Br.N(hatali.Count) + " kayıt hatalı (dosyaya alınmaz)"));
+            Ui.Ipucu(Br.N(temiz.Count) + " kayıt hazır · " + Br.N(satirlar.Count - temiz.Count) + " kayıt hatalı (dosyaya alınmaz)"));
         var partiler = app.Listele("aktarim", new Kosul { ["tur"] = tur }, "tarih DESC", 8);
         var liste = Ui.Tablo(new TabloSutunu[] { "Aktarım", "Tarih", new("Kayıt", true), new("Hatalı", true), "Durum", "" },
             partiler.Select(p => (IEnumerable<object>)new object[]
