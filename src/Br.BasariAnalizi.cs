@@ -5,9 +5,6 @@ namespace JaltaLio;
 
 public static partial class Br
   {
-  /// <summary>Kapasite sınırı ve açıklaması.</summary>
-  public sealed partial record KapasiteBilgisi;
-
   /// <summary>Başarı analizinde bir birim için görev verilmesi önerilen personel.</summary>
   public sealed record PersonelOnerisi(
     Kayit Personel,
