@@ -155,7 +155,7 @@ public static class AdayPortaliSayfasi
             var icerik = new List<UIElement> { ZamanCizelgesi(bv.Metin("durum")) };
             var evraklar = app.Kalemler("basvuru", bv.Id).Select(e =>
             {
-                var etiket = Br.EVRAK_ADLARI.TryGetValue(e.Metin("evrak_turu"), out var tr) ? tr : e.Metin("evrak_turu");
+                var etiket = Br.EvrakAdlari.TryGetValue(e.Metin("evrak_turu"), out var tr) ? tr : e.Metin("evrak_turu");
                 var açıklama = e.Metin("durum") == "reddedildi" ? e.Metin("red_gerekcesi")
                     : Br.M(e["gecerlilik_bitis"]).Length > 0 ? "Geçerlilik " + Tr.TarihBicim(e["gecerlilik_bitis"]) : string.Empty;
                 var yükle = b is not null && e.Metin("durum") is "bekliyor" or "reddedildi"

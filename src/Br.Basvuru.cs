@@ -97,7 +97,7 @@ public static partial class Br
         }
         foreach (var zo in evraklar.Where(e => e.Bool("zorunlu")))
         {
-            var ad = EVRAK_ADLARI.TryGetValue(zo.Metin("evrak_turu"), out var l) ? l : zo.Metin("evrak_turu");
+            var ad = EvrakAdlari.TryGetValue(zo.Metin("evrak_turu"), out var l) ? l : zo.Metin("evrak_turu");
             if (zo.Metin("durum") != "onaylandi")
                 eksik.Add(ad + ": " + (zo.Metin("durum") == "reddedildi"
                     ? "reddedildi (" + zo.Metin("red_gerekcesi") + ")" : "onaylanmadı"));
@@ -219,7 +219,7 @@ public static partial class Br
         foreach (var kalem in aktifKalemler)
             if (kalem.Metin("durum") == "reddedildi" && M(kalem["red_gerekcesi"]).Length == 0)
             {
-                var ad = EVRAK_ADLARI.TryGetValue(kalem.Metin("evrak_turu"), out var l) ? l : "Evrak";
+                var ad = EvrakAdlari.TryGetValue(kalem.Metin("evrak_turu"), out var l) ? l : "Evrak";
                 throw new Hata(ad + ": reddedilen evrakta red gerekçesi zorunludur.");
             }
         k["evrak_durumu"] = EvrakDurumu(aktifKalemler, tarih);

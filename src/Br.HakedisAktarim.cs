@@ -129,7 +129,7 @@ namespace JaltaLio
 
         public static List<MykSatir> SinavBildirimSatirlari(Uygulama app)
         {
-            var r = new List<MykSatir>(); var kurCarpanı = AyarMetin(app, "kurulus_kodu", "");
+            var r = new List<MykSatir>(); var kurulusKodu = AyarMetin(app, "kurulus_kodu", "");
             foreach (var o in app.Listele("oturum", new Kosul { ["myk_bildirim_durumu"] = new[] { "bildirilecek", "degisiklik_bildirilecek", "iptal_bildirilecek" } }, "tarih ASC"))
             {
                 if (o.Metin("durum") == "iptal" && o.Metin("myk_bildirim_durumu") != "iptal_bildirilecek") continue;
@@ -137,12 +137,12 @@ namespace JaltaLio
                 var degerlendirici = app.Bul("degerlendirici", o.Tam("degerlendirici_id"));
                 var birimKodlari = OturumBirimleri(app, o).Select(b => b.Metin("birim_kodu")).ToList();
                 var bilesen = o.Metin("bilesen") switch { "teorik" => "T", "performans" => "P", _ => "T+P" };
-                var e = new List<string>(); if (kurCarpanı.Length == 0) e.Add("Kuruluş kodu (ayarlar)");
+                var e = new List<string>(); if (kurulusKodu.Length == 0) e.Add("Kuruluş kodu (ayarlar)");
                 if (degerlendirici == null) e.Add("Değerlendirici"); else if (M(degerlendirici["tckn"]).Length == 0) e.Add("Değerlendirici TCKN");
                 if (birimKodlari.Count == 0 || birimKodlari.Any(x => x.Length == 0)) e.Add("Birim kodu");
                 if (M(yer["adres"]).Length == 0) e.Add("Sınav yeri adresi");
                 if (o.Tam("katilimci_sayisi") == 0 && o.Metin("myk_bildirim_durumu") != "iptal_bildirilecek") e.Add("Aday yok");
-                r.Add(new MykSatir(o.Id, 0, o.Metin("oturum_no"), app.GorunumAdi("yeterlilik", yet.Id), new List<string> { kurCarpanı, yet.Metin("uy_kodu"), yet.Metin("ad"), N(yet.Tam("revizyon_no")), string.Join(";", birimKodlari), bilesen, Tr.TarihBicim(o["tarih"]), o.Metin("baslangic"), o.Metin("bitis"), yer.Metin("ad"), yer.Metin("il"), yer.Metin("ilce"), yer.Metin("adres").Replace('\n', ' '), degerlendirici?.Metin("tckn") ?? "", degerlendirici?.Metin("ad_soyad") ?? "", N(o.Tam("katilimci_sayisi")), app.Goster("oturum", "myk_bildirim_durumu", o["myk_bildirim_durumu"]) }, e.Select(h => h + " — " + o.Metin("oturum_no")).ToList()));
+                r.Add(new MykSatir(o.Id, 0, o.Metin("oturum_no"), app.GorunumAdi("yeterlilik", yet.Id), new List<string> { kurulusKodu, yet.Metin("uy_kodu"), yet.Metin("ad"), N(yet.Tam("revizyon_no")), string.Join(";", birimKodlari), bilesen, Tr.TarihBicim(o["tarih"]), o.Metin("baslangic"), o.Metin("bitis"), yer.Metin("ad"), yer.Metin("il"), yer.Metin("ilce"), yer.Metin("adres").Replace('\n', ' '), degerlendirici?.Metin("tckn") ?? "", degerlendirici?.Metin("ad_soyad") ?? "", N(o.Tam("katilimci_sayisi")), app.Goster("oturum", "myk_bildirim_durumu", o["myk_bildirim_durumu"]) }, e.Select(h => h + " — " + o.Metin("oturum_no")).ToList()));
             }
             return r;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using system = CY.Veri.Cevir;
 using CY.Veri;
 using CY.Arayuz;
 
@@ -105,7 +104,7 @@ namespace JaltaLio
 
         public static Kayit CikarOnce(Kayit k, Kayit eski, Uygulama app)
         {
-            if (system.Bos(k["aday_id"]) && system.Bos(k["firma_id"])) throw new Hata("Çıkar ilişkisinde aday ya da kurumdan en az biri seçilmelidir.");
+            if (Cevir.Bos(k["aday_id"]) && Cevir.Bos(k["firma_id"])) throw new Hata("Çıkar ilişkisinde aday ya da kurumdan en az biri seçilmelidir.");
             if (M(k["baslangic"]).Length > 0 && M(k["bitis"]).Length > 0 && string.CompareOrdinal(M(k["bitis"]), M(k["baslangic"])) < 0) throw new DogrulamaHatasi("bitis", "Bitiş başlangıçtan önce olamaz.");
             // değerlendirici yalnızca kendi beyanını girebilir
             if (Rol(app) == "degerlendirici" && !Sistem(app))
@@ -227,7 +226,7 @@ namespace JaltaLio
             try { fn(); } finally { d[ad]--; }
         }
 
-        public static string M(object x) => system.Metin(x).Trim();
+        public static string M(object x) => Cevir.Metin(x).Trim();
         public static decimal Yuvarla(decimal x, int n = 2) => Math.Round(x, n, MidpointRounding.AwayFromZero);
         public static string Gun(object ts) { string m = M(ts); return m.Length < 10 ? m : m[..10]; }
         public static string T(DateTime t) => t.ToString("yyyy-MM-dd", Inv);

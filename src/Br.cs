@@ -158,7 +158,7 @@ public static partial class Br
 
     // ------------------------------------------------------ belge üretimi ----
 
-    public static readonly Dictionary<string, string> EVRAK_ADLARI = new(StringComparer.Ordinal)
+    public static readonly Dictionary<string, string> EvrakAdlari = new(StringComparer.Ordinal)
     {
         ["kimlik"] = "Kimlik fotokopisi",
         ["fotograf"] = "Vesikalık fotoğraf",

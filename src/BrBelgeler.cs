@@ -211,7 +211,7 @@ public static class BrBelgeler
         b.Bolum("Kayıt dizini");
         BelgeServisi.TabloYaz(b, new[] { "Başvuru", "Aday", "Durum", "Evrak", "Oturum", "Beyan", "Sonuç", "Kilit", "Video", "Karar", "Belge" },
             satirlar.Select(s => (IReadOnlyList<string>)new[] { s.Basvuru.Metin("basvuru_no"), K(s.Aday), app.Goster("basvuru", "durum", s.Basvuru["durum"]),
-                lw(s.Evrak), Br.N(s.Oturum), lw(s.Beyan), Br.N(s.Sonuc), s.Sonuc == 0 ? "—" : lw(s.Kilit), lw(s.Video),
+                DenetimPaketiSayfasi.VarEksik(s.Evrak), Br.N(s.Oturum), DenetimPaketiSayfasi.VarEksik(s.Beyan), Br.N(s.Sonuc), s.Sonuc == 0 ? "—" : DenetimPaketiSayfasi.VarEksik(s.Kilit), DenetimPaketiSayfasi.VarEksik(s.Video),
                 K(s.KararNo.Length > 0 ? s.KararNo + " " + s.Karar : "—"), K(s.BelgeNo.Length > 0 ? s.BelgeNo : "—") }).ToList());
         var eksikli = satirlar.Where(s => s.Eksik.Count > 0).ToList();
         if (eksikli.Count > 0)
@@ -269,7 +269,7 @@ public static class BrBelgeler
 
         b.Bolum("Evrak kontrol listesi");
         b.Tablo(["Evrak", "Zorunlu", "Durum", "Geçerlilik"],
-            app.Kalemler("basvuru", k.Id).Select(e => new[] { Br.EVRAK_ADLARI.TryGetValue(e.Metin("evrak_turu"), out var ad) ? ad : e.Metin("evrak_turu"),
+            app.Kalemler("basvuru", k.Id).Select(e => new[] { Br.EvrakAdlari.TryGetValue(e.Metin("evrak_turu"), out var ad) ? ad : e.Metin("evrak_turu"),
                 e.Bool("zorunlu") ? "Evet" : "Hayır", app.Goster("basvuru_evrak","durum",e["durum"]), Tr.TarihBicim(e["gecerlilik_bitis"]) }).ToList());
 
         b.Bolum("Aday beyan ve taahhütleri");
@@ -457,5 +457,4 @@ public static class BrBelgeler
             b.BilgiKutusu("**Kritik adımda başarısız:** " + K(s.Metin("kritik_adim_aciklama")) + " — kritik adımda başarısızlık puandan bağımsız olarak başarısız sayılır.");
         b.Imzalar(new Imza("Değerlendirici", Br.PersonelAdi(app, s.Tam("degerlendirici_id"))), new Imza("Aday", Ad(a)));
     }
-    internal static string lw(bool x) => x ? "Var" : "Eksik";
 }

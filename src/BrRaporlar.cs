@@ -344,7 +344,7 @@ LEFT JOIN `firma` f ON f.`id` = b.`firma_id` WHERE b.`basvuru_tarihi` BETWEEN ? 
                 Istatistik("Karardan teslime", Tr.SayiKisa(Yuvarla(belgeA, 1), 1) + " gün", "sertifika", "yesil") }, 4, 16, 200),
             Kart(CubukGrafik(huni, "sayi", 170, "ana"), "Durumlara göre başvuru"),
             Kolonlar(16, (Kart(Tablo(new TabloSutunu[] { "Evrak", new TabloSutunu("Ret", true) },
-                    red.Select(r => (IEnumerable<object>)new object[] { Br.EVRAK_ADLARI.TryGetValue(r.Metin("evrak_turu"), out string ev) ? ev : r.Metin("evrak_turu"), N(r.Tam("n")) }), null, null, "Reddedilen evrak yok.", true, null, false), "En çok reddedilen evrak"), 1.0),
+                    red.Select(r => (IEnumerable<object>)new object[] { Br.EvrakAdlari.TryGetValue(r.Metin("evrak_turu"), out string ev) ? ev : r.Metin("evrak_turu"), N(r.Tam("n")) }), null, null, "Reddedilen evrak yok.", true, null, false), "En çok reddedilen evrak"), 1.0),
                 (Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Kanal"), "Kurum", new TabloSutunu("Başvuru", true) },
                     kanallar.Select(k => (IEnumerable<object>)new object[] { app.Goster("basvuru", "kanal", k["kanal"]), k.Metin("kurum"), N(k.Tam("n")) }), null, null, "Başvuru yok.", true, null, false), "Kanal ve kurum"), 1.3)));
     }

@@ -60,7 +60,7 @@ public static class BrSektor
             .Secim("tesvik_uygunluk", "uygun=Uygun|uygun_degil=Uygun değil|kontrol_edilecek=Kontrol edilecek")
             .Once(Br.BasvuruOnce).Sonra(Br.BasvuruSonra).SilOnce(Br.BasvuruSilOnce);
         app.Tablo("basvuru_evrak").Gorunum("{evrak_turu}")
-            .Secim("evrak_turu", string.Join("|", Br.EVRAK_ADLARI.Select(x => x.Key + "=" + x.Value)))
+            .Secim("evrak_turu", string.Join("|", Br.EvrakAdlari.Select(x => x.Key + "=" + x.Value)))
             .Secim("durum", "bekliyor=Bekliyor|yuklendi=Yüklendi|onaylandi=Onaylandı|reddedildi=Reddedildi");
         app.Tablo("tahsilat").Gorunum("{makbuz_no}").Numara("makbuz_no", "MKB").Roller(Sorumlu + "," + Ofis + "," + Muhasebe + "," + Kurum + "," + AdayRol, Ofis + "," + Muhasebe)
             .Secim("odeme_turu", "nakit=Nakit|kredi_karti=Kredi kartı|havale_eft=Havale / EFT|kurum_faturali=Kurum faturalı|tesvik_fon=Teşvik fonu")

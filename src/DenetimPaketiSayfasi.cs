@@ -134,8 +134,8 @@ public static class DenetimPaketiSayfasi
                     new TabloSutunu("Kilit"), new TabloSutunu("Video"), new TabloSutunu("Karar"),
                     new TabloSutunu("Belge") },
                 satirlar.Select(s => new object[] {
-                    s.Basvuru.Metin("basvuru_no"), s.Aday, lz(s.Evrak), Br.N(s.Oturum),
-                    lz(s.Beyan), Br.N(s.Sonuc), s.Sonuc == 0 ? "—" : lz(s.Kilit), lz(s.Video),
+                    s.Basvuru.Metin("basvuru_no"), s.Aday, VarEksik(s.Evrak), Br.N(s.Oturum),
+                    VarEksik(s.Beyan), Br.N(s.Sonuc), s.Sonuc == 0 ? "—" : VarEksik(s.Kilit), VarEksik(s.Video),
                     s.KararNo.Length > 0 ? s.KararNo : "—", s.BelgeNo.Length > 0 ? s.BelgeNo : "—"
                 }).ToList(),
                 null,
@@ -186,8 +186,8 @@ public static class DenetimPaketiSayfasi
                             s.Basvuru.Metin("basvuru_no"), s.Aday,
                             Tr.TarihBicim(s.Basvuru["basvuru_tarihi"]),
                             app.Goster("basvuru", "durum", s.Basvuru["durum"]),
-                            lz(s.Evrak), s.Oturum, lz(s.Beyan), s.Sonuc,
-                            s.Sonuc == 0 ? "—" : lz(s.Kilit), lz(s.Video), s.KararNo, s.Karar,
+                            VarEksik(s.Evrak), s.Oturum, VarEksik(s.Beyan), s.Sonuc,
+                            s.Sonuc == 0 ? "—" : VarEksik(s.Kilit), VarEksik(s.Video), s.KararNo, s.Karar,
                             s.BelgeNo, string.Join(", ", s.Eksik) }))));
             return new CY.Arayuz.SayfaIcerigi(Ui.Dikey(16,
                 Ui.Kart(sec, "Kapsam"),
@@ -205,7 +205,7 @@ public static class DenetimPaketiSayfasi
                     + " – " + Tr.TarihBicim(Br.T(bit0)) };
         }
 
-        internal static string lz(bool x)
+        internal static string VarEksik(bool x)
         {
             return x ? "Var" : "Eksik";
         }

@@ -10,17 +10,17 @@ public sealed class KuralTestleri(OrnekVeri veri)
 {
     readonly Uygulama app = veri.App;
 
-    static bool Engellendi(Action is_)
+    static bool Engellendi(Action islem)
     {
-        try { is_(); return false; }
+        try { islem(); return false; }
         catch (Hata) { return true; }
     }
 
-    void Rolle(string kullanici, Action is_)
+    void Rolle(string kullanici, Action islem)
     {
         var onceki = app.Kimlik.Kullanici;
         app.Kimlik.OturumAc(app.Kimlik.KullaniciBul(kullanici));
-        try { is_(); } finally { app.Kimlik.OturumAc(onceki); }
+        try { islem(); } finally { app.Kimlik.OturumAc(onceki); }
     }
 
     [Fact]

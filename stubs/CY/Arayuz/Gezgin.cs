@@ -123,9 +123,9 @@ public static class KayitIslemleri
     public static event Action<string>? Duyuruldu;
 
     /// <summary>İşi yapar; iş kuralı hatası kullanıcıya bildirilir. Başarılıysa true.</summary>
-    public static bool Dene(Uygulama app, Action is_)
+    public static bool Dene(Uygulama app, Action islem)
     {
-        try { is_(); return true; }
+        try { islem(); return true; }
         catch (Hata h) { app.Bildir("hata", h.Message); return false; }
     }
 

@@ -5,9 +5,9 @@ public sealed record DavranisSonucu(string Ad, bool Basarili, string? Mesaj);
 
 public sealed class Davranis
 {
-    public List<(string Ad, Action<Uygulama> Is)> Testler { get; } = [];
+    public List<(string Ad, Action<Uygulama> Islem)> Testler { get; } = [];
 
-    public void Test(string ad, Action<Uygulama> is_) => Testler.Add((ad, is_));
+    public void Test(string ad, Action<Uygulama> islem) => Testler.Add((ad, islem));
 
     /// <summary>Testleri yönetici olarak, her birini geri alınan bir işlem içinde koşar.</summary>
     public List<DavranisSonucu> Calistir(Uygulama app, IEnumerable<string>? adlar = null)
@@ -18,11 +18,11 @@ public sealed class Davranis
         try
         {
             var yonetici = app.Kimlik.YoneticiKullanici();
-            foreach (var (ad, is_) in Testler.Where(t => secili is null || secili.Contains(t.Ad)))
+            foreach (var (ad, islem) in Testler.Where(t => secili is null || secili.Contains(t.Ad)))
             {
                 app.Kimlik.OturumAc(yonetici);
                 string? hata = null;
-                try { app.Db.GeriAlarak(() => is_(app)); }
+                try { app.Db.GeriAlarak(() => islem(app)); }
                 catch (Exception e) { hata = (e is Hata or DavranisHatasi ? "" : e.GetType().Name + ": ") + e.Message; }
                 sonuc.Add(new DavranisSonucu(ad, hata is null, hata));
             }

@@ -135,23 +135,23 @@ public sealed class Db : IDisposable
 
     // ------------------------------------------------------------ işlem
     /// <summary>Kayıt noktası: iş hata verirse yaptığı her şey geri alınır (iç içe kullanılabilir).</summary>
-    public void KayitNoktasi(Action is_)
+    public void KayitNoktasi(Action islem)
     {
         var ad = "n" + (++_nokta);
         Sorgu("SAVEPOINT " + ad);
-        try { is_(); Sorgu("RELEASE " + ad); }
+        try { islem(); Sorgu("RELEASE " + ad); }
         catch { Sorgu("ROLLBACK TO " + ad); Sorgu("RELEASE " + ad); throw; }
     }
 
     /// <summary>İşlem (transaction): ya hepsi yazılır ya hiçbiri.</summary>
-    public void Islem(Action is_) => KayitNoktasi(is_);
+    public void Islem(Action islem) => KayitNoktasi(islem);
 
     /// <summary>İşi yapar ve yaptığı her şeyi geri alır (davranış testleri için).</summary>
-    public void GeriAlarak(Action is_)
+    public void GeriAlarak(Action islem)
     {
         var ad = "g" + (++_nokta);
         Sorgu("SAVEPOINT " + ad);
-        try { is_(); }
+        try { islem(); }
         finally { Sorgu("ROLLBACK TO " + ad); Sorgu("RELEASE " + ad); }
     }
 

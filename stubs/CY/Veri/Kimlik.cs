@@ -34,10 +34,10 @@ public sealed class Kimlik(Uygulama app)
     }
 
     /// <summary>İşi oturumdaki kullanıcı yerine sistem adına yapar.</summary>
-    public void SistemOlarak(Action is_)
+    public void SistemOlarak(Action islem)
     {
         var k = Kullanici;
         Kullanici = null;
-        try { is_(); } finally { Kullanici = k; }
+        try { islem(); } finally { Kullanici = k; }
     }
 }
