@@ -24,9 +24,8 @@ public static partial class Br
     // Yeterliliğin zorunlu evrak listesi ('zorunlu_evraklar' metninden, virgülle ayrılmış).
     public static List<string> ZorunluEvraklar(Kayit yeterlilik)
     {
-        var turler = M(yeterlilik["zorunlu_evraklar"]).Split(',', StringSplitOptions.RemoveEmptyEntries)
+        return M(yeterlilik["zorunlu_evraklar"]).Split(',', StringSplitOptions.RemoveEmptyEntries)
             .Select(x => x.Trim()).Where(x => x.Length > 0).Distinct().ToList();
-        return turler;
     }
     // ---------------------------------------------------------------------
     // Teşvik uygunluğu: ilk sınav + teşvik kapsamı + belge_zorunlu + uyruk
@@ -285,7 +284,7 @@ public static partial class Br
         }
         if (olusturulan.Count > 0)
         {
-            var tumu = app.Kalemler("basvuru", k.Id).Cast<Kayit>().Concat(olusturulan).ToList();
+            var tumu = app.Kalemler("basvuru", k.Id).Concat(olusturulan).ToList();
             Bayrakla("sistem_basvuru", () => app.Kaydet("basvuru", new Kayit(), k.Id, tumu, KaydetSecenek.DenetimsizSecenek));
         }
         // Durum hareketi

@@ -124,10 +124,10 @@ public static partial class Br
             long turSure = OturumBirimleri(app, k)
                 .Where(b => b.Bool("performans_var"))
                 .Sum(b => b.Tam("performans_sure_dk") * (b.Metin("performans_bilesen") == "P1_P2" ? 2 : 1));
-            int istsyn = (int)yer.Tam("performans_istasyon_sayisi");
-            int tur = turSure > 0 ? Math.Max(0, pencere) / (int)turSure : istsyn;   // sığan tur sayısı
-            int kap = turSure > 0 ? istsyn * tur : istsyn;
-            secenekler.Add((kap, N(istsyn) + " istasyon × " + N(tur) + " tur (" + N(pencere) + " dk / aday başı " + N(turSure) + " dk)"));
+            int istasyon = (int)yer.Tam("performans_istasyon_sayisi");
+            int tur = turSure > 0 ? Math.Max(0, pencere) / (int)turSure : istasyon;   // sığan tur sayısı
+            int kap = turSure > 0 ? istasyon * tur : istasyon;
+            secenekler.Add((kap, N(istasyon) + " istasyon × " + N(tur) + " tur (" + N(pencere) + " dk / aday başı " + N(turSure) + " dk)"));
         }
         if (alanDahil && k.Tam("kapasite") > 0)
         {

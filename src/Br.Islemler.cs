@@ -153,21 +153,21 @@ public static partial class Br {
         if(b==null||yet==null)return new BasariOzeti(new(),null,false,false,new(),"belge_verilmesin");
         var zincir=Zincir(app,basvuruId);
         var sonuclar=app.Db.Satirlar("SELECT `birim_id`, `bilesen`, `sonuc`, `sinav_tarihi` FROM `sonuc` WHERE `basvuru_id` IN ("+string.Join(",",zincir)+")");
-        var adaySon=sonuclar.Where(s=>s.Metin("sonuc")=="basarili").Select(s=>s.Metin("sinav_tarihi")).Where(x=>x.Length>0).Min(StringComparer.Ordinal)??string.Empty;
-        string? gecerlilik=adaySon.Length>0?AyEkle(adaySon,(int)Math.Max(1,yet.Tam("birim_gecerlilik_ay"))):null;
-        bool zaman=gecerlilik!=null&&string.CompareOrdinal(Tr.Bugun(),gecerlilik)>0;
+        var ilkBasari=sonuclar.Where(s=>s.Metin("sonuc")=="basarili").Select(s=>s.Metin("sinav_tarihi")).Where(x=>x.Length>0).Min(StringComparer.Ordinal)??string.Empty;
+        string? gecerlilik=ilkBasari.Length>0?AyEkle(ilkBasari,(int)Math.Max(1,yet.Tam("birim_gecerlilik_ay"))):null;
+        bool suresiDoldu=gecerlilik!=null&&string.CompareOrdinal(Tr.Bugun(),gecerlilik)>0;
         var durumlar=new List<BirimDurumu>();
         foreach(var birim in Birimler(app,yet.Id)){
             var gerekli=GerekliBilesenler(birim);
-            var bas=new Dictionary<string,string?>(StringComparer.Ordinal);
-            foreach(string bil in gerekli)bas[bil]=sonuclar.Where(s=>s.Tam("birim_id")==birim.Id&&s.Metin("bilesen")==bil
+            var basarilar=new Dictionary<string,string?>(StringComparer.Ordinal);
+            foreach(string bil in gerekli)basarilar[bil]=sonuclar.Where(s=>s.Tam("birim_id")==birim.Id&&s.Metin("bilesen")==bil
                 &&s.Metin("sonuc")=="basarili"&&(gecerlilik==null||string.CompareOrdinal(s.Metin("sinav_tarihi"),gecerlilik)<=0))
                 .Select(s=>s.Metin("sinav_tarihi")).OrderBy(x=>x,StringComparer.Ordinal).FirstOrDefault();
-            bool bb=gerekli.Count>0&&gerekli.All(x=>bas[x]!=null);
+            bool basarili=gerekli.Count>0&&gerekli.All(x=>basarilar[x]!=null);
             var kayitlar=sonuclar.Where(s=>s.Tam("birim_id")==birim.Id).Select(s=>s.Metin("sonuc")).ToList();
-            string d=bb?"basarili":kayitlar.Any(x=>x is "basarisiz"or"gecersiz"or"kopya_ihlal")?"basarisiz":kayitlar.Contains("girmedi")?"girmedi"
-                :bas.Values.Any(v=>v!=null)?"kismi":"sinav_yok";
-            durumlar.Add(new BirimDurumu(birim,gerekli,bas,bb,d));
+            string durum=basarili?"basarili":kayitlar.Any(x=>x is "basarisiz"or"gecersiz"or"kopya_ihlal")?"basarisiz":kayitlar.Contains("girmedi")?"girmedi"
+                :basarilar.Values.Any(v=>v!=null)?"kismi":"sinav_yok";
+            durumlar.Add(new BirimDurumu(birim,gerekli,basarilar,basarili,durum));
         }
         var zorunlular=durumlar.Where(x=>x.Birim.Metin("tur")=="zorunlu").ToList();
         var secmeliler=durumlar.Where(x=>x.Birim.Metin("tur")=="secmeli").ToList();
@@ -179,17 +179,17 @@ public static partial class Br {
             .OrderBy(x=>x.Durum is "kismi"or"basarisiz"or"girmedi"?0:1).ThenBy(x=>x.Birim.Tam("sira"))
             .Take(acik).Select(x=>x.Birim));
         string onay=hak?"belge_verilsin"
-            :(zaman||!durumlar.Any(x=>x.Basarili||x.Basarilar.Values.Any(v=>v!=null))
+            :(suresiDoldu||!durumlar.Any(x=>x.Basarili||x.Basarilar.Values.Any(v=>v!=null))
                 ?"belge_verilmesin"
                 :"eksik_birim_bekleniyor");
-        return new BasariOzeti(durumlar,gecerlilik,zaman,hak,eksik,onay);
+        return new BasariOzeti(durumlar,gecerlilik,suresiDoldu,hak,eksik,onay);
     }
     public static void SonucOzetiYaz(Uygulama app,long basvuru){
         if(basvuru==0)return;
         var o=BasariHesapla(app,basvuru);
-        bool su=app.Db.DegerTam("SELECT COUNT(*) FROM `sonuc` WHERE `basvuru_id` = ? AND `sonuc` IS NOT NULL",basvuru)>0;
+        bool sonucVar=app.Db.DegerTam("SELECT COUNT(*) FROM `sonuc` WHERE `basvuru_id` = ? AND `sonuc` IS NOT NULL",basvuru)>0;
         app.Db.Guncelle("basvuru",new Kayit{["birim_gecerlilik_bitis"]=o.GecerlilikBitis,
-            ["eksik_birim_var"]=su&&!o.BelgeHakki&&o.Eksik.Count>0?1:0}, basvuru);
+            ["eksik_birim_var"]=sonucVar&&!o.BelgeHakki&&o.Eksik.Count>0?1:0}, basvuru);
         app.Motor.OnbellekTemizle();
     }
     public static string BirimKodlari(IEnumerable<Kayit> birimler)=>string.Join(", ",birimler.Select(b=>b.Metin("kisa_kod")));

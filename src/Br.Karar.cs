@@ -250,10 +250,10 @@ public static partial class Br
             string tamam = k.Tam("basvuru_id") > 0
                 ? app.Db.DegerMetin("SELECT `sonuc_bildirim_tarihi` FROM `karar` WHERE `basvuru_id` IN (" + string.Join(",", Zincir(app, k.Tam("basvuru_id"))) + ") AND `sonuc_bildirim_tarihi` IS NOT NULL ORDER BY `karar_tarihi` DESC LIMIT 1")
                 : app.Db.DegerMetin("SELECT `sonuc_bildirim_tarihi` FROM `karar` WHERE `aday_id` = ? AND `sonuc_bildirim_tarihi` IS NOT NULL ORDER BY `karar_tarihi` DESC LIMIT 1", k.Tam("aday_id"));
-            if (!string.IsNullOrEmpty(tamam) && Tr.GunFarki(tamam, M(k["alinma_tarihi"])) > Br.AyarTam(app, "itiraz_basvuru_gun", 15))
+            if (!string.IsNullOrEmpty(tamam) && Tr.GunFarki(tamam, M(k["alinma_tarihi"])) > AyarTam(app, "itiraz_basvuru_gun", 15))
             {
                 k["sure_disi"] = 1;
-                if (eski == null || !eski.Bool("sure_disi")) app.Bildir("uyari", "İtiraz, sonuç bildiriminden (" + Tr.TarihBicim(tamam) + ") sonraki " + N(Br.AyarTam(app, "itiraz_basvuru_gun", 15)) + " günlük sürenin dışında; 'süre dışı' işaretlendi.");
+                if (eski == null || !eski.Bool("sure_disi")) app.Bildir("uyari", "İtiraz, sonuç bildiriminden (" + Tr.TarihBicim(tamam) + ") sonraki " + N(AyarTam(app, "itiraz_basvuru_gun", 15)) + " günlük sürenin dışında; 'süre dışı' işaretlendi.");
             }
         }
         if (k.Tam("inceleyen_id") > 0)

@@ -14,7 +14,7 @@ public static partial class Br
     public static Kayit OturumOnce(Kayit k, Kayit? eski, Uygulama app, List<Kayit>? kalemler)
     {
         var yet = app.Bul("yeterlilik", k.Tam("yeterlilik_id")) ?? throw new Hata("Ulusal yeterlilik bulunamadı.");
-        var d = app.Bul("sinav_yeri", k.Tam("sinav_yeri_id")) ?? throw new Hata("Sınav yeri bulunamadı.");
+        var yer = app.Bul("sinav_yeri", k.Tam("sinav_yeri_id")) ?? throw new Hata("Sınav yeri bulunamadı.");
         var eskiId = eski?.Id ?? 0;
         var durum = k.Metin("durum");
 
@@ -42,8 +42,8 @@ public static partial class Br
                 throw new Hata("Kuruluşun bu yeterlilikteki yetkisi '" + app.Goster("yeterlilik", "yetki_durumu", yet["yetki_durumu"]) + "'; oturum açılamaz.");
             if (M(yet["yetki_bitis"]).Length > 0 && string.CompareOrdinal(M(k["tarih"]), M(yet["yetki_bitis"])) > 0)
                 throw new Hata("Oturum tarihi yetki bitişinden (" + Tr.TarihBicim(yet["yetki_bitis"]) + ") sonra olamaz.");
-            if (!YerUygun(app, d.Id, yet.Id))
-                throw new Hata(d.Metin("ad") + " bu yeterlilik için uygun sınav yerleri arasında değil (sınav yeri kartındaki uygun yeterlilikler).");
+            if (!YerUygun(app, yer.Id, yet.Id))
+                throw new Hata(yer.Metin("ad") + " bu yeterlilik için uygun sınav yerleri arasında değil (sınav yeri kartındaki uygun yeterlilikler).");
             var yabanci = Kodlar(k["kapsanan_birimler"]).Where(c => !Birimler(app, yet.Id).Any(b => Tr.TrBuyuk(b.Metin("kisa_kod")) == c)).ToList();
             if (yabanci.Count > 0)
                 throw new DogrulamaHatasi("kapsanan_birimler", "Bu yeterlilikte olmayan birim: " + string.Join(", ", yabanci) + ".");
@@ -106,7 +106,7 @@ public static partial class Br
             if (k.Tam("video_beklenen") <= 0)
             {
                 var istasyonlu = hedef.Select(s => s.Tam("istasyon_no")).Where(x => x > 0).Distinct().Count();
-                k["video_beklenen"] = istasyonlu > 0 ? istasyonlu : Math.Min(hedef.Count, (int)d.Tam("performans_istasyon_sayisi"));
+                k["video_beklenen"] = istasyonlu > 0 ? istasyonlu : Math.Min(hedef.Count, (int)yer.Tam("performans_istasyon_sayisi"));
             }
         }
         else k["video_beklenen"] = 0;
@@ -128,8 +128,8 @@ public static partial class Br
                     || !Cevir.AyniMi(eski["baslangic"], k["baslangic"]) || !Cevir.AyniMi(eski["bitis"], k["bitis"])
                     || hedef.Count != eski.Tam("katilimci_sayisi");
                 if (!degisti) continue;
-                var txt = PersonelUygunluk(app, no, GorevKodu(g), k, hedef.Count, eskiId);
-                if (txt.Count > 0) atamaHata.Add(GorevAdi(g) + " " + PersonelAdi(app, no) + ": " + string.Join(", ", txt));
+                var sorunlar = PersonelUygunluk(app, no, GorevKodu(g), k, hedef.Count, eskiId);
+                if (sorunlar.Count > 0) atamaHata.Add(GorevAdi(g) + " " + PersonelAdi(app, no) + ": " + string.Join(", ", sorunlar));
             }
             if (atamaHata.Count > 0) throw new Hata("Personel ataması uygun değil — " + string.Join(" · ", atamaHata));
             // Tarafsızlık: görevli personelin oturumdaki adaylarla çıkar ilişkisi var mı?
@@ -199,9 +199,9 @@ public static partial class Br
     {
         var basvuru = app.Bul("basvuru", basvuruId);
         if (basvuru is null) return new List<(Kayit, string)>();
-        var birimCek = BasvuruBirimleri(app, basvuru).Select(x => x.Id).ToHashSet();
+        var basvuruBirimleri = BasvuruBirimleri(app, basvuru).Select(x => x.Id).ToHashSet();
         var liste = new List<(Kayit, string)>();
-        foreach (var b in OturumBirimleri(app, oturum).Where(x => birimCek.Contains(x.Id)))
+        foreach (var b in OturumBirimleri(app, oturum).Where(x => basvuruBirimleri.Contains(x.Id)))
             foreach (var bil in GerekliBilesenler(b).Where(x => OturumKapsar(oturum.Metin("bilesen"), x)))
                 liste.Add((b, bil));
         return liste;
@@ -238,8 +238,8 @@ public static partial class Br
             }
         }
         // Etkin oturumu kalmayan başvurular yeniden onaylı duruma döner.
-        foreach (var aday in app.Db.KolonTam("SELECT `id` FROM `basvuru` WHERE `durum` = 'oturuma_atandi' AND `id` NOT IN (SELECT oa.`basvuru_id` FROM `oturum_aday` oa JOIN `oturum` o ON o.`id` = oa.`oturum_id` WHERE o.`durum` <> 'iptal')"))
-            BasvuruDurumYaz(app, aday, "onaylandi");
+        foreach (var basvuruId in app.Db.KolonTam("SELECT `id` FROM `basvuru` WHERE `durum` = 'oturuma_atandi' AND `id` NOT IN (SELECT oa.`basvuru_id` FROM `oturum_aday` oa JOIN `oturum` o ON o.`id` = oa.`oturum_id` WHERE o.`durum` <> 'iptal')"))
+            BasvuruDurumYaz(app, basvuruId, "onaylandi");
 
         // Sonuçlar kilitlenince sonuç özetleri yazılır; etkin oturumu kalmayan başvurular sonuçlanır.
         if (durum == "sonuc_girildi" && eski?.Metin("durum") != "sonuc_girildi")

@@ -13,7 +13,7 @@ namespace JaltaLio
         public static Kayit BirimOnce(Kayit k, Kayit eski, Uygulama app, List<Kayit> kalemler)
         {
             var ulusal = app.Bul("yeterlilik", k.Tam("yeterlilik_id")) ?? throw new Hata("Ulusal yeterlilik bulunamadı.");
-            k["kisa_kod"] = CY.Veri.Tr.TrBuyuk(M(k["kisa_kod"]));
+            k["kisa_kod"] = Tr.TrBuyuk(M(k["kisa_kod"]));
             if (k.Metin("kisa_kod").Contains(',') || k.Metin("kisa_kod").Contains(' '))
                 throw new DogrulamaHatasi("kisa_kod", "Kısa kod boşluk ya da virgül içeremez.");
             long id = eski?.Id ?? 0;
@@ -50,7 +50,7 @@ namespace JaltaLio
 
         public static Kayit SinavYeriOnce(Kayit k, Kayit eski, Uygulama app, List<Kayit> kalemler)
         {
-            k["kod"] = CY.Veri.Tr.TrBuyuk(M(k["kod"]));
+            k["kod"] = Tr.TrBuyuk(M(k["kod"]));
             var ks = kalemler ?? (eski == null ? new List<Kayit>() : app.Kalemler("sinav_yeri", eski.Id));
             var tekrar = ks.GroupBy(s => s.Tam("yeterlilik_id")).FirstOrDefault(g => g.Key > 0 && g.Count() > 1);
             if (tekrar != null) throw new Hata("Aynı yeterlilik uygun yeterlilikler listesine iki kez eklenmiş: " + app.GorunumAdi("yeterlilik", tekrar.Key));
@@ -77,8 +77,8 @@ namespace JaltaLio
             var ks = kalemler ?? (eski == null ? new List<Kayit>() : app.Kalemler("degerlendirici", eski.Id));
             var tekrar = ks.GroupBy(s => s.Tam("yeterlilik_id")).FirstOrDefault(g => g.Key > 0 && g.Count() > 1);
             if (tekrar != null) throw new Hata("Aynı yeterlilik yetkinlik listesine iki kez eklenmiş.");
-            long? k_id = k.TamVeyaNull("kullanici_id");
-            if (k_id > 0 && app.Db.DegerTam("SELECT COUNT(*) FROM `degerlendirici` WHERE `kullanici_id` = ? AND `id` <> ?", k_id.Value, eski?.Id ?? 0) > 0)
+            long? kullanici = k.TamVeyaNull("kullanici_id");
+            if (kullanici > 0 && app.Db.DegerTam("SELECT COUNT(*) FROM `degerlendirici` WHERE `kullanici_id` = ? AND `id` <> ?", kullanici.Value, eski?.Id ?? 0) > 0)
                 throw new DogrulamaHatasi("kullanici_id", "Bu kullanıcı başka bir personel kaydına bağlı.");
             return k;
         }
@@ -98,7 +98,7 @@ namespace JaltaLio
                 throw new Hata("Bu personel oturum ya da kararda görev almış; silinemez. Aktif işaretini kaldırın.");
         }
 
-        public static bool Gorevli(Kayit p, string gorev) => Kodlar(p["gorevler"]).Contains(CY.Veri.Tr.TrBuyuk(gorev));
+        public static bool Gorevli(Kayit p, string gorev) => Kodlar(p["gorevler"]).Contains(Tr.TrBuyuk(gorev));
         public static bool Yetkin(Uygulama app, long personel, long yeterlilik)
             => app.Db.DegerTam("SELECT COUNT(*) FROM `yetkinlik` WHERE `degerlendirici_id` = ? AND `yeterlilik_id` = ?", personel, yeterlilik) > 0;
 
@@ -126,8 +126,8 @@ namespace JaltaLio
                 var ot = app.Bul("oturum", o.Id);
                 if (ot == null) continue;
                 var adaylar = app.Kalemler("oturum", ot.Id).Select(a => a.Tam("aday_id")).Where(x => x > 0).ToList();
-                var (var_, neden) = TarafsizlikEngeli(app, p, ot, adaylar);
-                if (var_)
+                var (engel, neden) = TarafsizlikEngeli(app, p, ot, adaylar);
+                if (engel)
                 {
                     app.Db.Guncelle("oturum", new Kayit { ["tarafsizlik_kontrolu"] = "engel", ["tarafsizlik_aciklama"] = Tr.Kisalt(neden, 240) }, ot.Id);
                     engellenen.Add(ot.Metin("oturum_no"));
@@ -143,7 +143,7 @@ namespace JaltaLio
         public static Kayit FirmaOnce(Kayit k, Kayit eski, Uygulama app)
         {
             string vkn = M(k["vkn"]);
-            if (vkn.Length > 0 && !(vkn.Length == 10 ? CY.Veri.Tr.VknGecerli(vkn) : vkn.Length == 11 && CY.Veri.Tr.TcknGecerli(vkn, false)))
+            if (vkn.Length > 0 && !(vkn.Length == 10 ? Tr.VknGecerli(vkn) : vkn.Length == 11 && Tr.TcknGecerli(vkn, false)))
                 throw new DogrulamaHatasi("vkn", "Vergi kimlik numarası (10 hane) ya da şahıs firmasında TCKN (11 hane) geçerli değil.");
             long? u = k.TamVeyaNull("kullanici_id");
             if (u > 0 && app.Db.DegerTam("SELECT COUNT(*) FROM `firma` WHERE `kullanici_id` = ? AND `id` <> ?", u.Value, eski?.Id ?? 0) > 0)
@@ -173,16 +173,16 @@ namespace JaltaLio
 
         public static Kayit AdayOnce(Kayit k, Kayit eski, Uygulama app)
         {
-            k["ad"] = CY.Veri.Tr.TrBasBuyuk(M(k["ad"]));
-            k["soyad"] = CY.Veri.Tr.TrBuyuk(M(k["soyad"]));
+            k["ad"] = Tr.TrBasBuyuk(M(k["ad"]));
+            k["soyad"] = Tr.TrBuyuk(M(k["soyad"]));
             long id = eski?.Id ?? 0;
             if (k.Metin("uyruk") != "yabanci")
             {
                 string tc = M(k["tckn"]);
                 if (tc.Length == 0) throw new DogrulamaHatasi("tckn", "T.C. uyruklu adayda TC kimlik numarası zorunludur.");
-                if (!CY.Veri.Tr.TcknGecerli(tc, false)) throw new DogrulamaHatasi("tckn", "TC kimlik numarası geçerli değil (11 hane, ilk hane 0 olamaz, 10. ve 11. hane denetimi).");
-                var var_ = app.Db.Satir("SELECT `id`, `aday_no`, `ad`, `soyad` FROM `aday` WHERE `tckn` = ? AND `id` <> ?", tc, id);
-                if (var_ != null) throw new Hata("Bu TC kimlik numarasıyla kayıtlı bir aday zaten var: " + var_.Metin("aday_no") + " " + var_.Metin("ad") + " " + var_.Metin("soyad") + ".");
+                if (!Tr.TcknGecerli(tc, false)) throw new DogrulamaHatasi("tckn", "TC kimlik numarası geçerli değil (11 hane, ilk hane 0 olamaz, 10. ve 11. hane denetimi).");
+                var mevcut = app.Db.Satir("SELECT `id`, `aday_no`, `ad`, `soyad` FROM `aday` WHERE `tckn` = ? AND `id` <> ?", tc, id);
+                if (mevcut != null) throw new Hata("Bu TC kimlik numarasıyla kayıtlı bir aday zaten var: " + mevcut.Metin("aday_no") + " " + mevcut.Metin("ad") + " " + mevcut.Metin("soyad") + ".");
                 k["yabanci_kimlik_no"] = null;
             }
             else
@@ -193,7 +193,7 @@ namespace JaltaLio
                     throw new Hata("Bu yabancı kimlik numarasıyla kayıtlı bir aday zaten var.");
                 k["tckn"] = null;
             }
-            if (M(k["dogum_tarihi"]).Length > 0 && string.CompareOrdinal(M(k["dogum_tarihi"]), CY.Veri.Tr.Bugun()) > 0)
+            if (M(k["dogum_tarihi"]).Length > 0 && string.CompareOrdinal(M(k["dogum_tarihi"]), Tr.Bugun()) > 0)
                 throw new DogrulamaHatasi("dogum_tarihi", "Doğum tarihi bugünden sonra olamaz.");
             long? u = k.TamVeyaNull("kullanici_id");
             if (u > 0 && app.Db.DegerTam("SELECT COUNT(*) FROM `aday` WHERE `kullanici_id` = ? AND `id` <> ?", u.Value, id) > 0)
@@ -207,7 +207,7 @@ namespace JaltaLio
                 if (M(k["kaynak"]).Length == 0 || eski == null) k["kaynak"] = "kurum_toplu";
             }
             if (eski == null && M(k["kvkk_aydinlatma_zamani"]).Length == 0 && k.Metin("kaynak") == "portal")
-                k["kvkk_aydinlatma_zamani"] = CY.Veri.Tr.Simdi();
+                k["kvkk_aydinlatma_zamani"] = Tr.Simdi();
             return k;
         }
 
@@ -232,7 +232,7 @@ namespace JaltaLio
         public static string T(DateTime t) => t.ToString("yyyy-MM-dd", Inv);
         public static string TS(DateTime t) => t.ToString("yyyy-MM-dd HH:mm:ss", Inv);
         public static string N(long x) => x.ToString(Inv);
-        public static string Yuzde(decimal x) => "%" + CY.Veri.Tr.SayiKisa(x, 1);
+        public static string Yuzde(decimal x) => "%" + Tr.SayiKisa(x, 1);
 
         public static string Rol(Uygulama app) => app.Kimlik.Rol ?? "";
         public static bool Sistem(Uygulama app) => app.Kimlik.Kullanici == null || app.Kimlik.Yonetici;

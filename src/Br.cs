@@ -327,16 +327,16 @@ public static partial class Br
     }
     public static Kayit VideoOnce(Kayit k,Kayit eski,Uygulama app)
     {
-        var ses=app.Bul("oturum",k.Tam("oturum_id"))??throw new Hata("Oturum bulunamadı.");
-        if(!PerformansVar(ses.Metin("bilesen")))throw new Hata("Video kaydı yalnızca performans bileşenli oturuma bağlanır.");
-        if(!Sistem(app)&&Rol(app)=="degerlendirici"&&!Gorevler.Any(g=>ses.Tam(g)==KullaniciPersoneli(app)))
+        var oturum=app.Bul("oturum",k.Tam("oturum_id"))??throw new Hata("Oturum bulunamadı.");
+        if(!PerformansVar(oturum.Metin("bilesen")))throw new Hata("Video kaydı yalnızca performans bileşenli oturuma bağlanır.");
+        if(!Sistem(app)&&Rol(app)=="degerlendirici"&&!Gorevler.Any(g=>oturum.Tam(g)==KullaniciPersoneli(app)))
             throw new Hata("Yalnızca görevli olduğunuz oturuma video ekleyebilirsiniz.");
         DateTime? bz=Cevir.Tarih(k["baslangic_zamani"]),bi=Cevir.Tarih(k["bitis_zamani"]);
         if(bz!=null&&bi!=null)
         {   if(bi<=bz)throw new DogrulamaHatasi("bitis_zamani","Bitiş başlangıçtan sonra olmalı.");
             k["sure_dk"]=(long)Math.Round((bi.Value-bz.Value).TotalSeconds/60,MidpointRounding.AwayFromZero);
         }
-        k["saklama_bitis"]=YilEkle(ses["tarih"],AyarTam(app,"video_saklama_yil",10));
+        k["saklama_bitis"]=YilEkle(oturum["tarih"],AyarTam(app,"video_saklama_yil",10));
         string d=k.Metin("durum");
         if(d=="imha_edildi")
         {   if(eski?.Metin("durum")!="imha_edildi")

@@ -62,12 +62,12 @@ public static class BrDemo
       foreach (var b in birimler)
       {
          sira++;
-         var madd = new List<Kayit>();
+         var maddeler = new List<Kayit>();
          if (b.Performans)
          {
-            madd.AddRange(Maddeler(b.Maddeler));
+            maddeler.AddRange(Maddeler(b.Maddeler));
             if (b.PBilesen == "P1_P2")
-               madd.AddRange(Maddeler(["Ölçüm ve test cihazıyla yalıtım ve süreklilik testini yapar|30|k",
+               maddeler.AddRange(Maddeler(["Ölçüm ve test cihazıyla yalıtım ve süreklilik testini yapar|30|k",
                   "Test sonuçlarını kayıt formuna doğru işler|20", "Arızalı devreyi tespit edip giderir|30", "İşi düzenli ve güvenli teslim eder|20"], "P2"));
          }
 
@@ -79,7 +79,7 @@ public static class BrDemo
             ["teorik_sure_dk"] = b.Teorik ? b.Soru * 2 : 0, ["teorik_esik_yuzde"] = 60m,
             ["performans_var"] = b.Performans ? 1 : 0, ["performans_bilesen"] = b.PBilesen,
             ["performans_sure_dk"] = b.Performans ? b.PSure : 0, ["performans_esik_yuzde"] = 80m
-         }, null, madd);
+         }, null, maddeler);
       }
 
       return id;
@@ -108,7 +108,7 @@ public static class BrDemo
 
    static void Yeterlilikler(Uygulama app, Ortam o)
    {
-      var hepsiSecmeli = Array.Empty<string>();
+      var maddesiz = Array.Empty<string>();
 
       // 1) KAYNAKÇI
       o.Yet["kaynak"] = Yeterlilik(app, new Kayit
@@ -124,7 +124,7 @@ public static class BrDemo
          ["degerlendirici_nitelik"] = "Kaynak teknolojisi alanında en az 5 yıl deneyimli kaynak mühendisi / teknikeri ya da IWS / IWT belgeli personel; ölçme-değerlendirme eğitimi."
       },
       [
-         new("A1", "İş sağlığı ve güvenliği, çevre koruma", "zorunlu", true, 20, false, "P1", 0, 900m, hepsiSecmeli),
+         new("A1", "İş sağlığı ve güvenliği, çevre koruma", "zorunlu", true, 20, false, "P1", 0, 900m, maddesiz),
          new("A2", "Kaynak öncesi hazırlık ve kalite kontrol", "zorunlu", true, 20, true, "P1", 45, 1500m,
             ["Kişisel koruyucu donanımı eksiksiz kullanır|10|k", "Kaynak ağzını ölçüsüne uygun hazırlar|25",
              "Akım ve elektrot seçimini WPS'e uygun yapar|20", "Puntalama ve fikstürlemeyi doğru yapar|25",
@@ -150,7 +150,7 @@ public static class BrDemo
          ["on_kosullar"] = "18 yaşını doldurmuş olmak; İSG eğitimi.", ["degerlendirici_nitelik"] = "Elektrik mühendisi / teknikeri, en az 5 yıl saha deneyimi."
       },
       [
-         new("A1", "İş sağlığı ve güvenliği, kalite ve çevre", "zorunlu", true, 20, false, "P1", 0, 800m, hepsiSecmeli),
+         new("A1", "İş sağlığı ve güvenliği, kalite ve çevre", "zorunlu", true, 20, false, "P1", 0, 800m, maddesiz),
          new("A2", "Bina iç tesisatı kurulumu ve test", "zorunlu", true, 25, true, "P1_P2", 60, 3100m,
             ["Enerjiyi keser, kilitleme ve etiketleme yapar|15|k", "Kablo kesitini ve sigorta değerini doğru seçer|20",
              "Buat ve priz bağlantılarını şemaya uygun yapar|30", "Topraklama bağlantısını eksiksiz yapar|20|k",
@@ -167,7 +167,7 @@ public static class BrDemo
          ["zorunlu_evraklar"] = "kimlik,fotograf", ["sinav_ucreti_tam"] = 3400m, ["belge_masrafi"] = 760m, ["tesvik_azami_tutar"] = 4000m, ["aktif"] = 1
       },
       [
-         new("A1", "İş sağlığı ve güvenliği", "zorunlu", true, 20, false, "P1", 0, 700m, hepsiSecmeli),
+         new("A1", "İş sağlığı ve güvenliği", "zorunlu", true, 20, false, "P1", 0, 700m, maddesiz),
          new("A2", "Temiz ve pis su tesisatı", "zorunlu", true, 20, true, "P1", 45, 2700m,
             ["Boru ölçüsünü projeye göre alır|15", "PPRC boru kaynağını doğru sıcaklıkta yapar|30|k",
              "Eğim ve sabitlemeyi kurala uygun yapar|25", "Sızdırmazlık testini yapar|30"]),
@@ -185,7 +185,7 @@ public static class BrDemo
          ["zorunlu_evraklar"] = "kimlik,fotograf,saglik_raporu", ["sinav_ucreti_tam"] = 3200m, ["belge_masrafi"] = 760m, ["tesvik_azami_tutar"] = 3800m, ["aktif"] = 1
       },
       [
-         new("A1", "İş sağlığı ve güvenliği ve trafik kuralları", "zorunlu", true, 20, false, "P1", 0, 900m, hepsiSecmeli),
+         new("A1", "İş sağlığı ve güvenliği ve trafik kuralları", "zorunlu", true, 20, false, "P1", 0, 900m, maddesiz),
          new("A2", "Forklift kullanımı ve yük taşıma", "zorunlu", false, 0, true, "P1", 30, 2300m,
             ["Günlük kontrol listesini uygular|15", "Emniyet kemerini takar, yükü dengeler|20|k",
              "Yükü belirlenen rafa güvenle istifler|35", "Manevra parkurunu hatasız tamamlar|30"])
@@ -201,7 +201,7 @@ public static class BrDemo
          ["zorunlu_evraklar"] = "kimlik,fotograf", ["sinav_ucreti_tam"] = 2900m, ["belge_masrafi"] = 760m, ["aktif"] = 1
       },
       [
-         new("A1", "İş sağlığı ve güvenliği", "zorunlu", true, 20, false, "P1", 0, 700m, hepsiSecmeli),
+         new("A1", "İş sağlığı ve güvenliği", "zorunlu", true, 20, false, "P1", 0, 700m, maddesiz),
          new("A2", "Yüzey hazırlığı ve boya uygulaması", "zorunlu", true, 15, true, "P1", 40, 2200m,
             ["İskele ve merdiven güvenliğini sağlar|15|k", "Yüzeyi zımparalayıp astarlar|30",
              "Boyayı katmanlar hâlinde homojen uygular|35", "Alanı temiz teslim eder|20"])
@@ -217,7 +217,7 @@ public static class BrDemo
          ["zorunlu_evraklar"] = "kimlik,fotograf,diploma", ["sinav_ucreti_tam"] = 3300m, ["belge_masrafi"] = 760m, ["tesvik_azami_tutar"] = 3900m, ["aktif"] = 1
       },
       [
-         new("A1", "İş sağlığı ve güvenliği", "zorunlu", true, 20, false, "P1", 0, 700m, hepsiSecmeli),
+         new("A1", "İş sağlığı ve güvenliği", "zorunlu", true, 20, false, "P1", 0, 700m, maddesiz),
          new("A2", "Eğeleme, delme ve montaj", "zorunlu", true, 20, true, "P1", 60, 2600m,
             ["Teknik resmi okuyup markalama yapar|20", "Eğeleme ve ölçü toleransını tutturur|40",
              "Delik delme ve kılavuz çekmeyi yapar|25", "Tezgâh güvenliğini sağlar|15|k"])
@@ -227,7 +227,7 @@ public static class BrDemo
    // ======================= SINAV YERLERİ / KURUMLAR / PERSONEL
    static void SinavYerleri(Uygulama app, Ortam o)
    {
-      long sn(string kod, string ad, string tur, string ilce, string adres, int teorik, int istasyon, string sorumlu, string tel, string[] yet) =>
+      long YerEkle(string kod, string ad, string tur, string ilce, string adres, int teorik, int istasyon, string sorumlu, string tel, string[] yet) =>
          app.Kaydet("sinav_yeri", new Kayit
          {
             ["kod"] = kod, ["ad"] = ad, ["tur"] = tur, ["il"] = "Bursa", ["ilce"] = ilce, ["adres"] = adres,
@@ -238,15 +238,15 @@ public static class BrDemo
          },
          null, yet.Select(y => new Kayit { ["yeterlilik_id"] = o.Yet[y] }).ToList());
 
-      o.Yer["nilufer"] = sn("SM-01", "Nilüfer Sınav Merkezi", "sabit_merkez", "Nilüfer", "Beşevler Mah. Küçük Sanayi Bulvarı No: 41", 30, 6, "Tülay Er", "0224 443 12 80", ["kaynak", "elektrik", "tesisat", "boyaci", "tesviye"]);
-      o.Yer["inegol"] = sn("SM-02", "İnegöl Uygulama Atölyesi", "sabit_merkez", "İnegöl", "Organize Sanayi Bölgesi 3. Cadde No: 12", 20, 4, "Yavuz Kılınç", "0224 715 40 22", ["kaynak", "tesisat", "forklift"]);
-      o.Yer["gemlik"] = sn("GS-01", "Gemlik Geçici Sınav Yeri", "gecici_sinav_yeri", "Gemlik", "Hamidiye Mah. Tersane Yolu No: 7 (Gemlik Halk Eğitim Merkezi)", 16, 3, "Nesrin Akar", "0224 513 20 44", ["elektrik", "boyaci"]);
-      o.Yer["marmara"] = sn("IS-01", "Marmara Lojistik Saha Sınav Alanı", "isyeri_saha", "Osmangazi", "Demirtaş OSB Lacivert Cad. No: 18 depo sahası", 12, 4, "Kadir Ünal", "0224 261 88 10", ["forklift"]);
+      o.Yer["nilufer"] = YerEkle("SM-01", "Nilüfer Sınav Merkezi", "sabit_merkez", "Nilüfer", "Beşevler Mah. Küçük Sanayi Bulvarı No: 41", 30, 6, "Tülay Er", "0224 443 12 80", ["kaynak", "elektrik", "tesisat", "boyaci", "tesviye"]);
+      o.Yer["inegol"] = YerEkle("SM-02", "İnegöl Uygulama Atölyesi", "sabit_merkez", "İnegöl", "Organize Sanayi Bölgesi 3. Cadde No: 12", 20, 4, "Yavuz Kılınç", "0224 715 40 22", ["kaynak", "tesisat", "forklift"]);
+      o.Yer["gemlik"] = YerEkle("GS-01", "Gemlik Geçici Sınav Yeri", "gecici_sinav_yeri", "Gemlik", "Hamidiye Mah. Tersane Yolu No: 7 (Gemlik Halk Eğitim Merkezi)", 16, 3, "Nesrin Akar", "0224 513 20 44", ["elektrik", "boyaci"]);
+      o.Yer["marmara"] = YerEkle("IS-01", "Marmara Lojistik Saha Sınav Alanı", "isyeri_saha", "Osmangazi", "Demirtaş OSB Lacivert Cad. No: 18 depo sahası", 12, 4, "Kadir Ünal", "0224 261 88 10", ["forklift"]);
    }
 
    static void Kurumlar(Uygulama app, Ortam o)
    {
-      long lx(string unvan, string kisa, string tur, decimal ind, bool faturali, string yetkili, string tel, string ilce, int vade, long? kullanici = null) =>
+      long KurumEkle(string unvan, string kisa, string tur, decimal ind, bool faturali, string yetkili, string tel, string ilce, int vade, long? kullanici = null) =>
          app.Kaydet("firma", new Kayit
          {
             ["unvan"] = unvan, ["kisa_ad"] = kisa, ["tur"] = tur, ["vkn"] = Demo.Vkn(), ["vergi_dairesi"] = ilce,
@@ -256,17 +256,17 @@ public static class BrDemo
             ["faturali_calisir"] = faturali ? 1 : 0, ["kullanici_id"] = kullanici, ["portal_aktif"] = kullanici != null ? 1 : 0
          });
 
-      o.Firma["bursa_metal"] = lx("Bursa Metal Konstrüksiyon San. ve Tic. A.Ş.", "Bursa Metal", "isveren", 10m, true, "Hakan Öztürk", "0224 243 55 10", "Osmangazi", 30, o.KurumKullanici);
-      o.Firma["uludag_mem"] = lx("Uludağ Mesleki Eğitim ve Kurs Merkezi", "Uludağ MEM", "egitim_kurumu", 5m, false, "Sevgi Karaca", "0224 224 18 90", "Yıldırım", 15);
-      o.Firma["nilufer_bld"] = lx("Nilüfer Belediyesi Fen İşleri Müdürlüğü", "Nilüfer Belediyesi", "belediye", 15m, true, "Ercan Başaran", "0224 441 00 00", "Nilüfer", 45);
-      o.Firma["marmara"] = lx("Marmara Lojistik ve Depoculuk Ltd. Şti.", "Marmara Lojistik", "isveren", 8m, true, "Kadir Ünal", "0224 261 88 10", "Osmangazi", 30);
-      o.Firma["gemlik"] = lx("Gemlik Tersane Hizmetleri A.Ş.", "Gemlik Tersane", "isveren", 10m, false, "Sinan Durmaz", "0224 513 66 20", "Gemlik", 30);
-      o.Firma["yildirim_koop"] = lx("Yıldırım Tesisatçılar Esnaf Kooperatifi", "Yıldırım Tesisat Koop.", "proje_ortagi", 0m, false, "Recep Altun", "0224 360 72 15", "Yıldırım", 30);
+      o.Firma["bursa_metal"] = KurumEkle("Bursa Metal Konstrüksiyon San. ve Tic. A.Ş.", "Bursa Metal", "isveren", 10m, true, "Hakan Öztürk", "0224 243 55 10", "Osmangazi", 30, o.KurumKullanici);
+      o.Firma["uludag_mem"] = KurumEkle("Uludağ Mesleki Eğitim ve Kurs Merkezi", "Uludağ MEM", "egitim_kurumu", 5m, false, "Sevgi Karaca", "0224 224 18 90", "Yıldırım", 15);
+      o.Firma["nilufer_bld"] = KurumEkle("Nilüfer Belediyesi Fen İşleri Müdürlüğü", "Nilüfer Belediyesi", "belediye", 15m, true, "Ercan Başaran", "0224 441 00 00", "Nilüfer", 45);
+      o.Firma["marmara"] = KurumEkle("Marmara Lojistik ve Depoculuk Ltd. Şti.", "Marmara Lojistik", "isveren", 8m, true, "Kadir Ünal", "0224 261 88 10", "Osmangazi", 30);
+      o.Firma["gemlik"] = KurumEkle("Gemlik Tersane Hizmetleri A.Ş.", "Gemlik Tersane", "isveren", 10m, false, "Sinan Durmaz", "0224 513 66 20", "Gemlik", 30);
+      o.Firma["yildirim_koop"] = KurumEkle("Yıldırım Tesisatçılar Esnaf Kooperatifi", "Yıldırım Tesisat Koop.", "proje_ortagi", 0m, false, "Recep Altun", "0224 360 72 15", "Yıldırım", 30);
    }
 
    static void Personel(Uygulama app, Ortam o)
    {
-      long rr(string ad, string gorev, string sekil, string[] yet, int taahhut, int sozlesme, int izleme, string model, decimal ucret, long? kullanici = null, int azami = 12, string izlemeSonucu = "yeterli") =>
+      long PersonelEkle(string ad, string gorev, string sekil, string[] yet, int taahhut, int sozlesme, int izleme, string model, decimal ucret, long? kullanici = null, int azami = 12, string izlemeSonucu = "yeterli") =>
          app.Kaydet("degerlendirici", new Kayit
          {
             ["ad_soyad"] = ad, ["tckn"] = Demo.Tckn(), ["telefon"] = Demo.Telefon(),
@@ -280,17 +280,17 @@ public static class BrDemo
          },
          null, yet.Select(y => new Kayit { ["yeterlilik_id"] = o.Yet[y], ["yetki_tarihi"] = T(-(int)Demo.Sayi(300, 1100)), ["aciklama"] = "Kuruluş değerlendirici yetkilendirme kararı" }).ToList());
 
-      o.P["murat"] = rr("Murat Kaya", "degerlendirici", "sozlesmeli", ["kaynak", "forklift"], -150, 260, -120, "aday_basi", 450m, o.DegKullanici);
-      o.P["kemal"] = rr("Kemal Yurt", "degerlendirici,gozetmen", "sozlesmeli", ["kaynak", "tesisat"], -95, 300, -200, "oturum_basi", 2500m);
-      o.P["selin"] = rr("Selin Aksoy", "degerlendirici", "sozlesmeli", ["elektrik", "boyaci"], -60, 340, -90, "aday_basi", 400m);
-      o.P["orhan"] = rr("Orhan Çelik", "degerlendirici", "sozlesmeli", ["tesisat", "forklift", "kaynak"], -345, 120, -300, "gunluk", 3000m);
-      o.P["derya"] = rr("Derya Koç", "gozetmen,sinav_sorumlusu", "kadrolu", [], -110, 0, -150, "oturum_basi", 1200m);
-      o.P["hasan"] = rr("Hasan Tekin", "gozetmen,sinav_sorumlusu", "sozlesmeli", [], -80, 230, -60, "oturum_basi", 1000m);
-      o.P["ayten"] = rr("Ayten Demirci", "karar_verici,itiraz_komitesi", "kadrolu", [], -130, 0, -100, "oturum_basi", 0m, o.KararKullanici);
-      o.P["levent"] = rr("Levent Ergin", "karar_verici", "sozlesmeli", [], -70, 410, -50, "oturum_basi", 0m);
-      o.P["nurten"] = rr("Nurten Şimşek", "itiraz_komitesi", "kadrolu", [], -40, 0, -30, "oturum_basi", 0m);
+      o.P["murat"] = PersonelEkle("Murat Kaya", "degerlendirici", "sozlesmeli", ["kaynak", "forklift"], -150, 260, -120, "aday_basi", 450m, o.DegKullanici);
+      o.P["kemal"] = PersonelEkle("Kemal Yurt", "degerlendirici,gozetmen", "sozlesmeli", ["kaynak", "tesisat"], -95, 300, -200, "oturum_basi", 2500m);
+      o.P["selin"] = PersonelEkle("Selin Aksoy", "degerlendirici", "sozlesmeli", ["elektrik", "boyaci"], -60, 340, -90, "aday_basi", 400m);
+      o.P["orhan"] = PersonelEkle("Orhan Çelik", "degerlendirici", "sozlesmeli", ["tesisat", "forklift", "kaynak"], -345, 120, -300, "gunluk", 3000m);
+      o.P["derya"] = PersonelEkle("Derya Koç", "gozetmen,sinav_sorumlusu", "kadrolu", [], -110, 0, -150, "oturum_basi", 1200m);
+      o.P["hasan"] = PersonelEkle("Hasan Tekin", "gozetmen,sinav_sorumlusu", "sozlesmeli", [], -80, 230, -60, "oturum_basi", 1000m);
+      o.P["ayten"] = PersonelEkle("Ayten Demirci", "karar_verici,itiraz_komitesi", "kadrolu", [], -130, 0, -100, "oturum_basi", 0m, o.KararKullanici);
+      o.P["levent"] = PersonelEkle("Levent Ergin", "karar_verici", "sozlesmeli", [], -70, 410, -50, "oturum_basi", 0m);
+      o.P["nurten"] = PersonelEkle("Nurten Şimşek", "itiraz_komitesi", "kadrolu", [], -40, 0, -30, "oturum_basi", 0m);
       // Sözleşmesi bitmiş, izleme sonucu "geliştirilmeli" olan değerlendirici.
-      o.P["cengiz"] = rr("Cengiz Bulut", "degerlendirici", "sozlesmeli", ["kaynak"], -200, -20, -400, "aday_basi", 400m, azami: 10, izlemeSonucu: "gelistirilmeli");
+      o.P["cengiz"] = PersonelEkle("Cengiz Bulut", "degerlendirici", "sozlesmeli", ["kaynak"], -200, -20, -400, "aday_basi", 400m, azami: 10, izlemeSonucu: "gelistirilmeli");
    }
 
    // ---- aday üretimi
@@ -391,22 +391,22 @@ public static class BrDemo
    static void Surecler(Uygulama app, Ortam o)
    {
       // Çıkar ilişkileri — personel beyanları ve içe aktarılan kayıtlar.
-      void rt(string p, string tur, long? aday, long? firma, int bas, int? bit, string kaynak, string aciklama) => app.Kaydet("cikar_iliskisi", new Kayit
+      void CikarEkle(string p, string tur, long? aday, long? firma, int bas, int? bit, string kaynak, string aciklama) => app.Kaydet("cikar_iliskisi", new Kayit
       {
          ["degerlendirici_id"] = o.P[p], ["iliski_turu"] = tur, ["aday_id"] = aday, ["firma_id"] = firma,
          ["baslangic"] = T(bas), ["bitis"] = bit == null ? null : T(bit.Value), ["kaynak"] = kaynak, ["aciklama"] = aciklama,
          ["kaydeden"] = o.Sorumlu, ["kayit_zamani"] = TS(bas + 2, 14)
       }, null, null, KaydetSecenek.SessizSecenek);
-      rt("selin", "danismanlik", null, o.Firma["gemlik"], -1400, -900, "personel_beyani", "Tersanenin kalite el kitabı danışmanlığı (sona erdi).");
-      rt("derya", "ticari_iliski", null, o.Firma["bursa_metal"], -1500, -1000, "personel_beyani", "Eşinin şirketi tedarikçiydi (sona erdi).");
-      rt("levent", "isveren_veya_yonetici", null, o.Firma["marmara"], -600, null, "personel_beyani", "Marmara Lojistik yönetim kurulu üyesi; bu kurumun adaylarına karar veremez.");
-      rt("orhan", "ayni_isyeri", null, o.Firma["nilufer_bld"], -500, null, "personel_beyani", "Nilüfer Belediyesi teknik işlerinde yarı zamanlı danışman.");
+      CikarEkle("selin", "danismanlik", null, o.Firma["gemlik"], -1400, -900, "personel_beyani", "Tersanenin kalite el kitabı danışmanlığı (sona erdi).");
+      CikarEkle("derya", "ticari_iliski", null, o.Firma["bursa_metal"], -1500, -1000, "personel_beyani", "Eşinin şirketi tedarikçiydi (sona erdi).");
+      CikarEkle("levent", "isveren_veya_yonetici", null, o.Firma["marmara"], -600, null, "personel_beyani", "Marmara Lojistik yönetim kurulu üyesi; bu kurumun adaylarına karar veremez.");
+      CikarEkle("orhan", "ayni_isyeri", null, o.Firma["nilufer_bld"], -500, null, "personel_beyani", "Nilüfer Belediyesi teknik işlerinde yarı zamanlı danışman.");
 
       // ---------------------------------------------------------------
       // ARŞİV — önceki sistemden aktarılan 2015 ve 2016 performans
       // oturumları ve istasyon video kayıtları
       // ---------------------------------------------------------------
-      var asirEski = app.Kaydet("oturum", new Kayit
+      var arsiv2015 = app.Kaydet("oturum", new Kayit
       {
          ["yeterlilik_id"] = o.Yet["kaynak"], ["sinav_yeri_id"] = o.Yer["inegol"], ["tarih"] = "2015-09-16",
          ["baslangic"] = "09:00", ["bitis"] = "16:30", ["bilesen"] = "performans",
@@ -414,7 +414,7 @@ public static class BrDemo
          ["durum"] = "kapandi", ["video_beklenen"] = 3,
          ["notlar"] = "Önceki sistemden aktarılan arşiv oturumu; aday kayıtları kağıt dosyada."
       }, null, null, KaydetSecenek.SessizSecenek);
-      var asir2016 = app.Kaydet("oturum", new Kayit
+      var arsiv2016 = app.Kaydet("oturum", new Kayit
       {
          ["yeterlilik_id"] = o.Yet["kaynak"], ["sinav_yeri_id"] = o.Yer["inegol"], ["tarih"] = "2016-06-21",
          ["baslangic"] = "09:00", ["bitis"] = "16:30", ["bilesen"] = "performans",
@@ -422,8 +422,8 @@ public static class BrDemo
          ["durum"] = "kapandi", ["video_beklenen"] = 2,
          ["notlar"] = "Önceki sistemden aktarılan arşiv oturumu; aday kayıtları kağıt dosyada."
       }, null, null, KaydetSecenek.SessizSecenek);
-      var asirDepo = new List<long>();
-      foreach (var (os, tarih, n) in new (long Os, string Tarih, int N)[] { (asirEski, "2015-09-16", 3), (asir2016, "2016-06-21", 2) })
+      var imhaEdilecek = new List<long>();
+      foreach (var (os, tarih, n) in new (long Os, string Tarih, int N)[] { (arsiv2015, "2015-09-16", 3), (arsiv2016, "2016-06-21", 2) })
          for (var s = 1; s <= n; s++)
          {
             var video = app.Kaydet("video", new Kayit
@@ -433,7 +433,7 @@ public static class BrDemo
                ["depolama_yolu"] = "\\\\nas01\\arsiv\\" + tarih[..4] + "\\" + tarih + "\\kamera-" + Br.N(s) + ".mp4",
                ["boyut_mb"] = Demo.Ondalik(1800, 3200, 1), ["sha256"] = Hex64(), ["yukleme_zamani"] = tarih + " 18:00:00"
             }, null, null, KaydetSecenek.SessizSecenek);
-            if (os == asirEski) asirDepo.Add(video);
+            if (os == arsiv2015) imhaEdilecek.Add(video);
          }
 
       // ---------------------------------------------------------------
@@ -444,13 +444,12 @@ public static class BrDemo
       {
          ["tarih"] = T(-25), ["yontem"] = "guvenli_silme", ["komisyon"] = "Gülşen Polat (Kalite Sorumlusu), Elif Arslan (Sınav ve Belgelendirme Sorumlusu), Tolga Erim (Bilgi İşlem)",
          ["durum"] = "taslak", ["aciklama"] = "2015 yılı performans sınavı kayıtları; 10 yıllık saklama süresi doldu."
-      }, null, asirDepo.Select(v => new Kayit { ["video_id"] = v, ["not"] = "NAS üzerinden üzerine yazılarak silindi." }).ToList(), KaydetSecenek.SessizSecenek);
+      }, null, imhaEdilecek.Select(v => new Kayit { ["video_id"] = v, ["not"] = "NAS üzerinden üzerine yazılarak silindi." }).ToList(), KaydetSecenek.SessizSecenek);
       app.Kaydet("imha", new Kayit { ["durum"] = "onaylandi" }, imha, null, KaydetSecenek.SessizSecenek);
 
       // ---------------------------------------------------------------
       // 1) GEÇMİŞ DÖNEM — FORKLİFT: kurum sahasında iki oturum, tüm belgeler teslim
       // ---------------------------------------------------------------
-      var a1 = new List<long>();
       foreach (var (gun, n) in new[] { (-230, 3), (-140, 3) })
       {
          var b = new List<long>();
@@ -461,28 +460,27 @@ public static class BrDemo
          Videolar(app, ot);
          Sonuclar(app, ot);
          Kilitle(app, ot, kapat: true);
-         var bel = b.Select(k => Karar(app, o, k, gun + 7, "ayten")).ToList();
-         Aktar(app, "sonuc", gun + 9, bel);
-         Aktar(app, "belge_talebi", gun + 10, bel);
-         foreach (var k in bel) BelgeGeldi(app, k, gun + 30, "kurulusa_ulasti", gun + 44, "kurum_araciligiyla", gun + 50, "Kadir Ünal (Marmara Lojistik İK)");
-         a1.AddRange(bel);
+         var kararlar = b.Select(k => Karar(app, o, k, gun + 7, "ayten")).ToList();
+         Aktar(app, "sonuc", gun + 9, kararlar);
+         Aktar(app, "belge_talebi", gun + 10, kararlar);
+         foreach (var k in kararlar) BelgeGeldi(app, k, gun + 30, "kurulusa_ulasti", gun + 44, "kurum_araciligiyla", gun + 50, "Kadir Ünal (Marmara Lojistik İK)");
       }
 
       // --- Forklift, bu dönem: 6 teşvikli aday; 5. aday kritik adımda başarısız
-      var a2 = new List<long>();
+      var bFork = new List<long>();
       for (var i = 0; i < 6; i++)
-         a2.Add(HazirBasvuru(app, o, Aday(app, o, o.Firma["marmara"]), "forklift", -80, tesvik: true, yer: "marmara"));
-      var oFork = Oturum(app, o, "forklift", "marmara", -45, "09:00", "16:00", "teorik_ve_performans", null, "murat", "derya", "hasan", a2, firma: "marmara");
+         bFork.Add(HazirBasvuru(app, o, Aday(app, o, o.Firma["marmara"]), "forklift", -80, tesvik: true, yer: "marmara"));
+      var oFork = Oturum(app, o, "forklift", "marmara", -45, "09:00", "16:00", "teorik_ve_performans", null, "murat", "derya", "hasan", bFork, firma: "marmara");
       Yoklama(app, oFork);
       Videolar(app, oFork);
       Sonuclar(app, oFork, new()
       {
-         [(a2[4], "A2", "P1")] = new(false, true)
+         [(bFork[4], "A2", "P1")] = new(false, true)
       });
       Kilitle(app, oFork, false);
-      var bk = a2.Select(k => Karar(app, o, k, -38, "ayten")).ToList();
-      Aktar(app, "sonuc", -36, bk);
-      Aktar(app, "belge_talebi", -35, bk.Where((_, i) => i != 4));
+      var kFork = bFork.Select(k => Karar(app, o, k, -38, "ayten")).ToList();
+      Aktar(app, "sonuc", -36, kFork);
+      Aktar(app, "belge_talebi", -35, kFork.Where((_, i) => i != 4));
 
       // --- Kaynakçı, İnegöl: 8 aday; biri kritik adımda, biri teorikte başarısız → eksik birim başvuruları
       var metal = o.Firma["bursa_metal"];
@@ -494,7 +492,7 @@ public static class BrDemo
          Aday(app, o, mem, kaynak: "portal", ad: "Emre", soyad: "Şahin", kullanici: o.AdayKullanici),
          Aday(app, o, null), Aday(app, o, null)
       };
-      rt("kemal", "egitim_verdi", adayKaynak[4], null, -200, -150, "egitim_kaydi_ice_aktarim", "Uludağ MEM kaynak kursunda eğitmeni (içe aktarılan eğitim listesi).");
+      CikarEkle("kemal", "egitim_verdi", adayKaynak[4], null, -200, -150, "egitim_kaydi_ice_aktarim", "Uludağ MEM kaynak kursunda eğitmeni (içe aktarılan eğitim listesi).");
       var bKaynak = new List<long>();
       for (var i = 0; i < adayKaynak.Count; i++)
          bKaynak.Add(HazirBasvuru(app, o, adayKaynak[i], "kaynak", -165 + i, i is <= 1 or (>= 4 and <= 6), "tam", null, "inegol"));
@@ -556,8 +554,8 @@ public static class BrDemo
       var p2 = app.Db.DegerTam("SELECT s.`id` FROM `sonuc` s JOIN `birim` b ON b.`id` = s.`birim_id` WHERE s.`basvuru_id` = ? AND s.`bilesen` = 'P2'", bElk[5]);
       if (p2 > 0)
       {
-         var madns = app.Kalemler("sonuc", p2).Select(m => m.Kopya().Birlestir(new Kayit { ["alinan_puan"] = m["azami_puan"] })).ToList();
-         app.Kaydet("sonuc", new Kayit { ["itiraz_id"] = itiraz, ["sonuc"] = null }, p2, madns, KaydetSecenek.SessizSecenek);
+         var maddeler = app.Kalemler("sonuc", p2).Select(m => m.Kopya().Birlestir(new Kayit { ["alinan_puan"] = m["azami_puan"] })).ToList();
+         app.Kaydet("sonuc", new Kayit { ["itiraz_id"] = itiraz, ["sonuc"] = null }, p2, maddeler, KaydetSecenek.SessizSecenek);
       }
 
       // --- Tesisat, İnegöl: 6 aday; bir istasyonun videosu eksik, bir şikâyet alındı
@@ -604,7 +602,7 @@ public static class BrDemo
       };
       var bBugun = new List<long> { eksik1 };
       bBugun.AddRange(adayBugun.Select((x, i) => HazirBasvuru(app, o, x, "kaynak", -40 + i, i == 0 || i == 2, i == 3 ? "birim" : "tam", i == 3 ? "A1, A2, B2" : null, "nilufer")));
-      rt("ayten", "egitim_verdi", adayBugun[3], null, -300, -280, "personel_beyani", "Adayın kaynak eğitimi kursunda eğitmenlik yaptı; bu adayın kararını veremez.");
+      CikarEkle("ayten", "egitim_verdi", adayBugun[3], null, -300, -280, "personel_beyani", "Adayın kaynak eğitimi kursunda eğitmenlik yaptı; bu adayın kararını veremez.");
       var oBugun = Oturum(app, o, "kaynak", "nilufer", 0, "09:00", "17:00", "teorik_ve_performans", null, "murat", "derya", "hasan", bBugun);
       Yoklama(app, oBugun, new() { [bBugun[4]] = "gec_kaldi" }, false, [bBugun[0], bBugun[1], bBugun[2], bBugun[4]]);
       Sonuclar(app, oBugun, yalniz: [bBugun[1]]);
@@ -619,7 +617,7 @@ public static class BrDemo
       var bTes2 = new List<long>();
       for (var i = 0; i < 3; i++)
          bTes2.Add(HazirBasvuru(app, o, Aday(app, o, i != 0 ? null : koop), "tesisat", -20 + i, true, "tam", null, "inegol"));
-      rt("hasan", "akrabalik", app.Db.DegerTam("SELECT `aday_id` FROM `basvuru` WHERE `id` = ?", bTes2[1]), null, -3000, null, "sinav_oncesi_beyan", "Adayın dayısıdır.");
+      CikarEkle("hasan", "akrabalik", app.Db.DegerTam("SELECT `aday_id` FROM `basvuru` WHERE `id` = ?", bTes2[1]), null, -3000, null, "sinav_oncesi_beyan", "Adayın dayısıdır.");
       Oturum(app, o, "tesisat", "inegol", 18, "09:00", "16:00", "teorik_ve_performans", "A1, A2", "orhan", "kemal", null, bTes2, false);
 
       var bFork2 = new List<long>();
@@ -637,7 +635,7 @@ public static class BrDemo
       var bKay2 = new List<long>();
       for (var i = 0; i < 4; i++)
          bKay2.Add(HazirBasvuru(app, o, Aday(app, o, i >= 2 ? null : mem), "kaynak", -15 + i, i < 2, "tam", null, "inegol"));
-      rt("murat", "akrabalik", app.Db.DegerTam("SELECT `aday_id` FROM `basvuru` WHERE `id` = ?", bKay2[2]), null, -5000, null, "personel_beyani", "Adayın kuzenidir.");
+      CikarEkle("murat", "akrabalik", app.Db.DegerTam("SELECT `aday_id` FROM `basvuru` WHERE `id` = ?", bKay2[2]), null, -5000, null, "personel_beyani", "Adayın kuzenidir.");
       HazirBasvuru(app, o, Aday(app, o, null), "tesviye", -10, true, "tam", null, "nilufer");
 
       // --- Evrak aşamasındaki başvurular
