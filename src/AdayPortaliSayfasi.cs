@@ -44,8 +44,8 @@ public static class AdayPortaliSayfasi
         }
 
         // Personel görünümü: kimi seçerse onu görür.
-        var adayId2 = b.Al("aday").SayisalMi() ? b.Al("aday").Tam() : (b.Varlik == "aday" ? (b.Id ?? 0) : 0);
-        var firmaId2 = b.Al("firma").SayisalMi() ? b.Al("firma").Tam() : 0;
+        var seciliAday = b.Al("aday").SayisalMi() ? b.Al("aday").Tam() : (b.Varlik == "aday" ? (b.Id ?? 0) : 0);
+        var seciliFirma = b.Al("firma").SayisalMi() ? b.Al("firma").Tam() : 0;
 
         var gorunum = Ui.Segment([("Aday görünümü", sekme is "" or "ozet", () => { b.Parametreler["sekme"] = "ozet"; b.Yenile(); }),
             ("Başvuru sihirbazı", sekme == "sihirbaz", () => { b.Parametreler["sekme"] = "sihirbaz"; b.Yenile(); }),
@@ -60,26 +60,26 @@ public static class AdayPortaliSayfasi
         {
             var firmalar = app.Listele("firma", new Kosul(), "kisa_ad ASC");
             var firmaSecim = Ui.Secim("Kurum", firmalar.Select(f => new SecimOgesi(Br.N(f.Id), f.Metin("kisa_ad"))),
-                firmaId2 > 0 ? Br.N(firmaId2) : null, "Seçiniz…");
+                seciliFirma > 0 ? Br.N(seciliFirma) : null, "Seçiniz…");
             firmaSecim.Width = 320; firmaSecim.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             firmaSecim.Degisti += (_, _) =>
             {
                 if (firmaSecim.SeciliDeger.SayisalMi()) b.Parametre("firma", firmaSecim.SeciliDeger.Tam()).Yenile();
             };
-            govde = Ui.Dikey(16, firmaSecim, firmaId2 > 0 ? TopluYukleme(app, b, firmaId2) : Ui.Bos("Toplu yükleme için kurum seçin.", "bina"));
+            govde = Ui.Dikey(16, firmaSecim, seciliFirma > 0 ? TopluYukleme(app, b, seciliFirma) : Ui.Bos("Toplu yükleme için kurum seçin.", "bina"));
         }
         else
         {
             var adaylar = app.Listele("aday", new Kosul(), "ad ASC, soyad ASC", 400);
             var adaySecim = Ui.AramaliSecim("Aday", adaylar.Select(a => new SecimOgesi(Br.N(a.Id),
                 a.Metin("ad") + " " + a.Metin("soyad") + " · " + a.Metin("aday_no"))),
-                adayId2 > 0 ? Br.N(adayId2) : null, "Aramak için yazın…");
+                seciliAday > 0 ? Br.N(seciliAday) : null, "Aramak için yazın…");
             adaySecim.Width = 380; adaySecim.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             adaySecim.Degisti += (_, _) =>
             {
                 if (adaySecim.SeciliDeger.SayisalMi()) b.Parametre("aday", adaySecim.SeciliDeger.Tam()).Yenile();
             };
-            govde = Ui.Dikey(16, adaySecim, adayId2 > 0 ? AdayOzeti(app, adayId2, b) : Ui.Bos("Adayın portalda gördüğü ekranı açmak için aday seçin.", "kullanici"));
+            govde = Ui.Dikey(16, adaySecim, seciliAday > 0 ? AdayOzeti(app, seciliAday, b) : Ui.Bos("Adayın portalda gördüğü ekranı açmak için aday seçin.", "kullanici"));
         }
 
         return new SayfaIcerigi(Ui.Dikey(16, gorunum, govde), "Aday ve kurum portalı")
@@ -156,12 +156,12 @@ public static class AdayPortaliSayfasi
             var evraklar = app.Kalemler("basvuru", bv.Id).Select(e =>
             {
                 var etiket = Br.EvrakAdlari.TryGetValue(e.Metin("evrak_turu"), out var tr) ? tr : e.Metin("evrak_turu");
-                var açıklama = e.Metin("durum") == "reddedildi" ? e.Metin("red_gerekcesi")
+                var aciklama = e.Metin("durum") == "reddedildi" ? e.Metin("red_gerekcesi")
                     : Br.M(e["gecerlilik_bitis"]).Length > 0 ? "Geçerlilik " + Tr.TarihBicim(e["gecerlilik_bitis"]) : string.Empty;
-                var yükle = b is not null && e.Metin("durum") is "bekliyor" or "reddedildi"
+                var yukle = b is not null && e.Metin("durum") is "bekliyor" or "reddedildi"
                     && bv.Metin("durum") is "taslak" or "evrak_bekliyor" or "evrak_tamam"
                     ? Ui.Buton("Yükle", "hayalet", "yukle", () => EvrakYukle(app, b, bv, e.Id)) : null;
-                return new object[] { etiket, Ui.SecimRozeti(app, "basvuru_evrak", "durum", e["durum"]), açıklama, yükle! };
+                return new object[] { etiket, Ui.SecimRozeti(app, "basvuru_evrak", "durum", e["durum"]), aciklama, yukle };
             }).ToList();
             icerik.Add(Ui.Tablo(new TabloSutunu[] { "Evrak", new("Durum", false, "Auto", 0, false), "Açıklama", new(string.Empty, false, "Auto", 0, false) }, evraklar, null, null, "Evrak listesi yok."));
 
@@ -442,7 +442,7 @@ public static class AdayPortaliSayfasi
             if (!KayitIslemleri.Dene(app, () => app.Db.Islem(() =>
             {
                 var id = adayId;
-                var yenidenAdaylarNamina = adayId > 0 && Br.Rol(app) == "aday";
+                var adayKendisi = adayId > 0 && Br.Rol(app) == "aday";
                 var kayitli = false;
                 if (id == 0)
                 {
@@ -468,10 +468,10 @@ public static class AdayPortaliSayfasi
                 if (kayitli)
                     foreach (var alan in rizalar.Alanlar.ToList())
                         if (Cevir.Bos(rizalar[alan]) || Equals(rizalar[alan], 0)) rizalar.Cikar(alan);
-                var kvkkimza = app.Db.DegerMetin("SELECT `kvkk_aydinlatma_zamani` FROM `aday` WHERE `id` = ?", id);
-                if (kvkkimza is null or "")
+                var kvkkZamani = app.Db.DegerMetin("SELECT `kvkk_aydinlatma_zamani` FROM `aday` WHERE `id` = ?", id);
+                if (kvkkZamani is null or "")
                     rizalar["kvkk_aydinlatma_zamani"] = Tr.Simdi();
-                if (yenidenAdaylarNamina)
+                if (adayKendisi)
                     app.Kimlik.SistemOlarak(() => app.Kaydet("aday", rizalar, id));
                 else
                     app.Kaydet("aday", rizalar, id);
@@ -479,7 +479,7 @@ public static class AdayPortaliSayfasi
                 {
                     ["aday_id"] = id, ["yeterlilik_id"] = yet.SeciliDeger.Tam(),
                     ["basvuru_tarihi"] = Tr.Bugun(), ["basvuru_turu"] = "ilk_belge",
-                    ["kanal"] = yenidenAdaylarNamina ? "portal" : "ofis", ["kapsam"] = kapsam.SeciliDeger ?? "tam",
+                    ["kanal"] = adayKendisi ? "portal" : "ofis", ["kapsam"] = kapsam.SeciliDeger ?? "tam",
                     ["secilen_birimler"] = birimler.Deger,
                     ["tercih_sinav_yeri_id"] = yer.SeciliDeger.SayisalMi() ? yer.SeciliDeger.Tam() : null,
                     ["tercih_tarih"] = tarih.Deger, ["on_kosul_beyan"] = onKosul.Deger ? 1 : 0,

@@ -140,7 +140,7 @@ public static class BrBelgeler
     // === Kurum ekstresi — muhasebeye: faturaların ve tahsilatların tarih sırasıyla, yürüyen bakiyeli dökümü
     public static void KurumEkstresi(BelgeYazici b, Kayit f, Uygulama app)
     {
-        var (tah, tsl, bak, vadesiGecen) = Br.KurumBakiye(app, f.Id);
+        var (tahakkuk, tahsilat, bakiye, vadesiGecen) = Br.KurumBakiye(app, f.Id);
         b.Kutu("Sayın", ["**" + K(f.Metin("unvan")) + "**", "VKN: " + K(Dolu(f.Metin("vkn"))) + " · " + K(Dolu(f.Metin("vergi_dairesi"))), K(f.Metin("adres"))]);
         var hareket = new List<(string tarih, string bel, string aciklama, decimal borc, decimal alacak)>();
         foreach (var bb in app.Db.Satirlar("SELECT b.`basvuru_no`, b.`basvuru_tarihi`, b.`toplam`, b.`silinen_alacak`, a.`ad`, a.`soyad` FROM `basvuru` b JOIN `aday` a ON a.`id` = b.`aday_id` WHERE b.`firma_id` = ? AND b.`durum` <> 'iptal'", f.Id))
@@ -154,7 +154,7 @@ public static class BrBelgeler
             return (IReadOnlyList<string>)new[] { Tr.TarihBicim(h.tarih), K(h.bel), K(h.aciklama), h.borc > 0 ? P(h.borc) : "", h.alacak > 0 ? P(h.alacak) : "", P(yuruyen) };
         }).ToList();
         b.Tablo(["Tarih", "Belge", "Açıklama", "Borç", "Alacak", "Bakiye"], satirlar, sagaDayali: [3, 4, 5]);
-        b.Toplamlar([("Toplam tahakkuk", P(tah)), ("Toplam tahsilat", P(tsl)), ("Vadesi geçen", P(vadesiGecen)), ("Bakiye", P(bak))]);
+        b.Toplamlar([("Toplam tahakkuk", P(tahakkuk)), ("Toplam tahsilat", P(tahsilat)), ("Vadesi geçen", P(vadesiGecen)), ("Bakiye", P(bakiye))]);
         b.Not("Ödeme vadesi " + Br.N(f.Tam("odeme_vade_gun")) + " gündür. Teşvik fonundan karşılanan aday ücretleri ekstreye dahil değildir.");
     }
 
@@ -322,8 +322,8 @@ public static class BrBelgeler
         OturumBilgisi(b, app, o);
         var satirlar = app.Kalemler("oturum", o.Id).Select(x =>
         {
-            var ad = app.Bul("aday", x.Tam("aday_id")) ?? new Kayit();
-            return new[] { Br.N(x.Tam("sira_no")), K(Ad(ad)), Br.TcknMaske(Br.KimlikNo(ad)),
+            var aday = app.Bul("aday", x.Tam("aday_id")) ?? new Kayit();
+            return new[] { Br.N(x.Tam("sira_no")), K(Ad(aday)), Br.TcknMaske(Br.KimlikNo(aday)),
                 x.Tam("istasyon_no") > 0 ? Br.N(x.Tam("istasyon_no")) : "", x.Metin("giris_saati"),
                 x.Metin("yoklama") is "" or "bekleniyor" ? "" : app.Goster("oturum_aday", "yoklama", x["yoklama"]),
                 x.Bool("kimlik_kontrol") ? "Evet" : "", "" };
@@ -435,9 +435,9 @@ public static class BrBelgeler
     public static void KontrolListesi(BelgeYazici b, Kayit s, Uygulama app)
     {
         var a = app.Bul("aday", s.Tam("aday_id")) ?? new Kayit();
-        var c = app.Bul("birim", s.Tam("birim_id")) ?? new Kayit();
+        var birim = app.Bul("birim", s.Tam("birim_id")) ?? new Kayit();
         var o = app.Bul("oturum", s.Tam("oturum_id")) ?? new Kayit();
-        b.TanimTablosu([("Aday", K(Ad(a))), ("Kimlik no", Br.TcknMaske(Br.KimlikNo(a))), ("Birim", K(c.Metin("birim_kodu") + " " + c.Metin("ad"))),
+        b.TanimTablosu([("Aday", K(Ad(a))), ("Kimlik no", Br.TcknMaske(Br.KimlikNo(a))), ("Birim", K(birim.Metin("birim_kodu") + " " + birim.Metin("ad"))),
                         ("Bileşen", s.Metin("bilesen")), ("Oturum", K(o.Metin("oturum_no")) + " · " + Tr.TarihBicim(s["sinav_tarihi"])),
                         ("Değerlendirici", K(Br.PersonelAdi(app, s.Tam("degerlendirici_id")))),
                         ("İstasyon", Dolu(app.Db.DegerMetin("SELECT `istasyon_no` FROM `oturum_aday` WHERE `oturum_id` = ? AND `basvuru_id` = ?", s.Tam("oturum_id"), s.Tam("basvuru_id")))),
@@ -446,7 +446,7 @@ public static class BrBelgeler
         var maddeler = app.Kalemler("sonuc", s.Id);
         var satirlar = maddeler.Count > 0
             ? maddeler.Select(m => new[] { m.Metin("madde_no"), K(m.Metin("aciklama")), m.Bool("kritik") ? "Kritik" : "", Tr.SayiKisa(m["azami_puan"], 1), Tr.SayiKisa(m["alinan_puan"], 1) }).ToList()
-            : Br.BirimMaddeleri(app, c.Id, s.Metin("bilesen")).Select(m => new[] { m.Metin("madde_no"), K(m.Metin("aciklama")), m.Bool("kritik") ? "Kritik" : "", Tr.SayiKisa(m["puan"], 1), "" }).ToList();
+            : Br.BirimMaddeleri(app, birim.Id, s.Metin("bilesen")).Select(m => new[] { m.Metin("madde_no"), K(m.Metin("aciklama")), m.Bool("kritik") ? "Kritik" : "", Tr.SayiKisa(m["puan"], 1), "" }).ToList();
         b.Bolum("Kontrol listesi");
         b.Tablo(["No", "Başarım ölçütü", "Kritik", "Azami", "Alınan"], satirlar, sagaDayali: [3, 4],
                 yukseklik: maddeler.Count > 0 ? (float?)null : 22);

@@ -65,8 +65,8 @@ FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t`
             N(h.Tam("kalem_sayisi")), P(h.Ondalik("toplam_tesvik")), P(h.Ondalik("reddedilen_tutar")), P(h.Ondalik("odenen_tutar")), P(h.Ondalik("fark")),
             app.Goster("hakedis", "durum", h["durum"]), M(h["odeme_tarihi"]).Length > 0 && M(h["myk_bildirim_tarihi"]).Length > 0 ? N(Tr.GunFarki(h["myk_bildirim_tarihi"], h["odeme_tarihi"])) + " gün" : "—" }).ToList();
         var bekleyen = HakedisAdaylari(app, "2000-01-01", Tr.Bugun());
-        var bekl = HakedisKalemleri(app, bekleyen);
-        decimal tahmin = bekl.Sum(k => k.Ondalik("azami_tutar") > 0 ? Math.Min(k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"), k.Ondalik("azami_tutar")) : k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"));
+        var bekleyenKalemler = HakedisKalemleri(app, bekleyen);
+        decimal tahmin = bekleyenKalemler.Sum(k => k.Ondalik("azami_tutar") > 0 ? Math.Min(k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"), k.Ondalik("azami_tutar")) : k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"));
         var odenenler = hakedisler.Where(h => M(h["odeme_tarihi"]).Length > 0 && M(h["myk_bildirim_tarihi"]).Length > 0).ToList();
         double ort = odenenler.Count == 0 ? 0 : odenenler.Average(h => Tr.GunFarki(h["myk_bildirim_tarihi"], h["odeme_tarihi"]));
         var kalemler = app.Db.Satirlar(@"SELECT hk.*, h.`hakedis_no` FROM `hakedis_kalem` hk JOIN `hakedis` h ON h.`id` = hk.`hakedis_id` WHERE hk.`kalem_durumu` <> 'kabul' ORDER BY h.`donem_baslangic` DESC");
@@ -81,7 +81,7 @@ FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t`
                 satirlar, null, i => Gezgin.Ac("hakedis", hakedisler[i].Id), "Hak ediş yok.", true, null, true), "Hak ediş dosyaları"),
             Kolonlar(16
                 , (Kart(Tablo(new TabloSutunu[] { "Aday", "Yeterlilik", new TabloSutunu("Karar"), new TabloSutunu("Tahmini", true) },
-                        bekl.Select(k => (IEnumerable<object>)new object[] { AdayAdi(app, k.Tam("aday_id")), Tr.Kisalt(app.GorunumAdi("yeterlilik", k.Tam("yeterlilik_id")), 28), Tr.TarihBicim(k["sonuc_tarihi"]),
+                        bekleyenKalemler.Select(k => (IEnumerable<object>)new object[] { AdayAdi(app, k.Tam("aday_id")), Tr.Kisalt(app.GorunumAdi("yeterlilik", k.Tam("yeterlilik_id")), 28), Tr.TarihBicim(k["sonuc_tarihi"]),
                             P(k.Ondalik("azami_tutar") > 0 ? Math.Min(k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"), k.Ondalik("azami_tutar")) : k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi")) }),
                         null, null, "Hak edişe girmemiş uygun başvuru yok.", true, null, false), "Hak edişe girmemiş uygun başvurular"), 1.2),
                 (Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Hak ediş"), "Aday", new TabloSutunu("Durum"), "Gerekçe" },
@@ -150,21 +150,21 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
         var (bas, bit) = Aralik(b, 12);
         var satirlar = app.Listele("yeterlilik", orderBy: "uy_kodu ASC").Select(y =>
         {
-            long başvuru = app.Db.DegerTam("SELECT COUNT(*) FROM `basvuru` WHERE `yeterlilik_id` = ? AND `basvuru_tarihi` BETWEEN ? AND ? AND `durum` <> 'iptal'", y.Id, bas, bit);
+            long basvuru = app.Db.DegerTam("SELECT COUNT(*) FROM `basvuru` WHERE `yeterlilik_id` = ? AND `basvuru_tarihi` BETWEEN ? AND ? AND `durum` <> 'iptal'", y.Id, bas, bit);
             long oturum = app.Db.DegerTam("SELECT COUNT(*) FROM `oturum` WHERE `yeterlilik_id` = ? AND `tarih` BETWEEN ? AND ? AND `durum` IN ('yapildi','sonuc_girildi','kapandi')", y.Id, bas, bit);
             long belge = app.Db.DegerTam("SELECT COUNT(*) FROM `belge` WHERE `yeterlilik_id` = ? AND `duzenleme_tarihi` BETWEEN ? AND ?", y.Id, bas, bit);
             long yenileme = app.Db.DegerTam("SELECT COUNT(*) FROM `basvuru` WHERE `yeterlilik_id` = ? AND `basvuru_turu` = 'belge_yenileme' AND `basvuru_tarihi` BETWEEN ? AND ?", y.Id, bas, bit);
             return (y, dizi: new object[] { y.Metin("uy_kodu"), Tr.Kisalt(y.Metin("ad"), 30), app.Goster("yeterlilik", "yetki_durumu", y["yetki_durumu"]), Tr.TarihBicim(y["yetki_bitis"]),
-                N(başvuru), N(oturum), N(belge), N(yenileme), oturum == 0 ? "Sınav yapılmadı" : string.Empty }, oturum);
+                N(basvuru), N(oturum), N(belge), N(yenileme), oturum == 0 ? "Sınav yapılmadı" : string.Empty }, oturum);
         }).ToList();
         string[] basliklar = { "UY kodu", "Yeterlilik", "Yetki", "Yetki bitişi", "Başvuru", "Oturum", "Belge", "Yenileme", "Not" };
-        var akr = AyarMetin(app, "akreditasyon_bitis", "");
+        var akreditasyon = AyarMetin(app, "akreditasyon_bitis", "");
         return Dikey(16,
             Filtre(b, bas, bit, Excel(app, "yetki-kapsami", "Yetki kapsamı", basliklar, satirlar.Select(s => s.dizi))),
             DengeliIzgara(new UIElement[] { Istatistik("Yetkili yeterlilik", N(satirlar.Count(s => s.y.Metin("yetki_durumu") == "yetkili")), "sertifika", "mavi"),
                 Istatistik("Sınav yapılmayan", N(satirlar.Count(s => s.oturum == 0)), "uyari", satirlar.Any(s => s.oturum == 0) ? "turuncu" : "gri"),
                 Istatistik("Yetkisi 60 gün içinde biten", N(satirlar.Count(s => M(s.y["yetki_bitis"]).Length > 0 && Tr.GunFarki(Tr.Bugun(), s.y["yetki_bitis"]) <= 60)), "takvim", "kirmizi"),
-                Istatistik("TÜRKAK akreditasyonu", akr.Length > 0 ? Tr.TarihBicim(akr) : "—", "kalkan", akr.Length > 0 && Tr.GunFarki(Tr.Bugun(), akr) <= 60 ? "kirmizi" : "yesil") }, 4, 16, 200),
+                Istatistik("TÜRKAK akreditasyonu", akreditasyon.Length > 0 ? Tr.TarihBicim(akreditasyon) : "—", "kalkan", akreditasyon.Length > 0 && Tr.GunFarki(Tr.Bugun(), akreditasyon) <= 60 ? "kirmizi" : "yesil") }, 4, 16, 200),
             Kart(Tablo(basliklar.Select((x, i) => i is >= 4 and <= 7 ? new TabloSutunu(x, true) : new TabloSutunu(x, false, i == 1 ? "*" : "Auto")),
                 satirlar.Select(s => (IEnumerable<object>)s.dizi), null, i => Gezgin.Ac("yeterlilik", satirlar[i].y.Id), "Yeterlilik tanımı yok.", true,
                 i => satirlar[i].oturum == 0 ? "sari" : null, true), "Yetki kapsamındaki yeterlilikler"));
@@ -215,10 +215,10 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
     /// <summary>Bütün raporların ortak üst filtresi: tarih aralığı ve Excel'e aktar.</summary>
     public static UIElement Filtre(SayfaBaglami b, string bas, string bit, params UIElement[] ekler)
     {
-        var g1 = Ui.Tarih(null, Tr.TarihCoz(bas)); g1.Width = 150; var g2 = Ui.Tarih(null, Tr.TarihCoz(bit)); g2.Width = 150;
+        var basSecim = Ui.Tarih(null, Tr.TarihCoz(bas)); basSecim.Width = 150; var bitSecim = Ui.Tarih(null, Tr.TarihCoz(bit)); bitSecim.Width = 150;
         var sarici = new WrapPanel();
         var etiket = Ui.Yazi("Dönem", kalin: true, boyut: 13); etiket.VerticalAlignment = VerticalAlignment.Center;
-        foreach (var x in new UIElement[] { etiket, g1, g2, Ui.Buton("Göster", "ikincil", "filtre", () => { b.Parametreler["bas"] = g1.Deger is DateTime a ? T(a) : bas; b.Parametreler["bit"] = g2.Deger is DateTime c ? T(c) : bit; b.Yenile(); }) }.Concat(ekler))
+        foreach (var x in new UIElement[] { etiket, basSecim, bitSecim, Ui.Buton("Göster", "ikincil", "filtre", () => { b.Parametreler["bas"] = basSecim.Deger is DateTime a ? T(a) : bas; b.Parametreler["bit"] = bitSecim.Deger is DateTime c ? T(c) : bit; b.Yenile(); }) }.Concat(ekler))
             if (x != null) { if (x is FrameworkElement fe) fe.Margin = new Thickness(0, 4, 10, 4); sarici.Children.Add(x); }
         return sarici;
     }
@@ -299,13 +299,13 @@ WHERE s.`sinav_tarihi` BETWEEN ? AND ? GROUP BY y.`id`, bi.`id`, s.`bilesen` ORD
         {
             var grup = g.Where(o => o.Metin("durum") != "iptal").ToList();
             var idler = grup.Select(o => o.Id).ToList();
-            long gelen = grup.Sum(o => o.Tam("katilimci_sayisi"));
-            long gittigi = idler.Count == 0 ? 0 : app.Db.DegerTam("SELECT COUNT(*) FROM `oturum_aday` WHERE `yoklama` IN ('geldi','gec_kaldi') AND `oturum_id` IN (" + string.Join(",", idler.Select(_ => "?")) + ")", idler.Cast<object>().ToArray());
+            long aday = grup.Sum(o => o.Tam("katilimci_sayisi"));
+            long gelen = idler.Count == 0 ? 0 : app.Db.DegerTam("SELECT COUNT(*) FROM `oturum_aday` WHERE `yoklama` IN ('geldi','gec_kaldi') AND `oturum_id` IN (" + string.Join(",", idler.Select(_ => "?")) + ")", idler.Cast<object>().ToArray());
             long kap = grup.Sum(o => o.Tam("kapasite"));
             int uyumlu = grup.Count(o => M(o["myk_bildirim_tarihi"]).Length > 0 && string.CompareOrdinal(o.Metin("myk_bildirim_tarihi"), o.Metin("myk_bildirim_son_tarih")) <= 0);
             int bildirilen = grup.Count(o => M(o["myk_bildirim_tarihi"]).Length > 0);
             var ay = Tr.TarihCoz(g.Key.Item2 + "-01")!.Value;
-            return new object[] { g.Key.Item1, Tr.AyAdi(ay.Month) + " " + ay.Year.ToString(Inv), N(grup.Count), N(gelen), N(gittigi), Oran(gelen - gittigi, gelen), Oran(gelen, kap),
+            return new object[] { g.Key.Item1, Tr.AyAdi(ay.Month) + " " + ay.Year.ToString(Inv), N(grup.Count), N(aday), N(gelen), Oran(aday - gelen, aday), Oran(aday, kap),
                 N(g.Count(o => o.Metin("durum") == "iptal")), Oran(uyumlu, bildirilen) };
         }).ToList();
         string[] basliklar = { "Sınav yeri", "Ay", "Oturum", "Planlanan aday", "Gelen", "Devamsızlık", "Kapasite kullanımı", "İptal", "MYK bildirimi zamanında" };
@@ -330,8 +330,8 @@ WHERE s.`sinav_tarihi` BETWEEN ? AND ? GROUP BY y.`id`, bi.`id`, s.`bilesen` ORD
             .Select(d => (Br.BasvuruDurumAdi(d), (double)(durumlar.TryGetValue(d, out long n) ? n : 0))).ToList();
         decimal ortalamaGun(string sql) => app.Db.DegerOndalik(sql, bas, bit);
         decimal oturuma = ortalamaGun("SELECT COALESCE(AVG(julianday(o.`tarih`) - julianday(b.`basvuru_tarihi`)),0) FROM `basvuru` b JOIN `oturum_aday` oa ON oa.`basvuru_id` = b.`id` JOIN `oturum` o ON o.`id` = oa.`oturum_id` WHERE b.`basvuru_tarihi` BETWEEN ? AND ? AND oa.`yoklama` IN ('geldi','gec_kaldi')");
-        decimal kararA = ortalamaGun("SELECT COALESCE(AVG(julianday(k.`karar_tarihi`) - julianday((SELECT MAX(s.`sinav_tarihi`) FROM `sonuc` s WHERE s.`basvuru_id` = b.`id`))),0) FROM `basvuru` b JOIN `karar` k ON k.`basvuru_id` = b.`id` WHERE b.`basvuru_tarihi` BETWEEN ? AND ?");
-        decimal belgeA = ortalamaGun("SELECT COALESCE(AVG(julianday(be.`teslim_tarihi`) - julianday(k.`karar_tarihi`)),0) FROM `belge` be JOIN `karar` k ON k.`id` = be.`karar_id` JOIN `basvuru` b ON b.`id` = be.`basvuru_id` WHERE b.`basvuru_tarihi` BETWEEN ? AND ? AND be.`teslim_tarihi` IS NOT NULL");
+        decimal karara = ortalamaGun("SELECT COALESCE(AVG(julianday(k.`karar_tarihi`) - julianday((SELECT MAX(s.`sinav_tarihi`) FROM `sonuc` s WHERE s.`basvuru_id` = b.`id`))),0) FROM `basvuru` b JOIN `karar` k ON k.`basvuru_id` = b.`id` WHERE b.`basvuru_tarihi` BETWEEN ? AND ?");
+        decimal teslime = ortalamaGun("SELECT COALESCE(AVG(julianday(be.`teslim_tarihi`) - julianday(k.`karar_tarihi`)),0) FROM `belge` be JOIN `karar` k ON k.`id` = be.`karar_id` JOIN `basvuru` b ON b.`id` = be.`basvuru_id` WHERE b.`basvuru_tarihi` BETWEEN ? AND ? AND be.`teslim_tarihi` IS NOT NULL");
         var red = app.Db.Satirlar(@"SELECT e.`evrak_turu`, COUNT(*) AS `n` FROM `basvuru_evrak` e JOIN `basvuru` b ON b.`id` = e.`basvuru_id`
 WHERE e.`durum` = 'reddedildi' AND b.`basvuru_tarihi` BETWEEN ? AND ? GROUP BY e.`evrak_turu` ORDER BY `n` DESC", bas, bit);
         var kanallar = app.Db.Satirlar(@"SELECT b.`kanal`, COALESCE(f.`kisa_ad`, 'Bireysel') AS `kurum`, COUNT(*) AS `n` FROM `basvuru` b
@@ -340,8 +340,8 @@ LEFT JOIN `firma` f ON f.`id` = b.`firma_id` WHERE b.`basvuru_tarihi` BETWEEN ? 
                 kanallar.Select(k => new object[] { app.Goster("basvuru", "kanal", k["kanal"]), k.Metin("kurum"), N(k.Tam("n")) }))),
             DengeliIzgara(new UIElement[] { Istatistik("Başvuru", N(durumlar.Values.Sum()), "belge", "mavi"),
                 Istatistik("Başvurudan sınava", Tr.SayiKisa(Yuvarla(oturuma, 1), 1) + " gün", "takvim", "mor"),
-                Istatistik("Sınavdan karara", Tr.SayiKisa(Yuvarla(kararA, 1), 1) + " gün", "terazi", "turuncu"),
-                Istatistik("Karardan teslime", Tr.SayiKisa(Yuvarla(belgeA, 1), 1) + " gün", "sertifika", "yesil") }, 4, 16, 200),
+                Istatistik("Sınavdan karara", Tr.SayiKisa(Yuvarla(karara, 1), 1) + " gün", "terazi", "turuncu"),
+                Istatistik("Karardan teslime", Tr.SayiKisa(Yuvarla(teslime, 1), 1) + " gün", "sertifika", "yesil") }, 4, 16, 200),
             Kart(CubukGrafik(huni, "sayi", 170, "ana"), "Durumlara göre başvuru"),
             Kolonlar(16, (Kart(Tablo(new TabloSutunu[] { "Evrak", new TabloSutunu("Ret", true) },
                     red.Select(r => (IEnumerable<object>)new object[] { Br.EvrakAdlari.TryGetValue(r.Metin("evrak_turu"), out string ev) ? ev : r.Metin("evrak_turu"), N(r.Tam("n")) }), null, null, "Reddedilen evrak yok.", true, null, false), "En çok reddedilen evrak"), 1.0),

@@ -89,21 +89,21 @@ public static class DenetimPaketiSayfasi
 
         public static object Ciz(Uygulama app, SayfaBaglami b)
         {
-            long yetKimlik = Cevir.SayisalMi(b.Al("yeterlilik")) ? Cevir.Tam(b.Al("yeterlilik")) :
+            long yeterlilikId = Cevir.SayisalMi(b.Al("yeterlilik")) ? Cevir.Tam(b.Al("yeterlilik")) :
                 (b.Varlik == "yeterlilik" ? b.Id.GetValueOrDefault() : 0);
-            DateTime bas0 = Tr.TarihCoz(b.Al("bas")) ?? Saat.Bugun.AddMonths(-12);
-            DateTime bit0 = Tr.TarihCoz(b.Al("bit")) ?? Saat.Bugun;
-            List<Kayit> yt = app.Listele("yeterlilik", new Kosul(), "uy_kodu ASC");
+            DateTime bas = Tr.TarihCoz(b.Al("bas")) ?? Saat.Bugun.AddMonths(-12);
+            DateTime bit = Tr.TarihCoz(b.Al("bit")) ?? Saat.Bugun;
+            List<Kayit> yeterlilikler = app.Listele("yeterlilik", new Kosul(), "uy_kodu ASC");
             SecimAlani ySec = Ui.Secim("Ulusal yeterlilik",
-                yt.Select(y => new SecimOgesi(Br.N(y.Id),
+                yeterlilikler.Select(y => new SecimOgesi(Br.N(y.Id),
                     y.Metin("uy_kodu") + " " + y.Metin("ad"))),
-                yetKimlik > 0 ? Br.N(yetKimlik) : null, "Yeterlilik seçin");
+                yeterlilikId > 0 ? Br.N(yeterlilikId) : null, "Yeterlilik seçin");
             ySec.Width = 360;
-            TarihAlani tBas = Ui.Tarih("Başlangıç", bas0);
-            TarihAlani tBit = Ui.Tarih("Bitiş", bit0);
+            TarihAlani tBas = Ui.Tarih("Başlangıç", bas);
+            TarihAlani tBit = Ui.Tarih("Bitiş", bit);
             tBas.Width = 150;
             tBit.Width = 150;
-            Yigin sec = Ui.Yatay(10, ySec, tBas, tBit, Ui.Buton("Paketi hazırla", "ana",
+            Yigin kapsam = Ui.Yatay(10, ySec, tBas, tBit, Ui.Buton("Paketi hazırla", "ana",
                 "arsiv", () =>
                 {
                     b.Parametreler.Clear();
@@ -112,20 +112,20 @@ public static class DenetimPaketiSayfasi
                         b.Parametreler["yeterlilik"] = ySec.SeciliDeger;
                     }
 
-                    b.Parametreler["bas"] = Br.T(tBas.Deger ?? bas0);
-                    b.Parametreler["bit"] = Br.T(tBit.Deger ?? bit0);
+                    b.Parametreler["bas"] = Br.T(tBas.Deger ?? bas);
+                    b.Parametreler["bit"] = Br.T(tBit.Deger ?? bit);
                     b.Yenile();
                 }));
-            Kayit yet = yetKimlik > 0 ? app.Bul("yeterlilik", yetKimlik) : null;
+            Kayit yet = yeterlilikId > 0 ? app.Bul("yeterlilik", yeterlilikId) : null;
             if (yet == null)
             {
                 return new CY.Arayuz.SayfaIcerigi(Ui.Dikey(16,
-                    Ui.Kart(sec, "Kapsam"), Ui.Bos(
+                    Ui.Kart(kapsam, "Kapsam"), Ui.Bos(
                         "Denetim paketi için yeterlilik ve dönem seçin.", "arsiv")),
                     "Denetim hazırlık paketi");
             }
 
-            List<DenetimSatiri> satirlar = Satirlar(app, yet.Id, Br.T(bas0), Br.T(bit0));
+            List<DenetimSatiri> satirlar = Satirlar(app, yet.Id, Br.T(bas), Br.T(bit));
             TabloGorunumu tablo = Ui.Tablo(
                 new TabloSutunu[] {
                     new TabloSutunu("Başvuru"), new TabloSutunu("Aday", false, "1.3*"),
@@ -150,26 +150,26 @@ public static class DenetimPaketiSayfasi
                 .ToList();
             long oturumlar = app.Db.DegerTam("SELECT COUNT(*) FROM `oturum` WHERE "
                     + "`yeterlilik_id` = ? AND `tarih` BETWEEN ? AND ? AND `durum` <> 'iptal'",
-                yet.Id, Br.T(bas0), Br.T(bit0));
+                yet.Id, Br.T(bas), Br.T(bit));
             long itirazlar = app.Db.DegerTam("SELECT COUNT(*) FROM `itiraz` i JOIN `basvuru` "
                     + "b ON b.`id` = i.`basvuru_id` WHERE b.`yeterlilik_id` = ? AND "
                     + "i.`alinma_tarihi` BETWEEN ? AND ?",
-                yet.Id, Br.T(bas0), Br.T(bit0));
-            EsitIzgara ist = Ui.DengeliIzgara(new UIElement[] {
+                yet.Id, Br.T(bas), Br.T(bit));
+            EsitIzgara istatistikler = Ui.DengeliIzgara(new UIElement[] {
                 Ui.Istatistik("Başvuru", Br.N(satirlar.Count), "belge", "mavi"),
                 Ui.Istatistik("Oturum", Br.N(oturumlar), "takvim", "mor"),
                 Ui.Istatistik("Kanıtı eksik", Br.N(eksikler.Count), "uyari",
                     eksikler.Count > 0 ? "turuncu" : "yesil"),
                 Ui.Istatistik("İtiraz / şikâyet", Br.N(itirazlar), "terazi", "gri") }, 4, 16, 200);
-            Yigin kyd = Ui.Yatay(8, Ui.Buton("PDF dizin", "ana", "pdf",
+            Yigin butonlar = Ui.Yatay(8, Ui.Buton("PDF dizin", "ana", "pdf",
                 () =>
                 {
                     BelgeYazici yazici = CY.Arayuz.BelgeServisi.Yazici(app,
                         "Denetim hazırlık paketi dizini",
                         yet.Metin("uy_kodu") + " " + yet.Metin("ad") + " · "
-                        + Tr.TarihBicim(Br.T(bas0)) + " – " + Tr.TarihBicim(Br.T(bit0)),
+                        + Tr.TarihBicim(Br.T(bas)) + " – " + Tr.TarihBicim(Br.T(bit)),
                         null, DateTime.Today, true);
-                    BrBelgeler.DenetimDiziniYaz(yazici, app, yet, Br.T(bas0), Br.T(bit0));
+                    BrBelgeler.DenetimDiziniYaz(yazici, app, yet, Br.T(bas), Br.T(bit));
                     CY.Arayuz.DisaAktar.Pdf(app, yazici,
                         "denetim-paketi-" + yet.Metin("uy_kodu") + "-" + Tr.Bugun());
                     app.KayitEkle("denetim_paketi", "yeterlilik", yet.Id,
@@ -190,9 +190,9 @@ public static class DenetimPaketiSayfasi
                             s.Sonuc == 0 ? "—" : VarEksik(s.Kilit), VarEksik(s.Video), s.KararNo, s.Karar,
                             s.BelgeNo, string.Join(", ", s.Eksik) }))));
             return new CY.Arayuz.SayfaIcerigi(Ui.Dikey(16,
-                Ui.Kart(sec, "Kapsam"),
-                ist,
-                Ui.Kart(Ui.Dikey(10, tablo, kyd), "Kayıt dizini"),
+                Ui.Kart(kapsam, "Kapsam"),
+                istatistikler,
+                Ui.Kart(Ui.Dikey(10, tablo, butonlar), "Kayıt dizini"),
                 eksikler.Count > 0 ? Ui.Kart(Ui.Tablo(new TabloSutunu[] {
                         new TabloSutunu("Başvuru"), "Aday",
                         new TabloSutunu("Eksik kanıt", false, "2*") },
@@ -201,8 +201,8 @@ public static class DenetimPaketiSayfasi
                     : Ui.Uyari("Dönemdeki tüm başvurularda kanıt kayıtları tam.", "basari")),
                 "Denetim hazırlık paketi")
                 { AltBaslik =
-                    yet.Metin("uy_kodu") + " " + yet.Metin("ad") + " · " + Tr.TarihBicim(Br.T(bas0))
-                    + " – " + Tr.TarihBicim(Br.T(bit0)) };
+                    yet.Metin("uy_kodu") + " " + yet.Metin("ad") + " · " + Tr.TarihBicim(Br.T(bas))
+                    + " – " + Tr.TarihBicim(Br.T(bit)) };
         }
 
         internal static string VarEksik(bool x)

@@ -46,7 +46,7 @@ public static class MykAktarimSayfasi
         var temiz = satirlar.Where(s => !hatali.Any(h => h.OturumId == s.OturumId && h.KararId == s.KararId)).ToList();
         var tablo = Ui.Tablo(basliklar.Take(8).Select(x => (TabloSutunu)x), satirlar.Take(150).Select(s => (IEnumerable<object>)s.Hucreler.Take(8).Cast<object>().ToArray()).ToList(),
             null, null, "Aktarılacak kayıt yok.", true, i => i < satirlar.Count && satirlar[i].Hatalar.Count > 0 ? "kirmizi" : null, true);
-        var yedek = satirlar.SelectMany(s => s.Hatalar).Distinct().Take(40).Select(h => new object[] { h }).ToList();
+        var hataListesi = satirlar.SelectMany(s => s.Hatalar).Distinct().Take(40).Select(h => new object[] { h }).ToList();
         var butonlar = Ui.Yatay(8, Ui.Buton("Dosyayı hazırla (Excel / CSV)", "ana", "excel",
             () =>
             {
@@ -89,8 +89,8 @@ public static class MykAktarimSayfasi
             }).ToList(), null, i => Gezgin.Ac("aktarim", partiler[i].Id), "Bu türde aktarım yok.", true, null, false);
         return Ui.Dikey(16,
             Ui.Kart(Ui.Dikey(10, tablo, butonlar), baslik, null, aciklama + " — portal alan sırası: " + string.Join(", ", basliklar)),
-            yedek.Count > 0
-                ? Ui.Kart(Ui.Tablo(new TabloSutunu[] { "Eksik alan — kayıt" }, yedek, null, null, "Kayıt bulunamadı.", true, null, false), "Ön kontrol hata listesi", null, "Bu kayıtlar dosyaya alınmadı; eksik alanı tamamlayıp yeniden hazırlayın.")
+            hataListesi.Count > 0
+                ? Ui.Kart(Ui.Tablo(new TabloSutunu[] { "Eksik alan — kayıt" }, hataListesi, null, null, "Kayıt bulunamadı.", true, null, false), "Ön kontrol hata listesi", null, "Bu kayıtlar dosyaya alınmadı; eksik alanı tamamlayıp yeniden hazırlayın.")
                 : Ui.Uyari("Ön kontrol: eksik alan yok.", "basari"),
             Ui.Kart(liste, "Aktarım partileri", null, "Kalem bazında hata için partiyi açıp ilgili satırın durumunu 'hata' yapın ve portal açıklamasını yazın.")
         );
@@ -98,10 +98,10 @@ public static class MykAktarimSayfasi
 
     static UIElement TesvikSekmesi(Uygulama app, SayfaBaglami b)
     {
-        var bas0 = new DateTime(Saat.Bugun.Year, Saat.Bugun.Month, 1).AddMonths(-1);
-        var bit0 = new DateTime(Saat.Bugun.Year, Saat.Bugun.Month, 1).AddDays(-1);
-        var bas = Tr.TarihCoz(b.Al("bas", null)) ?? bas0;
-        var bit = Tr.TarihCoz(b.Al("bit", null)) ?? bit0;
+        var oncekiAyBasi = new DateTime(Saat.Bugun.Year, Saat.Bugun.Month, 1).AddMonths(-1);
+        var oncekiAySonu = new DateTime(Saat.Bugun.Year, Saat.Bugun.Month, 1).AddDays(-1);
+        var bas = Tr.TarihCoz(b.Al("bas", null)) ?? oncekiAyBasi;
+        var bit = Tr.TarihCoz(b.Al("bit", null)) ?? oncekiAySonu;
         var tBas = Ui.Tarih("Dönem başı", bas); var tBit = Ui.Tarih("Dönem sonu", bit);
         tBas.Width = 150; tBit.Width = 150;
 

@@ -41,14 +41,14 @@ public static class OturumPlanlamaSayfasi
 
     static UIElement BildirimSeridi(Uygulama app)
     {
-        var gecen = app.Listele("oturum", new Kosul { ["myk_bildirim_durumu"] = new[] { "bildirilecek", "degisiklik_bildirilecek" }, ["durum"] = new[] { "planlandi", "onaylandi" }, ["myk_bildirim_son_tarih <="] = Tr.TarihEkle(Tr.Bugun(), 5, "day") }, "myk_bildirim_son_tarih ASC", 6);
-        if (gecen.Count == 0) return null;
-        var malzeme = gecen.Select(o =>
+        var bekleyenler = app.Listele("oturum", new Kosul { ["myk_bildirim_durumu"] = new[] { "bildirilecek", "degisiklik_bildirilecek" }, ["durum"] = new[] { "planlandi", "onaylandi" }, ["myk_bildirim_son_tarih <="] = Tr.TarihEkle(Tr.Bugun(), 5, "day") }, "myk_bildirim_son_tarih ASC", 6);
+        if (bekleyenler.Count == 0) return null;
+        var satirlar = bekleyenler.Select(o =>
         {
             var kalan = Br.IsGunuFarki(app, Tr.Bugun(), Br.M(o["myk_bildirim_son_tarih"]));
             return $"{o.Metin("oturum_no")} ({(kalan < 0 ? "süre geçti" : kalan == 0 ? "son gün bugün" : $"{Br.N(kalan)} iş günü")})";
         });
-        return Ui.Uyari($"MYK sınav bildirimi bekleyen oturumlar: {string.Join(", ", malzeme)}. Bildirilmemiş oturum onaylanamaz.", gecen.Any(o => Br.TarihGecti(o["myk_bildirim_son_tarih"])) ? "hata" : "uyari", "MYK bildirim süresi");
+        return Ui.Uyari($"MYK sınav bildirimi bekleyen oturumlar: {string.Join(", ", satirlar)}. Bildirilmemiş oturum onaylanamaz.", bekleyenler.Any(o => Br.TarihGecti(o["myk_bildirim_son_tarih"])) ? "hata" : "uyari", "MYK bildirim süresi");
     }
 
     static UIElement Takvim(Uygulama app, SayfaBaglami b, DateTime pazartesi, long seciliId)
@@ -91,9 +91,9 @@ public static class OturumPlanlamaSayfasi
     static UIElement BekleyenOzeti(Uygulama app, SayfaBaglami b)
     {
         // Yeterlilik bazında bekleyen adaylar.
-        var rows = app.Db.Satirlar("SELECT b.`yeterlilik_id`, COUNT(*) AS `adet`, MIN(b.`tercih_tarih`) AS `ilk` FROM `basvuru` b WHERE b.`durum` = 'onaylandi' GROUP BY b.`yeterlilik_id` ORDER BY `adet` DESC");
+        var satirlar = app.Db.Satirlar("SELECT b.`yeterlilik_id`, COUNT(*) AS `adet`, MIN(b.`tercih_tarih`) AS `ilk` FROM `basvuru` b WHERE b.`durum` = 'onaylandi' GROUP BY b.`yeterlilik_id` ORDER BY `adet` DESC");
         return Ui.Tablo(new[] { (TabloSutunu)"Yeterlilik", new TabloSutunu("Aday", true), new("En erken tercih", false), new("Planlı oturum", true) },
-            rows.Select(s => new object?[] { app.GorunumAdi("yeterlilik", s.Tam("yeterlilik_id")), Br.N(s.Tam("adet")), Tr.TarihBicim(s["ilk"]), Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `oturum` WHERE `yeterlilik_id` = ? AND `durum` IN ('planlandi','onaylandi') AND `tarih` >= ?", s.Tam("yeterlilik_id"), Tr.Bugun())) }).ToList(), bosMetin: "Oturum bekleyen onaylı başvuru yok.");
+            satirlar.Select(s => new object?[] { app.GorunumAdi("yeterlilik", s.Tam("yeterlilik_id")), Br.N(s.Tam("adet")), Tr.TarihBicim(s["ilk"]), Br.N(app.Db.DegerTam("SELECT COUNT(*) FROM `oturum` WHERE `yeterlilik_id` = ? AND `durum` IN ('planlandi','onaylandi') AND `tarih` >= ?", s.Tam("yeterlilik_id"), Tr.Bugun())) }).ToList(), bosMetin: "Oturum bekleyen onaylı başvuru yok.");
     }
 
     static UIElement AtamaKarti(Uygulama app, SayfaBaglami b, Kayit o, bool yetkili)

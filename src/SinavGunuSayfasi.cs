@@ -107,19 +107,19 @@ public static class SinavGunuSayfasi
             Br.TeorikVar(o.Metin("bilesen")) && yazabilir ? TeorikAktarim(app, b, o, kalemler) : null,
             OturumSonu(app, b, o, kalemler, eksik, yazabilir));
 
-        var sis = new SayfaIcerigi(icerik, "Sınav günü — " + o.Metin("oturum_no"))
+        var sayfa = new SayfaIcerigi(icerik, "Sınav günü — " + o.Metin("oturum_no"))
         {
             AltBaslik = Tr.TarihBicim(o["tarih"]) + " · " + app.GorunumAdi("yeterlilik", o.Tam("yeterlilik_id"))
                 + " · " + app.GorunumAdi("sinav_yeri", o.Tam("sinav_yeri_id")),
         };
-        sis.Aksiyonlar.Add(Ui.Buton("Yoklama listesi", "ikincil", "pdf", () =>
+        sayfa.Aksiyonlar.Add(Ui.Buton("Yoklama listesi", "ikincil", "pdf", () =>
             Gezgin.Yazdir("oturum", o.Id, "yoklama-listesi")));
-        sis.Aksiyonlar.Add(Ui.Buton("Oturumlar", "hayalet", "geri", () =>
+        sayfa.Aksiyonlar.Add(Ui.Buton("Oturumlar", "hayalet", "geri", () =>
         {
             b.Parametreler.Clear();
             b.Yenile();
         }));
-        return sis;
+        return sayfa;
     }
 
     private static object OturumSecimi(Uygulama app, SayfaBaglami b)
@@ -295,7 +295,7 @@ public static class SinavGunuSayfasi
         {
             foreach (var bil in Br.BeklenenBilesenler(app, o, basvuru.Id))
             {
-                kutular.Add(SonucGirisi(app, b, o, basvuru, k, bil.Item1, bil.Item2, yazabilir));
+                kutular.Add(SonucGirisi(app, b, o, basvuru, k, bil.Birim, bil.Bilesen, yazabilir));
             }
         }
         else if (k.Metin("yoklama") is "gelmedi" or "ihrac")
@@ -374,8 +374,8 @@ public static class SinavGunuSayfasi
         var liste = new List<object[]>();
         foreach (var madde in maddeler)
         {
-            var kay = mevcutMaddeler.FirstOrDefault(x => Br.M(x["madde_no"]) == Br.M(madde["madde_no"]));
-            var puan = Ui.Sayi(null, kay?.OndalikVeyaNull("alinan_puan") ?? madde.Ondalik("puan"), 1, null, false, null, null, 0, madde.Ondalik("puan"));
+            var girilen = mevcutMaddeler.FirstOrDefault(x => Br.M(x["madde_no"]) == Br.M(madde["madde_no"]));
+            var puan = Ui.Sayi(null, girilen?.OndalikVeyaNull("alinan_puan") ?? madde.Ondalik("puan"), 1, null, false, null, null, 0, madde.Ondalik("puan"));
             puan.SabitBasamak = false;
             puan.Width = 76;
             puan.Degisti += (_, _) => Topla();
@@ -393,9 +393,9 @@ public static class SinavGunuSayfasi
 
         var videolar = app.Listele("video", new Kosul { ["oturum_id"] = o.Id, ["durum !="] = "imha_edildi" },
             "istasyon_no ASC");
-        var istasyon = videolar.FirstOrDefault(v => v.Tam("istasyon_no") == k.Tam("istasyon_no"));
+        var istasyonVideosu = videolar.FirstOrDefault(v => v.Tam("istasyon_no") == k.Tam("istasyon_no"));
         var video = Ui.Secim("Video kaydı", videolar.Select(v => new SecimOgesi(Br.N(v.Id), v.Metin("kayit_no") + " · istasyon " + Br.N(v.Tam("istasyon_no")))),
-            mevcutKayit?.Tam("video_id") is > 0 and var vid ? Br.N(vid) : (istasyon == null ? null : Br.N(istasyon.Id)),
+            mevcutKayit?.Tam("video_id") is > 0 and var vid ? Br.N(vid) : (istasyonVideosu == null ? null : Br.N(istasyonVideosu.Id)),
             "Video eşleşmedi");
         video.Width = 260;
         var aciklama = Ui.Metin(null, mevcutKayit?.Metin("kritik_adim_aciklama"), "Kritik adım / değerlendirici notu");

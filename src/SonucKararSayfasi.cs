@@ -16,8 +16,8 @@ public static class SonucKararSayfasi
 {
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
-        long oSecili = Cevir.SayisalMi(b.Al("oturum")) ? Cevir.Tam(b.Al("oturum")) : 0;
-        long basSecili = Cevir.SayisalMi(b.Al("basvuru")) ? Cevir.Tam(b.Al("basvuru"))
+        long seciliOturum = Cevir.SayisalMi(b.Al("oturum")) ? Cevir.Tam(b.Al("oturum")) : 0;
+        long seciliBasvuru = Cevir.SayisalMi(b.Al("basvuru")) ? Cevir.Tam(b.Al("basvuru"))
             : b.Varlik == "basvuru" ? b.Id ?? 0 : 0;
         var bas = Tr.TarihCoz(b.Al("bas")) ?? Saat.Bugun.AddDays(-90);
         var bit = Tr.TarihCoz(b.Al("bit")) ?? Saat.Bugun;
@@ -32,7 +32,7 @@ public static class SonucKararSayfasi
         }, "tarih DESC", 60);
         var oSec = Ui.Secim("Oturum", oturumlar.Select(o => new SecimOgesi(Br.N(o.Id),
             o.Metin("oturum_no") + " · " + Tr.TarihBicim(o["tarih"]) + " · " + Tr.Kisalt(app.GorunumAdi("yeterlilik", o.Tam("yeterlilik_id")), 30))),
-            oSecili > 0 ? Br.N(oSecili) : null, "Tüm oturumlar (tarih aralığı)");
+            seciliOturum > 0 ? Br.N(seciliOturum) : null, "Tüm oturumlar (tarih aralığı)");
         oSec.Width = 360;
         var tBas = Ui.Tarih("Başlangıç", bas);
         var tBit = Ui.Tarih("Bitiş", bit);
@@ -47,16 +47,16 @@ public static class SonucKararSayfasi
             b.Yenile();
         }));
         List<long> basvurular;
-        if (oSecili > 0)
+        if (seciliOturum > 0)
             basvurular = app.Db.KolonTam(
                 "SELECT DISTINCT b.`id` FROM `basvuru` b JOIN `oturum_aday` oa ON oa.`basvuru_id` = b.`id` "
-                + "WHERE oa.`oturum_id` = ? AND b.`durum` IN ('sinava_girdi','sonuclandi','karar_verildi')", oSecili);
+                + "WHERE oa.`oturum_id` = ? AND b.`durum` IN ('sinava_girdi','sonuclandi','karar_verildi')", seciliOturum);
         else
             basvurular = app.Db.KolonTam(
                 "SELECT DISTINCT b.`id` FROM `basvuru` b JOIN `oturum_aday` oa ON oa.`basvuru_id` = b.`id` "
                 + "JOIN `oturum` o ON o.`id` = oa.`oturum_id` WHERE o.`tarih` BETWEEN ? AND ? "
                 + "AND b.`durum` IN ('sinava_girdi','sonuclandi','karar_verildi') ORDER BY b.`id`", Br.T(bas), Br.T(bit));
-        if (basSecili > 0 && !basvurular.Contains(basSecili)) basvurular.Insert(0, basSecili);
+        if (seciliBasvuru > 0 && !basvurular.Contains(seciliBasvuru)) basvurular.Insert(0, seciliBasvuru);
 
         // Sonuç özeti + ön kontrol + görev ayrılığı (satırlık; tüm hesap aynı Br).
         var satirlar = new List<Satir>();
@@ -102,7 +102,7 @@ public static class SonucKararSayfasi
             i => b.Parametre("basvuru", satirlar[i].Basvuru.Id).Yenile(),
             "Bu filtrede sonuçlanmış başvuru yok.",
             true,
-            i => satirlar[i].Basvuru.Id == basSecili ? "mavi" : (satirlar[i].Ihlal.Count > 0 ? "gri" : null),
+            i => satirlar[i].Basvuru.Id == seciliBasvuru ? "mavi" : (satirlar[i].Ihlal.Count > 0 ? "gri" : null),
             true);
 
         // Seçilenlere önerilen kararı ver + sonuç bildirimlerini hazırla.
@@ -122,10 +122,10 @@ public static class SonucKararSayfasi
             Ui.Istatistik("Karar bekleyen", Br.N(satirlar.Count(s => s.Karar == null && s.Basvuru.Metin("durum") == "sonuclandi")), "terazi", "mavi"),
         }, 4);
         var icerik = new List<UIElement> { Ui.Kart(kapsam, "Kapsam"), ozetler, Ui.Kart(Ui.Dikey(10, tablo, toplu), "Başvurular") };
-        if (satirlar.FirstOrDefault(s => s.Basvuru.Id == basSecili) is { } det) icerik.Add(Detay(app, b, det, kararVerebilir));
+        if (satirlar.FirstOrDefault(s => s.Basvuru.Id == seciliBasvuru) is { } det) icerik.Add(Detay(app, b, det, kararVerebilir));
         return new SayfaIcerigi(Ui.Dikey(16, icerik.ToArray()), "Sonuç hesaplama ve belgelendirme kararı")
         {
-            AltBaslik = oSecili > 0 ? app.GorunumAdi("oturum", oSecili) : Tr.TarihBicim(Br.T(bas)) + " – " + Tr.TarihBicim(Br.T(bit)) + " arasındaki oturumlar",
+            AltBaslik = seciliOturum > 0 ? app.GorunumAdi("oturum", seciliOturum) : Tr.TarihBicim(Br.T(bas)) + " – " + Tr.TarihBicim(Br.T(bit)) + " arasındaki oturumlar",
         };
     }
 

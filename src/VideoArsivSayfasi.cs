@@ -56,8 +56,8 @@ public static class VideoArsivSayfasi
         };
         if (q.Length >= 2)
         {
-            var ta = "%" + Tr.TrKucuk(q) + "%";
-            var adaylar = app.Db.KolonTam("SELECT `id` FROM `aday` WHERE tr_kucuk(`ad` || ' ' || `soyad`) LIKE ? OR `tckn` = ? OR `yabanci_kimlik_no` = ?", ta, q, q);
+            var aranan = "%" + Tr.TrKucuk(q) + "%";
+            var adaylar = app.Db.KolonTam("SELECT `id` FROM `aday` WHERE tr_kucuk(`ad` || ' ' || `soyad`) LIKE ? OR `tckn` = ? OR `yabanci_kimlik_no` = ?", aranan, q, q);
             var sonuclar = adaylar.Count == 0 ? new System.Collections.Generic.List<Kayit>()
                 : app.Db.Satirlar("SELECT DISTINCT v.* FROM `video` v JOIN `oturum_aday` oa ON oa.`oturum_id` = v.`oturum_id` AND oa.`istasyon_no` = v.`istasyon_no` WHERE oa.`aday_id` IN (" + string.Join(",", adaylar) + ") ORDER BY v.`baslangic_zamani` DESC");
             kartlar.Add(Ui.Kart(VideoTablosu(app, b, sonuclar, "Bu adaya ait video kaydı bulunamadı."), "Arama sonucu — " + q, aciklama: Br.N(adaylar.Count) + " aday eşleşti"));
@@ -74,11 +74,11 @@ public static class VideoArsivSayfasi
         kartlar.Add(Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Oturum"), new TabloSutunu("Tarih"), "Yeterlilik", new TabloSutunu("Beklenen", true), new TabloSutunu("Yüklenen", true), new TabloSutunu("Uyum") },
             oturumlar.Select(o =>
             {
-                var bits = o.Tam("video_yuklenen") >= o.Tam("video_beklenen") && o.Tam("hatali") == 0;
+                var tamam = o.Tam("video_yuklenen") >= o.Tam("video_beklenen") && o.Tam("hatali") == 0;
                 var imhaEdilen = app.Db.DegerTam("SELECT COUNT(*) FROM `video` WHERE `oturum_id` = ? AND `durum` = 'imha_edildi'", o.Id);
                 return new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]), Tr.Kisalt(app.GorunumAdi("yeterlilik", app.Db.DegerTam("SELECT `yeterlilik_id` FROM `oturum` WHERE `id` = ?", o.Id)), 34),
                     Br.N(o.Tam("video_beklenen")), Br.N(o.Tam("video_yuklenen")),
-                    imhaEdilen > 0 && o.Tam("video_yuklenen") == 0 ? Ui.Rozet("İmha edildi", "gri") : Ui.Rozet(bits ? "Tamam" : o.Tam("hatali") > 0 ? "Özet sorunu" : "Eksik", bits ? "yesil" : "kirmizi") };
+                    imhaEdilen > 0 && o.Tam("video_yuklenen") == 0 ? Ui.Rozet("İmha edildi", "gri") : Ui.Rozet(tamam ? "Tamam" : o.Tam("hatali") > 0 ? "Özet sorunu" : "Eksik", tamam ? "yesil" : "kirmizi") };
             }).ToList(), bosMetin: "Performans oturumu yok.", aksiyon: i => b.Parametre("oturum", oturumlar[i].Id).Yenile()),
         "Performans oturumları", aciklama: "Video kaydı eksik ya da özeti uyuşmayan oturum belgelendirme kararına geçemez."));
         return Ui.Dikey(16, [.. kartlar]);
