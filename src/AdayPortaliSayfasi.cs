@@ -61,7 +61,7 @@ public static class AdayPortaliSayfasi
             var firmalar = app.Listele("firma", new Kosul(), "kisa_ad ASC");
             var firmaSecim = Ui.Secim("Kurum", firmalar.Select(f => new SecimOgesi(Br.N(f.Id), f.Metin("kisa_ad"))),
                 seciliFirma > 0 ? Br.N(seciliFirma) : null, "Seçiniz…");
-            firmaSecim.Width = 320; firmaSecim.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            firmaSecim.Width = 320; firmaSecim.HorizontalAlignment = HorizontalAlignment.Left;
             firmaSecim.Degisti += (_, _) =>
             {
                 if (firmaSecim.SeciliDeger.SayisalMi()) b.Parametre("firma", firmaSecim.SeciliDeger.Tam()).Yenile();
@@ -74,7 +74,7 @@ public static class AdayPortaliSayfasi
             var adaySecim = Ui.AramaliSecim("Aday", adaylar.Select(a => new SecimOgesi(Br.N(a.Id),
                 a.Metin("ad") + " " + a.Metin("soyad") + " · " + a.Metin("aday_no"))),
                 seciliAday > 0 ? Br.N(seciliAday) : null, "Aramak için yazın…");
-            adaySecim.Width = 380; adaySecim.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            adaySecim.Width = 380; adaySecim.HorizontalAlignment = HorizontalAlignment.Left;
             adaySecim.Degisti += (_, _) =>
             {
                 if (adaySecim.SeciliDeger.SayisalMi()) b.Parametre("aday", adaySecim.SeciliDeger.Tam()).Yenile();
@@ -100,10 +100,10 @@ public static class AdayPortaliSayfasi
         "tamamlandi" => 8, _ => 0
     };
 
-    static System.Windows.UIElement ZamanCizelgesi(string durum)
+    static UIElement ZamanCizelgesi(string durum)
     {
         var s = AdimSirasi(durum);
-        var p = new System.Windows.Controls.WrapPanel();
+        var p = new WrapPanel();
         for (var i = 0; i < Adimlar.Length; i++)
         {
             var renk = durum == "iptal" ? "gri" : i < s ? "yesil" : i == s ? "mavi" : "gri";
@@ -114,7 +114,7 @@ public static class AdayPortaliSayfasi
         return p;
     }
 
-    public static System.Windows.UIElement AdayOzeti(Uygulama app, long adayId, SayfaBaglami? b)
+    public static UIElement AdayOzeti(Uygulama app, long adayId, SayfaBaglami? b)
     {
         var aday = app.Bul("aday", adayId);
         if (aday is null)
@@ -223,7 +223,7 @@ public static class AdayPortaliSayfasi
         }
     }
 
-    public static System.Windows.UIElement KurumOzeti(Uygulama app, long firmaId)
+    public static UIElement KurumOzeti(Uygulama app, long firmaId)
     {
         var (_, _, toplam, gecmis) = Br.KurumBakiye(app, firmaId);
         // Sınav sonucu kurum tarafından yalnız aday izin vermişse görülür.

@@ -63,7 +63,7 @@ public static class BrArayuz
             "SELECT b.`id`, b.`basvuru_no`, b.`durum`, b.`toplam`, a.`ad`, a.`soyad` FROM `basvuru` b JOIN `aday` a ON a.`id` = b.`aday_id` WHERE b.`firma_id` = ? ORDER BY b.`basvuru_tarihi` DESC LIMIT 8",
             k.Id);
         govde.Add(Ui.Bolum("Son başvurular", Ui.Tablo(new TabloSutunu[] { "Başvuru", "Aday", "Durum" },
-            basvurular.Select(b => (IEnumerable<object>)new object[] { b.Metin("basvuru_no"), b.Metin("ad") + " " + b.Metin("soyad"), Ui.SecimRozeti(app, "basvuru", "durum", b["durum"]) }).ToList(),
+            basvurular.Select(b => new object[] { b.Metin("basvuru_no"), b.Metin("ad") + " " + b.Metin("soyad"), Ui.SecimRozeti(app, "basvuru", "durum", b["durum"]) }).ToList(),
             aksiyon: i => Gezgin.Ac("basvuru", basvurular[i].Id), bosMetin: "Kurumdan başvuru yok.")));
         if (!k.Bool("portal_aktif"))
         {
@@ -88,10 +88,10 @@ public static class BrArayuz
         return Ui.Dikey(12,
             eksik.Count > 0 ? Ui.Uyari("Eksik: " + string.Join(", ", eksik) + ".") : null,
             Ui.Bolum("Başvurular", Ui.Tablo(new TabloSutunu[] { "Başvuru", "Yeterlilik", "Durum" },
-                basvurular.Select(b => (IEnumerable<object>)new object[] { b.Metin("basvuru_no"), app.GorunumAdi("yeterlilik", b.Tam("yeterlilik_id")), Ui.SecimRozeti(app, "basvuru", "durum", b["durum"]) }).ToList(),
+                basvurular.Select(b => new object[] { b.Metin("basvuru_no"), app.GorunumAdi("yeterlilik", b.Tam("yeterlilik_id")), Ui.SecimRozeti(app, "basvuru", "durum", b["durum"]) }).ToList(),
                 aksiyon: i => Gezgin.Ac("basvuru", basvurular[i].Id), bosMetin: "Başvuru yok.")),
             Ui.Bolum("Belgeler", Ui.Tablo(new TabloSutunu[] { "Belge no", "Yeterlilik", "Geçerlilik", "Durum" },
-                belgeler.Select(b => (IEnumerable<object>)new object[]
+                belgeler.Select(b => new object[]
                 {
                     Br.M(b["myk_belge_no"]).Length > 0 ? b.Metin("myk_belge_no") : "(talep edildi)",
                     app.GorunumAdi("yeterlilik", b.Tam("yeterlilik_id")), Tr.TarihBicim(b["gecerlilik_bitis"]),
@@ -104,7 +104,7 @@ public static class BrArayuz
     }
 
     public static UIElement BirimTablosu(Uygulama app, Br.BasariOzeti o) => Ui.Tablo(new TabloSutunu[] { "Birim", "Ad", "Bileşenler", "Durum" },
-        o.Birimler.Select(b => (IEnumerable<object>)new object[]
+        o.Birimler.Select(b => new object[]
         {
             Ui.Kalin(b.Birim.Metin("kisa_kod")),
             b.Birim.Metin("ad") + (b.Birim.Metin("tur") == "secmeli" ? " (seçmeli)" : string.Empty),
@@ -154,7 +154,7 @@ public static class BrArayuz
         if (oturumlar.Count > 0)
         {
             govde.Add(Ui.Bolum("Sınav oturumları", Ui.Tablo(new TabloSutunu[] { "Oturum", "Tarih", "Yer", "Durum" },
-                oturumlar.Select(o => (IEnumerable<object>)new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]) + " " + o.Metin("baslangic"), app.GorunumAdi("sinav_yeri", o.Tam("sinav_yeri_id")), Ui.SecimRozeti(app, "oturum", "durum", o["durum"]) }).ToList(),
+                oturumlar.Select(o => new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]) + " " + o.Metin("baslangic"), app.GorunumAdi("sinav_yeri", o.Tam("sinav_yeri_id")), Ui.SecimRozeti(app, "oturum", "durum", o["durum"]) }).ToList(),
                 aksiyon: i => Gezgin.Ac("oturum", oturumlar[i].Id), bosMetin: "Kayıt bulunamadı.")));
         }
         govde.Add(Ui.Yatay(8,
@@ -184,7 +184,7 @@ public static class BrArayuz
                     .Select(s => s.YeterlilikAdi + " — değerlendirici %" + Tr.SayiKisa(s.DegOran, 4) + ", kuruluş %" + Tr.SayiKisa(s.KurumOran, 4))), "hata")
                 : null,
             Ui.Bolum("Yaklaşan görevler", Ui.Tablo(new TabloSutunu[] { "Oturum", "Tarih", "Yeterlilik" },
-                gorevler.Select(o => (IEnumerable<object>)new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]) + " " + o.Metin("baslangic"), app.GorunumAdi("yeterlilik", o.Tam("yeterlilik_id")) }).ToList(),
+                gorevler.Select(o => new object[] { o.Metin("oturum_no"), Tr.TarihBicim(o["tarih"]) + " " + o.Metin("baslangic"), app.GorunumAdi("yeterlilik", o.Tam("yeterlilik_id")) }).ToList(),
                 aksiyon: i => Gezgin.Ac("oturum", gorevler[i].Id), bosMetin: "Yaklaşan görev yok.")),
             Ui.Yatay(8, Ui.Buton("Çıkar ilişkisi ekle", "ikincil", "kalkan", () => Gezgin.YeniKayit("cikar_iliskisi", new { degerlendirici_id = k.Id }))));
     }
@@ -277,7 +277,7 @@ public static class BrArayuz
         {
             var kilitli = app.Listele("sonuc", new Kosul { ["aday_id"] = k.Tam("aday_id"), ["kilitli"] = 1 }, "sinav_tarihi DESC", 8);
             govde.Add(Ui.Bolum("Adayın kilitli sonuçları", Ui.Tablo(new TabloSutunu[] { "Birim", "Bileşen", new TabloSutunu("Puan", true), "Sonuç" },
-                kilitli.Select(s => (IEnumerable<object>)new object[]
+                kilitli.Select(s => new object[]
                 {
                     app.GorunumAdi("birim", s.Tam("birim_id")), s.Metin("bilesen"),
                     s.OndalikVeyaNull("puan_yuzde") is { } p ? Br.Yuzde(p) : "—", Sonuc(app, s["sonuc"]),

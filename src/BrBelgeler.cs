@@ -148,7 +148,7 @@ public static class BrBelgeler
         foreach (var t in app.Db.Satirlar("SELECT `makbuz_no`, `tarih`, `tutar`, `iade`, `odeme_turu` FROM `tahsilat` WHERE `firma_id` = ? AND `odeme_turu` <> 'tesvik_fon'", f.Id))
             hareket.Add((t.Metin("tarih"), t.Metin("makbuz_no"), (t.Tam("iade") == 1 ? "İade — " : "Tahsilat — ") + app.Goster("tahsilat", "odeme_turu", t["odeme_turu"]), t.Tam("iade") == 1 ? t.Ondalik("tutar") : 0, t.Tam("iade") == 1 ? 0 : t.Ondalik("tutar")));
         decimal yuruyen = 0;
-        var satirlar = hareket.OrderBy(h => h.tarih, System.StringComparer.Ordinal).ThenBy(h => h.bel, System.StringComparer.Ordinal).Select(h =>
+        var satirlar = hareket.OrderBy(h => h.tarih, StringComparer.Ordinal).ThenBy(h => h.bel, StringComparer.Ordinal).Select(h =>
         {
             yuruyen += h.borc - h.alacak;
             return (IReadOnlyList<string>)new[] { Tr.TarihBicim(h.tarih), K(h.bel), K(h.aciklama), h.borc > 0 ? P(h.borc) : "", h.alacak > 0 ? P(h.alacak) : "", P(yuruyen) };
@@ -191,7 +191,7 @@ public static class BrBelgeler
         b.Tablo(["Kayıt", "Oturum", "İst.", "Kayıt zamanı", "Saklama bitişi", "SHA-256 (ilk 16)"], satirlar);
         b.Paragraf($"6698 sayılı Kişisel Verilerin Korunması Kanunu ve Kişisel Verilerin Silinmesi, Yok Edilmesi veya Anonim Hâle Getirilmesi Hakkında Yönetmelik uyarınca, saklama süresi dolan yukarıdaki {Br.N(satirlar.Count)} performans sınavı video kaydı belirtilen yöntemle imha edilmiştir. Kayıtların meta verisi ve bu tutanak kuruluş prosedüründeki süre boyunca saklanır.");
         b.UzunMetin("Açıklama", t.Metin("aciklama"));
-        var komisyon = Br.M(t["komisyon"]).Split(',', System.StringSplitOptions.RemoveEmptyEntries).Select(x => new Imza("Komisyon üyesi", x.Trim())).ToArray();
+        var komisyon = Br.M(t["komisyon"]).Split(',', StringSplitOptions.RemoveEmptyEntries).Select(x => new Imza("Komisyon üyesi", x.Trim())).ToArray();
         b.Imzalar(komisyon.Length > 0 ? komisyon : new[] { new Imza("Komisyon üyesi"), new Imza("Komisyon üyesi"), new Imza("Kalite sorumlusu") });
     }
 
@@ -296,7 +296,7 @@ public static class BrBelgeler
 
         b.Bolum("Açık rıza");
         b.Tablo(["Konu", "Kayıtlı tercih", "Kabul", "Ret"],
-            new System.Collections.Generic.List<string[]>   // boş onay kutuları — aday elle işaretler
+            new List<string[]>   // boş onay kutuları — aday elle işaretler
             {
                 new[] { "Performans sınavının video kaydına alınması", a.Bool("video_acik_riza") ? "Rıza verildi" : "Rıza yok", "□", "□" },
                 new[] { "Sınav sonucumun başvuruyu yapan kurumla paylaşılması", a.Bool("firma_ile_sonuc_paylasim") ? "Rıza verildi" : "Rıza yok", "□", "□" },
@@ -389,7 +389,7 @@ public static class BrBelgeler
         }, sag =>
         {
             var foto = Br.M(a["fotograf"]).Length > 0 ? app.DosyaYolu(a.Metin("fotograf")) : null;
-            if (foto != null && System.IO.File.Exists(foto)) sag.Gorsel(foto, yukseklik: 110);
+            if (foto != null && File.Exists(foto)) sag.Gorsel(foto, yukseklik: 110);
             sag.Karekod(kod, 96);
             sag.Paragraf("Sınav günü bu karekod okutulur.", Hiza.Orta, true);
         });

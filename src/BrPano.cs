@@ -3,6 +3,7 @@ using CY.Veri;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace JaltaLio;
@@ -10,7 +11,7 @@ namespace JaltaLio;
 /// <summary>Panonun tek sayılı, modülden bağımsız kartları.</summary>
 public static class BrPano
 {
-    static System.Windows.UIElement Liste(IEnumerable<System.Windows.UIElement> ogeler, string bos, string simge = "onay")
+    static UIElement Liste(IEnumerable<UIElement> ogeler, string bos, string simge = "onay")
     {
         var l = ogeler.ToList();
         return l.Count == 0 ? Ui.Bos(bos, simge) : Ui.Dikey(6, l.ToArray());
@@ -83,16 +84,15 @@ public static class BrPano
     /// <summary>Değerlendirmesi bitmiş, karar bekleyen başvurular.</summary>
     public static object KararBekleyen(Uygulama app)
     {
-        var t = "basvuru";
         var sonuclanan = app.Db.Satirlar("SELECT b.`id`, b.`basvuru_no`, b.`aday_id`, b.`yeterlilik_id` FROM `basvuru` b WHERE b.`durum` = 'sonuclandi' AND b.`id` NOT IN (SELECT `basvuru_id` FROM `karar`) ORDER BY b.`id` LIMIT 30");
         var ekInceleme = app.Listele("karar", new Kosul { ["karar"] = "ek_inceleme" }, "karar_tarihi ASC", limit: 5);
         var kendim = Br.Rol(app) == "karar_verici" ? Br.KullaniciPersoneli(app) : 0;
 
         var hazir = 0;
-        var satirlar = new List<System.Windows.UIElement>();
+        var satirlar = new List<UIElement>();
         foreach (var b in sonuclanan)
         {
-            var kayit = app.Bul(t, b.Id);
+            var kayit = app.Bul("basvuru", b.Id);
             var basari = Br.BasariHesapla(app, b.Id);
             var eksikler = Br.OnKontrol(app, kayit, basari, belgeHakkiDahil: false);
             if (eksikler.Count == 0) hazir++;
@@ -118,7 +118,7 @@ public static class BrPano
         var belgeTalebi = app.Say("karar", new Kosul { ["karar"] = "belge_verilsin", ["myk_aktarim_durumu"] = new[] { "aktarildi", "duzeltildi" }, ["belge_talep_tarihi"] = null });
         var sureSonu = app.Say("karar", new Kosul { ["myk_aktarim_durumu"] = new[] { "hazirlanacak", "hata" }, ["aktarim_son_tarih <"] = Tr.Bugun() });
         return Ui.Dikey(10,
-            Ui.DengeliIzgara(new System.Windows.UIElement[]
+            Ui.DengeliIzgara(new UIElement[]
             {
                 Ui.Istatistik("Sonuç aktarılacak", Br.N(bekleyen), "yukle", bekleyen > 0 ? "sari" : "gri", tiklama: () => Gezgin.Sayfa("myk-aktarim", new { sekme = "sonuc" })),
                 Ui.Istatistik("Portal hatası", Br.N(basarisiz), "uyari", basarisiz > 0 ? "kirmizi" : "gri", tiklama: () => Gezgin.Liste("karar", new { myk_aktarim_durumu = "hata" })),
@@ -147,8 +147,7 @@ public static class BrPano
     /// <summary>60 gün içinde eksik birim geçerliliği dolacak adaylar.</summary>
     public static object BirimGecerlilik(Uygulama app)
     {
-        var t = "basvuru";
-        var liste = app.Listele(t, new Kosul
+        var liste = app.Listele("basvuru", new Kosul
         {
             ["eksik_birim_var"] = 1,
             ["durum"] = new[] { "sonuclandi", "karar_verildi" },
@@ -163,7 +162,7 @@ public static class BrPano
                 app.GorunumAdi("yeterlilik", b.Tam("yeterlilik_id")) + " · eksik: " + Br.BirimKodlari(basari.Eksik),
                 kaldi < 0 ? "kirmizi" : kaldi <= 30 ? "turuncu" : "sari",
                 rozet: Ui.Rozet(GunMetni(kaldi), kaldi <= 30 ? "turuncu" : "sari"),
-                tiklama: () => Gezgin.Ac(t, b.Id));
+                tiklama: () => Gezgin.Ac("basvuru", b.Id));
         }), "60 gün içinde birim geçerliliği dolacak aday yok.");
     }
 
@@ -176,7 +175,7 @@ public static class BrPano
         var gozetim = app.Say("belge", new Kosul { ["durum"] = "gecerli", ["gozetim_durumu"] = new[] { "bekleniyor", "kanit_istendi" }, ["gozetim_tarihi <="] = sinir });
         var gecerlilik = app.Say("belge", new Kosul { ["durum"] = "gecerli", ["gecerlilik_bitis <="] = sinir });
         var basimda = app.Say("belge", new Kosul { ["basim_durumu"] = new[] { "talep_edildi", "basildi" } });
-        return Ui.DengeliIzgara(new System.Windows.UIElement[]
+        return Ui.DengeliIzgara(new UIElement[]
             {
                 Ui.Istatistik("Teslim bekleyen", Br.N(bekleyen), "kutu", bekleyen > 0 ? "turuncu" : "gri", "kuruluşa ulaştı", () => Gezgin.Liste("belge", new { teslim_sekli = "bekliyor", basim_durumu = "kurulusa_ulasti" })),
                 Ui.Istatistik("Gözetim (90 gün)", Br.N(gozetim), "takvim", gozetim > 0 ? "sari" : "gri", "kanıt: SGK dökümü", () => Gezgin.Rapor("belge-takvimi")),
@@ -195,7 +194,7 @@ public static class BrPano
         var tahmini = Br.HakedisKalemleri(app, bekleyen).Sum(k => k.Ondalik("azami_tutar") > 0 ? Math.Min(k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"), k.Ondalik("azami_tutar")) : k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"));
         var ayBasi = Saat.Bugun.AddDays(1).Month != Saat.Bugun.Month || Saat.Bugun.AddDays(3).Month != Saat.Bugun.Month;
         return Ui.Dikey(10,
-            Ui.Izgara(new System.Windows.UIElement[]
+            Ui.Izgara(new UIElement[]
             {
                 Ui.Istatistik("Bekleyen teşvik alacağı", Tr.ParaBicim(acik), "hesap", acik > 0 ? "turuncu" : "gri", gecmis > 0 ? Tr.ParaBicim(gecmis) + " ödeme tarihi geçti" : null, () => Gezgin.Liste("hakedis", null)),
                 Ui.Istatistik("Hak edişe girmemiş", Br.N(bekleyen.Count) + " başvuru", "kullanicilar", bekleyen.Count > 0 ? "mavi" : "gri", "tahmini " + Tr.ParaBicim(Br.Yuvarla(tahmini)), () => Gezgin.Sayfa("myk-aktarim", new { sekme = "tesvik" })),
@@ -227,7 +226,7 @@ public static class BrPano
             "SELECT y.`ad`, SUM(CASE WHEN s.`sonuc` = 'basarili' THEN 1 ELSE 0 END) AS `ok`, SUM(CASE WHEN s.`sonuc` IN ('basarili','basarisiz') THEN 1 ELSE 0 END) AS `n` " +
             "FROM `sonuc` s JOIN `birim` b ON b.`id` = s.`birim_id` JOIN `yeterlilik` y ON y.`id` = b.`yeterlilik_id` WHERE s.`sinav_tarihi` >= ? GROUP BY y.`id` HAVING `n` > 0 ORDER BY y.`ad`",
             Br.AyEkle(Tr.Bugun(), -12))
-            .Select(r => ((string, double))(Tr.Kisalt(r.Metin("ad"), 16), Math.Round(100.0 * r.Tam("ok") / r.Tam("n"), 1))).ToList();
+            .Select(r => (Tr.Kisalt(r.Metin("ad"), 16), Math.Round(100.0 * r.Tam("ok") / r.Tam("n"), 1))).ToList();
         return Ui.Kolonlar(16, (Ui.Tablo(new[] { new TabloSutunu("Ay"), new TabloSutunu("Başvuru", true), new TabloSutunu("Sınava giren", true), new TabloSutunu("Başarılı", true), new TabloSutunu("Belge", true) },
             satirlar), 1.2), (Ui.Dikey(6, Ui.UstBaslik("Bileşen başarı oranı (12 ay)"), Ui.CubukGrafik(oranlar, "yuzde", 150)), 1));
     }
@@ -235,7 +234,7 @@ public static class BrPano
     /// <summary>Ortalamadan sapan değerlendiriciler ve yaklaşan sözleşme / izleme tarihleri.</summary>
     public static object DegerlendiriciUyarilari(Uygulama app)
     {
-        var satirlar = new List<System.Windows.UIElement>();
+        var satirlar = new List<UIElement>();
         foreach (var s in Br.DegerlendiriciSapmalari(app).Where(s => s.Uyari).Take(4))
             satirlar.Add(Ui.ListeOgesi(s.Ad + " · " + s.YeterlilikAdi,
                 "Başarı %" + Tr.SayiKisa(s.DegOran, 4) + " — kuruluş %" + Tr.SayiKisa(s.KurumOran, 4) + " (" + Br.N(s.Basarili + s.Basarisiz) + " sonuç)",

@@ -46,12 +46,12 @@ FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t`
                 Istatistik("Tahsil edilen", P(ozet.Ondalik("tah")), "cuzdan", "yesil"),
                 Istatistik("Kalan", P(ozet.Ondalik("kal")), "para", "turuncu"),
                 Istatistik("Kesilecek fatura", N(kesilecek.Count), "fis", kesilecek.Count > 0 ? "sari" : "gri", "e-Fatura entegratörüne aktarılacak") }, 4, 16, 200),
-            Kart(Tablo(basliklar.Select((x, i) => i < 2 ? new TabloSutunu(x, false, i == 0 ? "Auto" : "*") : new TabloSutunu(x, true)), yeterlilik.Select(r => (IEnumerable<object>)new object[] { r.Metin("uy_kodu"), Tr.Kisalt(r.Metin("ad"), 30), N(r.Tam("n")),
+            Kart(Tablo(basliklar.Select((x, i) => i < 2 ? new TabloSutunu(x, false, i == 0 ? "Auto" : "*") : new TabloSutunu(x, true)), yeterlilik.Select(r => new object[] { r.Metin("uy_kodu"), Tr.Kisalt(r.Metin("ad"), 30), N(r.Tam("n")),
                 P(r.Ondalik("brut")), P(r.Ondalik("ind")), P(r.Ondalik("kdv")), P(r.Ondalik("top")), P(r.Ondalik("tah")), P(r.Ondalik("kal")) }), null, null, "Dönemde başvuru yok.", true, null, true), "Yeterlilik bazında tahakkuk ve tahsilat"),
             Kolonlar(16, (Kart(Tablo(new TabloSutunu[] { "Ödeme türü", new TabloSutunu("Adet", true), new TabloSutunu("Tutar", true) },
-                    tahsilat.Select(r => (IEnumerable<object>)new object[] { app.Goster("tahsilat", "odeme_turu", r["odeme_turu"]), N(r.Tam("n")), P(r.Ondalik("t")) }), null, null, "Tahsilat yok.", true, null, false), "Ödeme türüne göre"), 1.0),
+                    tahsilat.Select(r => new object[] { app.Goster("tahsilat", "odeme_turu", r["odeme_turu"]), N(r.Tam("n")), P(r.Ondalik("t")) }), null, null, "Tahsilat yok.", true, null, false), "Ödeme türüne göre"), 1.0),
                 (Kart(Tablo(new TabloSutunu[] { "Kurum", new TabloSutunu("Bakiye", true), new TabloSutunu("Vadesi geçen", true) },
-                    kurumlar.Select(x => (IEnumerable<object>)new object[] { x.f.Metin("kisa_ad"), P(x.b.Kalan), P(x.b.Vadesi) }), null,
+                    kurumlar.Select(x => new object[] { x.f.Metin("kisa_ad"), P(x.b.Kalan), P(x.b.Vadesi) }), null,
                     i => Gezgin.Ac("firma", kurumlar[i].f.Id), "Kurum bakiyesi yok.", true,
                     i => kurumlar[i].b.Vadesi > 0 ? "kirmizi" : null, false), "Kurum bakiyeleri"), 1.2)));
     }
@@ -81,11 +81,11 @@ FROM `tahsilat` WHERE `tarih` BETWEEN ? AND ? GROUP BY `odeme_turu` ORDER BY `t`
                 satirlar, null, i => Gezgin.Ac("hakedis", hakedisler[i].Id), "Hak ediş yok.", true, null, true), "Hak ediş dosyaları"),
             Kolonlar(16
                 , (Kart(Tablo(new TabloSutunu[] { "Aday", "Yeterlilik", new TabloSutunu("Karar"), new TabloSutunu("Tahmini", true) },
-                        bekleyenKalemler.Select(k => (IEnumerable<object>)new object[] { AdayAdi(app, k.Tam("aday_id")), Tr.Kisalt(app.GorunumAdi("yeterlilik", k.Tam("yeterlilik_id")), 28), Tr.TarihBicim(k["sonuc_tarihi"]),
+                        bekleyenKalemler.Select(k => new object[] { AdayAdi(app, k.Tam("aday_id")), Tr.Kisalt(app.GorunumAdi("yeterlilik", k.Tam("yeterlilik_id")), 28), Tr.TarihBicim(k["sonuc_tarihi"]),
                             P(k.Ondalik("azami_tutar") > 0 ? Math.Min(k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi"), k.Ondalik("azami_tutar")) : k.Ondalik("sinav_ucreti") + k.Ondalik("belge_masrafi")) }),
                         null, null, "Hak edişe girmemiş uygun başvuru yok.", true, null, false), "Hak edişe girmemiş uygun başvurular"), 1.2),
                 (Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Hak ediş"), "Aday", new TabloSutunu("Durum"), "Gerekçe" },
-                    kalemler.Select(r => (IEnumerable<object>)new object[] { r.Metin("hakedis_no"), AdayAdi(app, r.Tam("aday_id")), app.Goster("hakedis_kalem", "kalem_durumu", r["kalem_durumu"]), Tr.Kisalt(r.Metin("ret_gerekcesi"), 40) }),
+                    kalemler.Select(r => new object[] { r.Metin("hakedis_no"), AdayAdi(app, r.Tam("aday_id")), app.Goster("hakedis_kalem", "kalem_durumu", r["kalem_durumu"]), Tr.Kisalt(r.Metin("ret_gerekcesi"), 40) }),
                     null, null, "Reddedilen kalem yok.", true, null, false), "Reddedilen / eksik bilgili kalemler"), 1.0)));
     }
 
@@ -114,7 +114,7 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
                 satirlar, null, i => Gezgin.Sayfa("video-arsiv", new { oturum = oturumlar[i].Id }), "Dönemde performans oturumu yok.", true,
                 i => oturumlar[i].Tam("video_yuklenen") >= oturumlar[i].Tam("video_beklenen") && oturumlar[i].Tam("hatali") == 0 ? null : "kirmizi", true), "Oturum bazında video uyumu"),
             Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Tutanak"), new TabloSutunu("Tarih"), new TabloSutunu("Kayıt", true), "Komisyon", new TabloSutunu("Durum") },
-                    tutanak.Select(t => (IEnumerable<object>)new object[] { t.Metin("tutanak_no"), Tr.TarihBicim(t["tarih"]), N(t.Tam("kayit_sayisi")), Tr.Kisalt(t.Metin("komisyon"), 50), SecimRozeti(app, "imha", "durum", t["durum"]) }),
+                    tutanak.Select(t => new object[] { t.Metin("tutanak_no"), Tr.TarihBicim(t["tarih"]), N(t.Tam("kayit_sayisi")), Tr.Kisalt(t.Metin("komisyon"), 50), SecimRozeti(app, "imha", "durum", t["durum"]) }),
                     null, i => Gezgin.Ac("imha", tutanak[i].Id), "İmha tutanağı yok.", true, null, false), "İmha tutanakları"));
     }
 
@@ -130,7 +130,7 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
         int asilan = kayitlar.Count(i => M(i["cevap_tarihi"]).Length > 0 ? string.CompareOrdinal(i.Metin("cevap_tarihi"), i.Metin("son_cevap_tarihi")) > 0
             : TarihGecti(i["son_cevap_tarihi"]) && i.Metin("durum") is "alindi" or "incelemede");
         long sonucDegisti = app.Db.DegerTam("SELECT COUNT(*) FROM `sistem_kayit` WHERE `islem` = 'sonuc_duzeltme' AND substr(`tarih`,1,10) BETWEEN ? AND ?", bas, bit);
-        var duzeltici = kayitlar.Where(i => M(i["duzeltici_faaliyet"]).Length > 0).Select(i => (IEnumerable<object>)new object[] { i.Metin("kayit_no"), app.Goster("itiraz", "konu", i["konu"]), Tr.Kisalt(i.Metin("duzeltici_faaliyet"), 90) }).ToList();
+        var duzeltici = kayitlar.Where(i => M(i["duzeltici_faaliyet"]).Length > 0).Select(i => new object[] { i.Metin("kayit_no"), app.Goster("itiraz", "konu", i["konu"]), Tr.Kisalt(i.Metin("duzeltici_faaliyet"), 90) }).ToList();
         string[] basliklar = { "Tür", "Konu", "Adet", "Kabul", "Kısmi kabul", "Ret", "Açık" };
         return Dikey(16,
             Filtre(b, bas, bit, Excel(app, "itiraz-sikayet", "Dağılım", basliklar, satirlar)),
@@ -166,7 +166,7 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
                 Istatistik("Yetkisi 60 gün içinde biten", N(satirlar.Count(s => M(s.y["yetki_bitis"]).Length > 0 && Tr.GunFarki(Tr.Bugun(), s.y["yetki_bitis"]) <= 60)), "takvim", "kirmizi"),
                 Istatistik("TÜRKAK akreditasyonu", akreditasyon.Length > 0 ? Tr.TarihBicim(akreditasyon) : "—", "kalkan", akreditasyon.Length > 0 && Tr.GunFarki(Tr.Bugun(), akreditasyon) <= 60 ? "kirmizi" : "yesil") }, 4, 16, 200),
             Kart(Tablo(basliklar.Select((x, i) => i is >= 4 and <= 7 ? new TabloSutunu(x, true) : new TabloSutunu(x, false, i == 1 ? "*" : "Auto")),
-                satirlar.Select(s => (IEnumerable<object>)s.dizi), null, i => Gezgin.Ac("yeterlilik", satirlar[i].y.Id), "Yeterlilik tanımı yok.", true,
+                satirlar.Select(s => s.dizi), null, i => Gezgin.Ac("yeterlilik", satirlar[i].y.Id), "Yeterlilik tanımı yok.", true,
                 i => satirlar[i].oturum == 0 ? "sari" : null, true), "Yetki kapsamındaki yeterlilikler"));
     }
 
@@ -225,7 +225,7 @@ FROM `oturum` o WHERE o.`bilesen` IN ('performans','teorik_ve_performans') AND o
 
     public static Button Excel(Uygulama app, string ad, string sayfa, string[] basliklar, IEnumerable<object[]> satirlar) =>
         Ui.Buton("Excel", "hayalet", "excel", () => DisaAktar.Tablo(app, ad + "-" + Tr.Bugun(), sayfa, basliklar,
-            satirlar.Select(s => (IReadOnlyList<object>)s.Select(h => h is UIElement ? null : h).ToList())));
+            satirlar.Select(s => s.Select(h => h is UIElement ? null : h).ToList())));
 
     /// <summary>Yeterlilik, birim ve bileşen bazında sınav sonuçları; kuruluş ortalamasından fark.</summary>
     public static object YeterlilikBasari(Uygulama app, SayfaBaglami b)
@@ -258,7 +258,7 @@ WHERE s.`sinav_tarihi` BETWEEN ? AND ? GROUP BY y.`id`, bi.`id`, s.`bilesen` ORD
                 Istatistik("Kritik adımdan kalan", N(satirlar.Sum(s => s.Tam("kritik"))), "uyari", "kirmizi") }, 4, 16, 200),
             Kart(CubukGrafik(pano, "yuzde", 170, "ana"), "Yeterlilik bazında başarı oranı"),
             Kart(Tablo(basliklar.Select((x, i) => i switch { < 4 => i == 0 ? new TabloSutunu(x, false, "Auto") : i == 1 ? new TabloSutunu(x, false, "1.2*") : i == 2 ? new TabloSutunu(x, false, "1.6*") : new TabloSutunu(x), _ => new TabloSutunu(x, true) }),
-                liste.Select(s => (IEnumerable<object>)s), null, null, "Dönemde sınav sonucu yok.", true, null, true), "Birim ve bileşen bazında"));
+                liste, null, null, "Dönemde sınav sonucu yok.", true, null, true), "Birim ve bileşen bazında"));
     }
 
     /// <summary>Değerlendirici sapması: performans (P1 / P2) başarı oranı ile kuruluş oranı farkı, oturum ve aday sayıları,
@@ -280,7 +280,7 @@ WHERE s.`sinav_tarihi` BETWEEN ? AND ? GROUP BY y.`id`, bi.`id`, s.`bilesen` ORD
                 N(atandanSonra), Tr.TarihBicim(p["taahhut_yenileme"]), Tr.TarihBicim(p["sonraki_izleme"]) + (TarihGecti(p["sonraki_izleme"]) ? " (gecikti)" : string.Empty) };
         }).ToList();
         string[] basliklar = { "Değerlendirici", "Oturum", "Aday", "P başarı", "Kuruluş", "Sapma (puan)", "Ort. puan", "Rotasyonlu atama", "Taahhüt yenileme", "Sonraki izleme" };
-        var liste = sapma.Select(s => (IEnumerable<object>)new object[] { s.Ad, s.YeterlilikAdi, N(s.Basarili), N(s.Basarisiz), "%" + Tr.SayiKisa(s.DegOran, 4), "%" + Tr.SayiKisa(s.KurumOran, 4), Tr.SayiKisa(s.Fark, 4), s.Uyari ? "Uyarı" : string.Empty }).ToList();
+        var liste = sapma.Select(s => new object[] { s.Ad, s.YeterlilikAdi, N(s.Basarili), N(s.Basarisiz), "%" + Tr.SayiKisa(s.DegOran, 4), "%" + Tr.SayiKisa(s.KurumOran, 4), Tr.SayiKisa(s.Fark, 4), s.Uyari ? "Uyarı" : string.Empty }).ToList();
         return Dikey(16, Filtre(b, bas, bit, Excel(app, "degerlendirici-sapma", "Sapma", basliklar, satirlar)),
             Ui.Uyari("Sapma: değerlendiricinin aynı yeterlilikteki performans (P1 / P2) başarı oranı ile kuruluş oranı farkı. Eşik " + N(esik) + " puan, asgari " + N(AyarTam(app, "sapma_asgari_aday", 30)) + " değerlendirilmiş sonuç (Ayarlar). ISO/IEC 17024 yıllık değerlendirici izleme girdisidir.", "bilgi"),
             Kart(Tablo(basliklar.Select((x, i) => i == 0 ? new TabloSutunu(x, false, "1.4*") : new TabloSutunu(x, i is >= 1 and <= 2 or 7, "Auto")),
@@ -344,9 +344,9 @@ LEFT JOIN `firma` f ON f.`id` = b.`firma_id` WHERE b.`basvuru_tarihi` BETWEEN ? 
                 Istatistik("Karardan teslime", Tr.SayiKisa(Yuvarla(teslime, 1), 1) + " gün", "sertifika", "yesil") }, 4, 16, 200),
             Kart(CubukGrafik(huni, "sayi", 170, "ana"), "Durumlara göre başvuru"),
             Kolonlar(16, (Kart(Tablo(new TabloSutunu[] { "Evrak", new TabloSutunu("Ret", true) },
-                    red.Select(r => (IEnumerable<object>)new object[] { Br.EvrakAdlari.TryGetValue(r.Metin("evrak_turu"), out string ev) ? ev : r.Metin("evrak_turu"), N(r.Tam("n")) }), null, null, "Reddedilen evrak yok.", true, null, false), "En çok reddedilen evrak"), 1.0),
+                    red.Select(r => new object[] { Br.EvrakAdlari.TryGetValue(r.Metin("evrak_turu"), out string ev) ? ev : r.Metin("evrak_turu"), N(r.Tam("n")) }), null, null, "Reddedilen evrak yok.", true, null, false), "En çok reddedilen evrak"), 1.0),
                 (Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Kanal"), "Kurum", new TabloSutunu("Başvuru", true) },
-                    kanallar.Select(k => (IEnumerable<object>)new object[] { app.Goster("basvuru", "kanal", k["kanal"]), k.Metin("kurum"), N(k.Tam("n")) }), null, null, "Başvuru yok.", true, null, false), "Kanal ve kurum"), 1.3)));
+                    kanallar.Select(k => new object[] { app.Goster("basvuru", "kanal", k["kanal"]), k.Metin("kurum"), N(k.Tam("n")) }), null, null, "Başvuru yok.", true, null, false), "Kanal ve kurum"), 1.3)));
     }
 
     /// <summary>Belge takvimi ve yenileme. Önümüzdeki 3 / 6 / 12 ayda gözetimi ya da geçerliliği dolacak belgeler; gözetim
@@ -377,8 +377,8 @@ LEFT JOIN `firma` f ON f.`id` = b.`firma_id` WHERE b.`basvuru_tarihi` BETWEEN ? 
                 Istatistik("Yenileme oranı", Oran(yenilendi, doldu), "yenile", "mavi", N(yenilendi) + " / " + N(doldu) + " süresi dolan") }, 4, 16, 200),
             Kart(Tablo(basliklar.Select((x, i) => i == 5 ? new TabloSutunu(x, true) : new TabloSutunu(x, false, i == 0 || i == 2 || i == 4 ? "Auto" : "*")), satirlar, null, null, "12 ay içinde gözetimi ya da geçerliliği dolan belge yok.", true, null, true), "3 / 6 / 12 ay takvimi"),
             Kolonlar(16, (Kart(Tablo(new TabloSutunu[] { "Belge sahibi", new TabloSutunu("Gözetim") }, kanit.Select(x =>
-                (IEnumerable<object>)new object[] { AdayAdi(app, x.Tam("aday_id")), Tr.TarihBicim(x["gozetim_tarihi"]) }), null, i => Gezgin.Ac("belge", kanit[i].Id), "Yok.", true, null, false), "Gözetim kanıtı (SGK dökümü) bekleyenler"), 1.0),
+                new object[] { AdayAdi(app, x.Tam("aday_id")), Tr.TarihBicim(x["gozetim_tarihi"]) }), null, i => Gezgin.Ac("belge", kanit[i].Id), "Yok.", true, null, false), "Gözetim kanıtı (SGK dökümü) bekleyenler"), 1.0),
                 (Kart(Tablo(new TabloSutunu[] { "Belge sahibi", new TabloSutunu("Durum"), "Gerekçe" }, askida.Select(x =>
-                    (IEnumerable<object>)new object[] { AdayAdi(app, x.Tam("aday_id")), SecimRozeti(app, "belge", "durum", x["durum"]), Tr.Kisalt(x.Metin("askiya_alma_gerekce"), 50) }), null, i => Gezgin.Ac("belge", askida[i].Id), "Yok.", true, null, false), "Askıdaki ve iptal edilen belgeler"), 1.0)));
+                    new object[] { AdayAdi(app, x.Tam("aday_id")), SecimRozeti(app, "belge", "durum", x["durum"]), Tr.Kisalt(x.Metin("askiya_alma_gerekce"), 50) }), null, i => Gezgin.Ac("belge", askida[i].Id), "Yok.", true, null, false), "Askıdaki ve iptal edilen belgeler"), 1.0)));
     }
 }

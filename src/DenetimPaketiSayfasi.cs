@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using JaltaLio;
 using CY.Arayuz;
 using CY.Belge;
 using CY.Veri;
@@ -119,7 +118,7 @@ public static class DenetimPaketiSayfasi
             Kayit yet = yeterlilikId > 0 ? app.Bul("yeterlilik", yeterlilikId) : null;
             if (yet == null)
             {
-                return new CY.Arayuz.SayfaIcerigi(Ui.Dikey(16,
+                return new SayfaIcerigi(Ui.Dikey(16,
                     Ui.Kart(kapsam, "Kapsam"), Ui.Bos(
                         "Denetim paketi için yeterlilik ve dönem seçin.", "arsiv")),
                     "Denetim hazırlık paketi");
@@ -139,7 +138,7 @@ public static class DenetimPaketiSayfasi
                     s.KararNo.Length > 0 ? s.KararNo : "—", s.BelgeNo.Length > 0 ? s.BelgeNo : "—"
                 }).ToList(),
                 null,
-                i => CY.Arayuz.Gezgin.Ac("basvuru", satirlar[i].Basvuru.Id),
+                i => Gezgin.Ac("basvuru", satirlar[i].Basvuru.Id),
                 "Dönemde başvuru yok.",
                 true,
                 i => satirlar[i].Eksik.Count > 0 ? "sari" : null,
@@ -164,32 +163,32 @@ public static class DenetimPaketiSayfasi
             Yigin butonlar = Ui.Yatay(8, Ui.Buton("PDF dizin", "ana", "pdf",
                 () =>
                 {
-                    BelgeYazici yazici = CY.Arayuz.BelgeServisi.Yazici(app,
+                    BelgeYazici yazici = BelgeServisi.Yazici(app,
                         "Denetim hazırlık paketi dizini",
                         yet.Metin("uy_kodu") + " " + yet.Metin("ad") + " · "
                         + Tr.TarihBicim(Br.T(bas)) + " – " + Tr.TarihBicim(Br.T(bit)),
                         null, DateTime.Today, true);
                     BrBelgeler.DenetimDiziniYaz(yazici, app, yet, Br.T(bas), Br.T(bit));
-                    CY.Arayuz.DisaAktar.Pdf(app, yazici,
+                    DisaAktar.Pdf(app, yazici,
                         "denetim-paketi-" + yet.Metin("uy_kodu") + "-" + Tr.Bugun());
                     app.KayitEkle("denetim_paketi", "yeterlilik", yet.Id,
                         yet.Metin("uy_kodu") + ": denetim paketi dizini (" + Br.N(satirlar.Count)
                         + " başvuru, " + Br.N(eksikler.Count) + " eksik kanıt).");
                 }),
                 Ui.Buton("Excel", "ikincil", "excel",
-                    () => CY.Arayuz.DisaAktar.Tablo(app,
+                    () => DisaAktar.Tablo(app,
                         "denetim-paketi-" + yet.Metin("uy_kodu"), "Dizin",
                         ["Başvuru", "Aday", "Başvuru tarihi", "Durum", "Evrak", "Oturum",
                             "Beyan", "Sonuç", "Kilit", "Video", "Karar no", "Karar", "Belge no",
                             "Eksik kanıt"],
-                        satirlar.Select(s => (IReadOnlyList<object>)new object[] {
+                        satirlar.Select(s => new object[] {
                             s.Basvuru.Metin("basvuru_no"), s.Aday,
                             Tr.TarihBicim(s.Basvuru["basvuru_tarihi"]),
                             app.Goster("basvuru", "durum", s.Basvuru["durum"]),
                             VarEksik(s.Evrak), s.Oturum, VarEksik(s.Beyan), s.Sonuc,
                             s.Sonuc == 0 ? "—" : VarEksik(s.Kilit), VarEksik(s.Video), s.KararNo, s.Karar,
                             s.BelgeNo, string.Join(", ", s.Eksik) }))));
-            return new CY.Arayuz.SayfaIcerigi(Ui.Dikey(16,
+            return new SayfaIcerigi(Ui.Dikey(16,
                 Ui.Kart(kapsam, "Kapsam"),
                 istatistikler,
                 Ui.Kart(Ui.Dikey(10, tablo, butonlar), "Kayıt dizini"),

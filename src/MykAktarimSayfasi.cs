@@ -13,11 +13,11 @@ public static class MykAktarimSayfasi
 {
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
-        bool belgeci = Br.RolMu(app, new[] { "belgelendirme_sorumlusu" }), muhasebeci = Br.RolMu(app, new[] { "muhasebe" });
+        bool belgeci = Br.RolMu(app, "belgelendirme_sorumlusu"), muhasebeci = Br.RolMu(app, "muhasebe");
         string sekme = b.Al("sekme", null) ?? (belgeci ? "bildirim" : "tesvik");
         if (!belgeci && sekme != "tesvik") sekme = "tesvik";
         if (!muhasebeci && sekme == "tesvik") sekme = "bildirim";
-        var sekmeler = new System.Collections.Generic.List<(string, bool, Action)>();
+        var sekmeler = new List<(string, bool, Action)>();
         if (belgeci)
         {
             sekmeler.Add(("Sınav bildirimi", sekme == "bildirim", () => b.Parametre("sekme", "bildirim").Yenile()));
@@ -40,11 +40,11 @@ public static class MykAktarimSayfasi
 
     static string TurAdi(string tur) => tur switch { "sinav_bildirimi" => "sinav-bildirimi", "sonuc" => "sonuc-listesi", _ => "belge-talebi" };
 
-    static UIElement AktarimSekmesi(Uygulama app, SayfaBaglami b, string tur, string[] basliklar, System.Collections.Generic.List<Br.MykSatir> satirlar, string baslik, string aciklama)
+    static UIElement AktarimSekmesi(Uygulama app, SayfaBaglami b, string tur, string[] basliklar, List<Br.MykSatir> satirlar, string baslik, string aciklama)
     {
         var hatali = satirlar.Where(s => s.Hatalar.Count > 0).ToList();
         var temiz = satirlar.Where(s => !hatali.Any(h => h.OturumId == s.OturumId && h.KararId == s.KararId)).ToList();
-        var tablo = Ui.Tablo(basliklar.Take(8).Select(x => (TabloSutunu)x), satirlar.Take(150).Select(s => (IEnumerable<object>)s.Hucreler.Take(8).Cast<object>().ToArray()).ToList(),
+        var tablo = Ui.Tablo(basliklar.Take(8).Select(x => (TabloSutunu)x), satirlar.Take(150).Select(s => s.Hucreler.Take(8).Cast<object>().ToArray()).ToList(),
             null, null, "Aktarılacak kayıt yok.", true, i => i < satirlar.Count && satirlar[i].Hatalar.Count > 0 ? "kirmizi" : null, true);
         var hataListesi = satirlar.SelectMany(s => s.Hatalar).Distinct().Take(40).Select(h => new object[] { h }).ToList();
         var butonlar = Ui.Yatay(8, Ui.Buton("Dosyayı hazırla (Excel / CSV)", "ana", "excel",
@@ -52,11 +52,11 @@ public static class MykAktarimSayfasi
             {
                 if (temiz.Count == 0) { app.Bildir("uyari", "Hatasız kayıt yok; önce hata listesindeki eksikleri tamamlayın."); return; }
                 string ad = "myk-" + TurAdi(tur) + "-" + Tr.Bugun();
-                string yol = DisaAktar.Tablo(app, ad, baslik, basliklar, temiz.Select(s => (System.Collections.Generic.IReadOnlyList<object>)s.Hucreler.Cast<object>().ToList()));
+                string yol = DisaAktar.Tablo(app, ad, baslik, basliklar, temiz.Select(s => s.Hucreler.Cast<object>().ToList()));
                 if (yol is null) return;
                 if (KayitIslemleri.Dene(app, () =>
                 {
-                    long aktarimId = Br.AktarimOlustur(app, tur, temiz, System.IO.Path.GetFileName(yol));
+                    long aktarimId = Br.AktarimOlustur(app, tur, temiz, Path.GetFileName(yol));
                     app.KayitEkle("myk_dosya", "aktarim", aktarimId, app.GorunumAdi("aktarim", aktarimId)
                         + ": " + Br.N(temiz.Count) + " kayıt dosyaya alındı, " + Br.N(satirlar.Count - temiz.Count) + " kayıt ön kontrolde kaldı.");
                 }))
@@ -69,7 +69,7 @@ public static class MykAktarimSayfasi
             Ui.Ipucu(Br.N(temiz.Count) + " kayıt hazır · " + Br.N(satirlar.Count - temiz.Count) + " kayıt hatalı (dosyaya alınmaz)"));
         var partiler = app.Listele("aktarim", new Kosul { ["tur"] = tur }, "tarih DESC", 8);
         var liste = Ui.Tablo(new TabloSutunu[] { "Aktarım", "Tarih", new("Kayıt", true), new("Hatalı", true), "Durum", "" },
-            partiler.Select(p => (IEnumerable<object>)new object[]
+            partiler.Select(p => new object[]
             {
                 p.Metin("aktarim_no"), Tr.TarihBicim(p["tarih"]), Br.N(p.Tam("kayit_sayisi")), Br.N(p.Tam("hata_sayisi")),
                 Ui.SecimRozeti(app, "aktarim", "durum", p["durum"]),
@@ -107,7 +107,7 @@ public static class MykAktarimSayfasi
 
         var adaylar = Br.HakedisAdaylari(app, Br.T(bas), Br.T(bit));
         var kalemler = Br.HakedisKalemleri(app, adaylar);
-        var satirlar = kalemler.Select(k => (IEnumerable<object>)new object[]
+        var satirlar = kalemler.Select(k => new object[]
         {
             Br.AdayAdi(app, k.Tam("aday_id")), Br.TcknMaske(k.Metin("tckn")),
             Tr.Kisalt(app.GorunumAdi("yeterlilik", k.Tam("yeterlilik_id")), 30), Tr.TarihBicim(k["sonuc_tarihi"]),
@@ -144,7 +144,7 @@ public static class MykAktarimSayfasi
                 object durum = Ui.SecimRozeti(app, "hakedis", "durum", h["durum"]);
                 var rapor = Ui.Buton("Rapor", "hayalet", "pdf", () => Gezgin.Yazdir("hakedis", h.Id, "hakedis-raporu"));
                 bool odeme = h.Ondalik("fark") > 0 && (h.Metin("durum") == "bildirildi" || h.Metin("durum") == "kismi_odendi");
-                return (IEnumerable<object>)new object[] { no, donem, adet, toplamT, odenen, fark, durum,
+                return new object[] { no, donem, adet, toplamT, odenen, fark, durum,
                     Ui.Yatay(4, rapor, odeme && app.Kimlik.Izin("tahsilat", "yaz")
                         ? Ui.Buton("Ödeme gir", "hayalet", "cuzdan", () =>
                         { if (Gezgin.YeniKayit("tahsilat", new { odeme_turu = "tesvik_fon", tesvik_hakedis_id = h.Id, tutar = h.Ondalik("fark"), efatura_durumu = "gerekmez", aciklama = "Teşvik fonu ödemesi — " + h.Metin("hakedis_no") }) is not null) b.Yenile(); })

@@ -114,16 +114,16 @@ public static class OturumPlanlamaSayfasi
         }
         var satirlar = uygun.Select(x =>
         {
-            var cb = new System.Windows.Controls.CheckBox { IsEnabled = yetkili && o.Metin("durum") is "planlandi" or "onaylandi" };
+            var cb = new CheckBox { IsEnabled = yetkili && o.Metin("durum") is "planlandi" or "onaylandi" };
             cb.Checked += (_, _) => { secilen.Add(x.Id); Guncelle(); };
             cb.Unchecked += (_, _) => { secilen.Remove(x.Id); Guncelle(); };
-            return (object?[])new object?[] { cb, Ui.IkiSatir(Br.AdayAdi(app, x.Tam("aday_id")), x.Metin("basvuru_no") + (x.Metin("durum") == "oturuma_atandi" ? " · başka oturumda" : "")), x.Tam("firma_id") > 0 ? app.GorunumAdi("firma", x.Tam("firma_id")) : "Bireysel", Tr.TarihBicim(x["tercih_tarih"]) };
+            return new object?[] { cb, Ui.IkiSatir(Br.AdayAdi(app, x.Tam("aday_id")), x.Metin("basvuru_no") + (x.Metin("durum") == "oturuma_atandi" ? " · başka oturumda" : "")), x.Tam("firma_id") > 0 ? app.GorunumAdi("firma", x.Tam("firma_id")) : "Bireysel", Tr.TarihBicim(x["tercih_tarih"]) };
         }).ToList();
         var tablo = Ui.Tablo(new[] { new TabloSutunu("", false, "34"), new TabloSutunu("Aday", false, "1.4*"), "Kurum", new("Tercih", false) }, satirlar, bosMetin: "Bu yeterlilikte oturum bekleyen onaylı başvuru yok.");
         var ata = Ui.Buton("Seçilenleri ata", "ana", "kullanici_ekle", () =>
         {
             if (secilen.Count == 0) { app.Bildir("uyari", "Atanacak başvuruyu seçin."); return; }
-            var yeni = kalemler.Select(x => x).ToList();
+            var yeni = kalemler.ToList();
             var performans = Br.PerformansVar(o.Metin("bilesen"));
             var istasyonSayisi = (int)Math.Max(1, app.Db.DegerTam("SELECT `performans_istasyon_sayisi` FROM `sinav_yeri` WHERE `id` = ?", o.Tam("sinav_yeri_id")));
             var sira = kalemler.Count;
@@ -157,11 +157,10 @@ public static class OturumPlanlamaSayfasi
     {
         var kalemler = app.Kalemler("oturum", o.Id);
         var duzenlenebilir = yetkili && o.Metin("durum") is "planlandi" or "onaylandi";
-        var digerleri = kalemler;
         var tablo = Ui.Tablo(new[] { new TabloSutunu("Sıra", false), (TabloSutunu)"Aday", new("İstasyon", false), new("", false) },
-            digerleri.Select(x => new object?[] { Br.N(x.Tam("sira_no")), Br.AdayAdi(app, x.Tam("aday_id")), x.Tam("istasyon_no") > 0 ? Br.N(x.Tam("istasyon_no")) : "—", duzenlenebilir ? Ui.Buton("Çıkar", "hayalet", "sil", () =>
+            kalemler.Select(x => new object?[] { Br.N(x.Tam("sira_no")), Br.AdayAdi(app, x.Tam("aday_id")), x.Tam("istasyon_no") > 0 ? Br.N(x.Tam("istasyon_no")) : "—", duzenlenebilir ? Ui.Buton("Çıkar", "hayalet", "sil", () =>
             {
-                var kalan = kalemler.Where(y => y.Id != x.Id).Select(y => y).ToList();
+                var kalan = kalemler.Where(y => y.Id != x.Id).ToList();
                 if (KayitIslemleri.Dene(app, () => app.Kaydet("oturum", new Kayit(), o.Id, kalan))) { KayitIslemleri.Duyur("oturum"); b.Yenile(); }
             }) : null }).ToList(), bosMetin: "Henüz aday atanmadı.");
         var bilgi = Ui.Kart(Ui.Dikey(12,

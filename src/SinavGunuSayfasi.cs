@@ -94,7 +94,7 @@ public static class SinavGunuSayfasi
         izgara.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(16) });
         izgara.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.25, GridUnitType.Star), MinWidth = 380 });
         adayListesi.VerticalAlignment = VerticalAlignment.Top;
-        ((FrameworkElement)sagPanel).VerticalAlignment = VerticalAlignment.Top;
+        sagPanel.VerticalAlignment = VerticalAlignment.Top;
         izgara.Children.Add(adayListesi);
         Grid.SetColumn(sagPanel, 2);
         izgara.Children.Add(sagPanel);

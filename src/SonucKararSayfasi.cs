@@ -178,7 +178,7 @@ public static class SonucKararSayfasi
             {
                 long karar = 0;
                 // Her karar ayrı kayıt noktasında: biri düşerse öncekiler kalır, diğerleri sürer.
-                app.Db.KayitNoktasi(() => karar = app.Kaydet("karar", new CY.Veri.Kayit
+                app.Db.KayitNoktasi(() => karar = app.Kaydet("karar", new Kayit
                 {
                     ["basvuru_id"] = s.Basvuru.Id,
                     ["karar_verici_id"] = kararVerici,
@@ -206,7 +206,7 @@ public static class SonucKararSayfasi
     public static string SonucBildirimGonder(Uygulama app, long karar)
     {
         var k = app.Bul("karar", karar); if (k == null) return string.Empty;
-        var aday = app.Bul("aday", k.Tam("aday_id")) ?? new CY.Veri.Kayit();
+        var aday = app.Bul("aday", k.Tam("aday_id")) ?? new Kayit();
         var alicilar = new List<string>();
         if (Br.M(aday["eposta"]).Length > 0) alicilar.Add(aday.Metin("eposta"));
         if (aday.Bool("firma_ile_sonuc_paylasim") && aday.Tam("firma_id") > 0)
@@ -243,5 +243,5 @@ public static class SonucKararSayfasi
         b.Yenile();
     }
 
-    private sealed record Satir(CY.Veri.Kayit Basvuru, Br.BasariOzeti Ozet, List<string> Eksikler, List<string> Ihlal, CY.Veri.Kayit Karar);
+    private sealed record Satir(Kayit Basvuru, Br.BasariOzeti Ozet, List<string> Eksikler, List<string> Ihlal, Kayit Karar);
 }

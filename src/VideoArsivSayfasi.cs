@@ -33,7 +33,7 @@ public static class VideoArsivSayfasi
         return new SayfaIcerigi(icerik, "Video arşivi") { AltBaslik = "Oturum, istasyon, kamera ve aday eşleşmesi · SHA-256 bütünlük · saklama ve imha takvimi" };
     }
 
-    private static UIElement VideoTablosu(Uygulama app, SayfaBaglami b, System.Collections.Generic.List<Kayit> videolar, string bos)
+    private static UIElement VideoTablosu(Uygulama app, SayfaBaglami b, List<Kayit> videolar, string bos)
     {
         var yazabilir = app.Kimlik.Izin("video", "yaz");
         return Ui.Tablo(new[] { new TabloSutunu("Kayıt"), new TabloSutunu("Oturum"), new TabloSutunu("İst.", true), new TabloSutunu("Adaylar", false, "1.5*"), new TabloSutunu("Süre", true), new TabloSutunu("Özet"), new TabloSutunu("Durum"), new TabloSutunu() }, videolar.Select(v => new object[]
@@ -50,7 +50,7 @@ public static class VideoArsivSayfasi
         var ara = Ui.Metin(null, q, "Aday adı, soyadı ya da TC kimlik no");
         ara.Width = 360;
         ara.Kutu.KeyDown += (_, e) => { if (e.Key == Key.Enter) b.Parametre("q", Br.M(ara.Deger)).Yenile(); };
-        var kartlar = new System.Collections.Generic.List<UIElement>
+        var kartlar = new List<UIElement>
         {
             Ui.Yatay(8, ara, Ui.Buton("Ara", "ana", "ara", () => b.Parametre("q", Br.M(ara.Deger)).Yenile())),
         };
@@ -58,7 +58,7 @@ public static class VideoArsivSayfasi
         {
             var aranan = "%" + Tr.TrKucuk(q) + "%";
             var adaylar = app.Db.KolonTam("SELECT `id` FROM `aday` WHERE tr_kucuk(`ad` || ' ' || `soyad`) LIKE ? OR `tckn` = ? OR `yabanci_kimlik_no` = ?", aranan, q, q);
-            var sonuclar = adaylar.Count == 0 ? new System.Collections.Generic.List<Kayit>()
+            var sonuclar = adaylar.Count == 0 ? new List<Kayit>()
                 : app.Db.Satirlar("SELECT DISTINCT v.* FROM `video` v JOIN `oturum_aday` oa ON oa.`oturum_id` = v.`oturum_id` AND oa.`istasyon_no` = v.`istasyon_no` WHERE oa.`aday_id` IN (" + string.Join(",", adaylar) + ") ORDER BY v.`baslangic_zamani` DESC");
             kartlar.Add(Ui.Kart(VideoTablosu(app, b, sonuclar, "Bu adaya ait video kaydı bulunamadı."), "Arama sonucu — " + q, aciklama: Br.N(adaylar.Count) + " aday eşleşti"));
         }
@@ -84,10 +84,10 @@ public static class VideoArsivSayfasi
         return Ui.Dikey(16, [.. kartlar]);
     }
 
-    private static UIElement ImhaSekmesi(Uygulama app, SayfaBaglami b, System.Collections.Generic.List<Kayit> adaylar)
+    private static UIElement ImhaSekmesi(Uygulama app, SayfaBaglami b, List<Kayit> adaylar)
     {
         var yetkili = app.Kimlik.Izin("imha", "yaz");
-        var secilen = new System.Collections.Generic.HashSet<long>(adaylar.Select(v => v.Id));
+        var secilen = new HashSet<long>(adaylar.Select(v => v.Id));
         var satirlar = adaylar.Select(v =>
         {
             var onay = new CheckBox { IsChecked = true, IsEnabled = yetkili };
@@ -101,7 +101,7 @@ public static class VideoArsivSayfasi
             if (secilen.Count == 0) { app.Bildir("uyari", "Tutanağa eklenecek kaydı seçin."); return; }
             long id = 0;
             if (KayitIslemleri.Dene(app, () => id = app.Kaydet("imha", new Kayit { ["tarih"] = Tr.Bugun(), ["yontem"] = "guvenli_silme", ["durum"] = "taslak",
-                ["aciklama"] = "Saklama süresi dolan performans sınavı video kayıtları." }, null, secilen.Select(x => (IEnumerable<KeyValuePair<string, object?>>)new Kayit { ["video_id"] = x }).ToList())))
+                ["aciklama"] = "Saklama süresi dolan performans sınavı video kayıtları." }, null, secilen.Select(x => new Kayit { ["video_id"] = x }).ToList())))
             { KayitIslemleri.Duyur("imha"); app.Bildir("basari", app.GorunumAdi("imha", id) + " taslak olarak hazırlandı; komisyonu yazıp onaylayın."); Gezgin.Ac("imha", id); }
         }); hazirla.IsEnabled = yetkili;
         var tutanaklar = app.Listele("imha", new Kosul { }, "tarih DESC", limit: 10);
