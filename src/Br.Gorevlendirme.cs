@@ -228,10 +228,9 @@ public static partial class Br
         var firmaIds = new List<long>();
         if (adayIds.Count > 0)
         {
-            var objeler = new List<object>(adayIds.Cast<object>());
             firmaIds.AddRange(app.Db.KolonTam(
                 "SELECT DISTINCT `firma_id` FROM `aday` WHERE `firma_id` IS NOT NULL AND `id` IN (" +
-                string.Join(",", adayIds.Select(_ => "?")) + ")", objeler));
+                string.Join(",", adayIds.Select(_ => "?")) + ")", adayIds));
         }
         if (oturum.Tam("kurum_ici_firma_id") > 0)
         {

@@ -772,11 +772,11 @@ public static class BrTestler
             Yoklama(app, on);
             SonucT(app, b, on, k.A2, 18);
             SonucP(app, b, on, k.A2);
-            var ts = Br.BasariHesapla(app, b);
-            app.Dogrula(ts.GecerlilikBitis == Br.AyEkle(T(-400), 12),
+            var ozet = Br.BasariHesapla(app, b);
+            app.Dogrula(ozet.GecerlilikBitis == Br.AyEkle(T(-400), 12),
                 "Birim geçerlilik bitişi ilk başarı + 12 ay olmalı.");
-            app.Dogrula(ts.SuresiDoldu && !ts.BelgeHakki
-                        && !ts.Birimler.First(x => x.Birim.Id == k.A2).Basarili,
+            app.Dogrula(ozet.SuresiDoldu && !ozet.BelgeHakki
+                        && !ozet.Birimler.First(x => x.Birim.Id == k.A2).Basarili,
                 "Geçerlilik sonrası başarı sayılmamalı.");
             var b2 = Onayli(app, k);
             var bu = Oturum(app, k, -5, new[] { b2 });
@@ -914,9 +914,9 @@ public static class BrTestler
             TamBasarili(app, k, b, o);
             SonucP(app, b, o, k.B1, 20m, 20m);   // 40 < 80
             Kilitle(app, o);
-            var ts = Br.BasariHesapla(app, b);
-            app.Dogrula(!ts.BelgeHakki && ts.Eksik.Count == 1
-                        && ts.Eksik[0].Id == k.B1,
+            var ozet = Br.BasariHesapla(app, b);
+            app.Dogrula(!ozet.BelgeHakki && ozet.Eksik.Count == 1
+                        && ozet.Eksik[0].Id == k.B1,
                 "Yalnızca B1 eksik olmalı.");
             var eb = Br.EksikBirimBasvurusuAc(app, b);
             var ek = app.Bul("basvuru", eb)!;
