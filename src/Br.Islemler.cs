@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using CY.Veri;
-using CY.Arayuz;
-using CY.Belge;
 namespace JaltaLio;
 public static partial class Br {
     public static List<PersonelOnerisi> PersonelOnerileri(Uygulama app, Kayit oturum, string alan)

@@ -1,10 +1,7 @@
-using CY.Belge;
 using CY.Veri;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace JaltaLio;
 

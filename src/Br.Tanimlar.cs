@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using CY.Veri;
-using CY.Arayuz;
 
 namespace JaltaLio
 {

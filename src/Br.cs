@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using CY.Arayuz;
-using CY.Belge;
 using CY.Veri;
 
 namespace JaltaLio;
