@@ -205,8 +205,8 @@ public static class BrPano
     /// <summary>Son 6 ayın aylık özeti ve 12 aylık bileşen başarı oranı.</summary>
     public static object AylikGrafik(Uygulama app)
     {
-        var su = Saat.Bugun;
-        var ilk = new DateTime(su.Year, su.Month, 1).AddMonths(-5);
+        var bugun = Saat.Bugun;
+        var ilk = new DateTime(bugun.Year, bugun.Month, 1).AddMonths(-5);
         var satirlar = new List<object[]>();
         for (var i = 0; i < 6; i++)
         {
